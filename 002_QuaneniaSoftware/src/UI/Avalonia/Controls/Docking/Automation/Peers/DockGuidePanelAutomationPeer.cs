@@ -1,0 +1,25 @@
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
+
+using Avalonia.Automation.Peers;
+
+/// <summary>Exposes <see cref="DockGuidePanel" /> types to Microsoft UI Automation.</summary>
+public class DockGuidePanelAutomationPeer : ControlAutomationPeer {
+	/// <summary>
+	/// Initializes a new instance of the <see cref="DockGuidePanelAutomationPeer" /> class.
+	/// </summary>
+	/// <param name="owner">Instance of the owning <see cref="Panel" />.</param>
+	public DockGuidePanelAutomationPeer(Panel owner)
+		: base(owner) {
+	}
+
+	/// <summary>Returns the type name associated with the automation control type.</summary>
+	protected override AutomationControlType GetAutomationControlTypeCore() => AutomationControlType.Pane;
+
+	/// <summary>Returns the class name for the automation peer.</summary>
+	protected override string GetClassNameCore() => Owner.GetType().Name;
+	
+	/// <summary>
+	/// Returns the control type for the automation peer as localized user-readable text.
+	/// </summary>
+	protected override string? GetLocalizedControlTypeCore() => "dock guide panel";
+}

@@ -1,0 +1,22 @@
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using System.Diagnostics.CodeAnalysis;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives {
+	/// <summary>
+	/// Represents the bottom inner dock guide.
+	/// </summary>
+	public class DockGuideInnerBottom : DockGuideBase {
+
+		/// <inheritdoc/>
+		public override bool IsInner {
+			get => true;
+		}
+
+		/// <inheritdoc/>
+		public override global::Avalonia.Controls.Dock? Side {
+			// Same side as the outer bottom guide. IsInner is the only difference.
+			get => Dock.Bottom;
+		}
+	}
+}
