@@ -11,6 +11,11 @@ namespace FenlaVan.Main
 {
     public partial class App : Application
     {
+        public override void Initialize()
+        {
+            AvaloniaXamlLoader.Load(this);
+        }
+
         public override void OnFrameworkInitializationCompleted()
         {
             // The stored settings are only consulted when a configuration file exists and no --url

@@ -5,13 +5,11 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net.Sockets;
-using System.Windows;
 using System.Text;
 
 using FenlaVan.Channel;
 using FenlaVan.Core;
 using FenlaVan.Core.Document;
-using FenlaVan.Core.Job;
 using FenlaVan.Core.Job.Tx;
 using FenlaVan.Windows;
 
@@ -68,8 +66,7 @@ namespace FenlaVan.Windows
 
                 stm.Seek(0, SeekOrigin.Begin);
 
-                System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-                ds = (DataSet)binFormatter.Deserialize(stm);
+                ds = Big2Utility.MakeDataSetFromJson(stm);
 
             }
 

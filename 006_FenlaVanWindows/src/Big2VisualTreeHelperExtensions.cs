@@ -1,16 +1,16 @@
-using System.Windows;
-using System.Windows.Media;
+using Avalonia;
+using Avalonia.VisualTree;
 
 namespace FenlaVan.Windows
 {
     public static class Big2VisualTreeHelperExtensions
     {
-        public static T FindAncestor<T>(DependencyObject dependencyObject) where T : class
+        public static T FindAncestor<T>(Visual dependencyObject) where T : class
         {
-            DependencyObject target = dependencyObject;
+            Visual target = dependencyObject;
             do
             {
-                target = VisualTreeHelper.GetParent(target);
+                target = target.GetVisualParent();
             }
             while (target != null && !(target is T));
             return target as T;

@@ -1,12 +1,6 @@
-using System.Windows;
-using System.Windows.Controls;
 using System.Net.Cache;
 using System.Security.Cryptography;
 using FenlaVan.Core;
-using FenlaVan.Core.Function;
-using FenlaVan.Core.Job;
-using FenlaVan.Core.Job.Library;
-using FenlaVan.Core.Job.Library.Tx;
 using FenlaVan.Core.Job.Tx;
 using FenlaVan.Core.Document;
 

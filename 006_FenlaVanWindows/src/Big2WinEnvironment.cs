@@ -2,17 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Documents;
+using Avalonia.Threading;
 using System.IO;
 using System.Reflection;
 using FenlaVan.Core;
-using FenlaVan.Core.Job;
-using FenlaVan.Core.Job.Library;
 using FenlaVan.Core.Job.Tx;
 using FenlaVan.Core.Document;
-using FenlaVan.Core.Function;
 using FenlaVan.Windows.Manager;
 
 namespace FenlaVan.Windows
@@ -29,7 +24,7 @@ namespace FenlaVan.Windows
         /// </summary>
         static Big2WinEnvironment()
         {
-            _ExecHomePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase).Substring(6);
+            _ExecHomePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string entryName = Assembly.GetEntryAssembly().GetName().Name;
             // Relative to the current working directory, not to the executable, so the app and
             // config paths move if the process starts from another folder.
@@ -61,10 +56,9 @@ namespace FenlaVan.Windows
         /// <returns>결과값에 필요한 객체</returns>
         public static object MainCommand(string command, object[] objs)
         {
-            // WinMain is cast to Window here; a WinMain that is not a Window makes this throw a
-            // NullReferenceException.
+            // Runs on the UI thread and waits for the result.
             if (WinMain != null)
-                return (WinMain as Window).Dispatcher.Invoke(new MainCommandDelegate(WinMain.MainCommand), new object[] { command, objs });
+                return Dispatcher.UIThread.Invoke(() => WinMain.MainCommand(command, objs));
             else
                 return null;
         }
@@ -80,7 +74,7 @@ namespace FenlaVan.Windows
                 // thread is swallowed so it never stops the caller.
                 try
                 {
-                    (WinMain as Window).Dispatcher.Invoke(new SetStatusProcessingDelegate(WinMain.Processing), new object[] { message });
+                    Dispatcher.UIThread.Invoke(() => WinMain.Processing(message));
                 }
                 catch
                 {
@@ -96,7 +90,7 @@ namespace FenlaVan.Windows
             {
                 try
                 {
-                    (WinMain as Window).Dispatcher.Invoke(new SetStatusProcessedDelegate(WinMain.Processed), new object[0]);
+                    Dispatcher.UIThread.Invoke(() => WinMain.Processed());
                 }
                 catch
                 {

@@ -49,7 +49,7 @@ namespace FenlaVan.Windows
             for (int n = 0; n < Counts.Length; n++)
                 Counts[n] = 0;
             // 인기거래 목록화면 출력 시 접근허용되지 않은 JobTx 리스트인 경우
-            if (Big2WinJobTxManager.GetAcl(jobId, txId) < EnumJobTxAcl.EnableAcl) {
+            if (Big2WinJobTxManager.GetAcl(jobId, txId) < EnumBig2JobTxAcl.Approve) {
                 return;
             }
             JobName = Big2WinJobTxManager.GetJobName(jobId);
@@ -145,12 +145,12 @@ namespace FenlaVan.Windows
             if (TxId != null)
                 w.WriteAttributeString("TxId", TxId);
             StringBuilder buf = new StringBuilder();
+            // Written from the weekday of the BaseDate the manager writes (today) onward with a
+            // trailing ";", the order the reading constructor takes them back in.
+            int dow = (int)Big2WinEnvironment.ClientTime.DayOfWeek;
             for (int n = 0; n < Counts.Length; n++)
             {
-                // Written from Sunday (index 0) onward with a trailing ";", for example
-                // "0;2;0;0;1;0;0;". This differs from the base-weekday order that the reading
-                // constructor uses.
-                buf.Append(Counts[n].ToString() + ";");
+                buf.Append(Counts[(dow + n) % 7].ToString() + ";");
             }
             w.WriteAttributeString("Cnt", buf.ToString());
 

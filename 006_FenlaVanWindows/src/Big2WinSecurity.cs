@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using FenlaVan.Core;
-using FenlaVan.Core.EncodeDecode;
 using FenlaVan.Core.Document;
 
 namespace FenlaVan.Windows

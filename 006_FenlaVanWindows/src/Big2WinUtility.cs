@@ -1,15 +1,8 @@
 using System.Linq;
 using System.Security.Cryptography;
 using System.IO;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Markup;
 using FenlaVan.Core;
-using FenlaVan.Core.Function;
 using FenlaVan.Windows.Manager;
-using FenlaVan.Core.Job;
-using FenlaVan.Core.Job.Library;
-using FenlaVan.Core.Job.Library.Tx;
 using FenlaVan.Core.Job.Tx;
 using FenlaVan.Core.Document;
 

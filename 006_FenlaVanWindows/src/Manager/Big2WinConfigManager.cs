@@ -69,6 +69,17 @@ public static class Big2WinConfigManager
     #endregion
 
     #region Public 메소드
+    /// <summary>
+    /// Whether the settings file has been saved.
+    /// </summary>
+    public static bool Exists {
+        get { return File.Exists(Big2WinEnvironment.ConfFilePath); }
+    }
+
+    public static Dictionary<string, string> Read() {
+        return Load();
+    }
+
     public static void Save(Dictionary<string, string> keyValues) {
         var strBuf = new StringBuilder();
         foreach (var keyValue in keyValues)

@@ -26,7 +26,7 @@ namespace FenlaVan.Windows.Manager
                 string ImgHash = dr["IMGHASH"].ToString();
                 string ImgLen = dr["IMGLEN"].ToString();
                 string fileName = dr["FILENAME"].ToString();
-                string filePath = Big2WinEnvironment.ExecHomePath + "\\";
+                string filePath = Big2WinEnvironment.ExecHomePath + "/";
 
                 // Registered before the path check, so IsExistJobControl reports true even for
                 // files that were never downloaded.

@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.Windows.Controls;
-using System.Windows.Media;
-using System.Windows.Media.Imaging;
+using Avalonia.Controls;
+using Avalonia.Layout;
+using Avalonia.Media;
+using Avalonia.Media.Imaging;
+using Avalonia.Platform;
 
 using FenlaVan.Core;
 using FenlaVan.Core.Job.Code;
@@ -392,9 +394,9 @@ namespace FenlaVan.Windows.Manager
 
             RecursiveMakeMenuTree(treeViewRoot
                 , big2Job
-                , new System.Uri("pack://application:,,/FenlaVan.Windows;component/Resources/Images/Folder16.png", System.UriKind.Absolute )
-                , new System.Uri("pack://application:,,/FenlaVan.Windows;component/Resources/Images/JobTx16.png", System.UriKind.Absolute)
-                , new System.Uri("pack://application:,,/FenlaVan.Windows;component/Resources/Images/Approve16.png", System.UriKind.Absolute)
+                , new System.Uri("avares://FenlaVan.Windows/Resources/Images/Folder16.png", System.UriKind.Absolute )
+                , new System.Uri("avares://FenlaVan.Windows/Resources/Images/JobTx16.png", System.UriKind.Absolute)
+                , new System.Uri("avares://FenlaVan.Windows/Resources/Images/Approve16.png", System.UriKind.Absolute)
                 , isRemoveChildEmpty);
         }
 
@@ -485,16 +487,12 @@ namespace FenlaVan.Windows.Manager
                 treeViewParent.Items.Add(folderItem);
 
                 StackPanel stkFolder = new StackPanel();
-                stkFolder.Orientation = System.Windows.Controls.Orientation.Horizontal;
+                stkFolder.Orientation = Orientation.Horizontal;
 
                 Image folderImg = new Image();
                 folderImg.Width = 12;
                 folderImg.Height = 12;
-                BitmapImage folderIco = new BitmapImage();
-                folderIco.BeginInit();
-                folderIco.UriSource = folderUri;
-                folderIco.CacheOption = BitmapCacheOption.OnLoad;
-                folderIco.EndInit();
+                Bitmap folderIco = new Bitmap(AssetLoader.Open(folderUri));
 
                 folderImg.Source = folderIco;
                 folderImg.Stretch = Stretch.Uniform;
@@ -531,16 +529,12 @@ namespace FenlaVan.Windows.Manager
 
  
             StackPanel stkService = new StackPanel();
-            stkService.Orientation = System.Windows.Controls.Orientation.Horizontal;
+            stkService.Orientation = Orientation.Horizontal;
 
             Image serviceImg = new Image();
             serviceImg.Width = 12;
             serviceImg.Height = 12;
-            BitmapImage serviceIco = new BitmapImage();
-            serviceIco.BeginInit();
-            serviceIco.UriSource = serviceUri;
-            serviceIco.CacheOption = BitmapCacheOption.OnLoad;
-            serviceIco.EndInit();
+            Bitmap serviceIco = new Bitmap(AssetLoader.Open(serviceUri));
 
             serviceImg.Source = serviceIco;
             serviceImg.Stretch = Stretch.Uniform;
@@ -559,10 +553,7 @@ namespace FenlaVan.Windows.Manager
                 approveImg.Stretch = Stretch.UniformToFill;
                 approveImg.Height = 12;
                 approveImg.Width = 12;
-                BitmapImage approveIco = new BitmapImage();
-                approveIco.BeginInit();
-                approveIco.UriSource = approveUri;
-                approveIco.EndInit();
+                Bitmap approveIco = new Bitmap(AssetLoader.Open(approveUri));
                 approveImg.Source = approveIco;
                 stkService.Children.Add(approveImg);
             }

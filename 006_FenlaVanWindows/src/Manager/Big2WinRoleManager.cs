@@ -3,7 +3,6 @@ using System.Data;
 using System.IO;
 
 using FenlaVan.Core;
-using FenlaVan.Core.Job;
 using FenlaVan.Core.Job.Role;
 using FenlaVan.Core.Job.Tx;
 
