@@ -831,7 +831,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 
 			switch (e.Key)
 			{
-				case Key.Enter:
+				case global::Avalonia.Input.Key.Enter:
 				{
 					CommitText();
 					BarsFocusManager.RestoreFocusToMainFocusScope(this);
@@ -839,7 +839,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 					e.Handled = true;
 					break;
 				}
-				case Key.Escape:
+				case global::Avalonia.Input.Key.Escape:
 				{
 					// Escape with a modifier is left to other handlers.
 					if (e.KeyModifiers == KeyModifiers.None)
@@ -854,14 +854,14 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 					}
 					break;
 				}
-				case Key.Left:
-				case Key.Right:
+				case global::Avalonia.Input.Key.Left:
+				case global::Avalonia.Input.Key.Right:
 				{
 					// Left and right only move through the gallery when it lays items out in more
 					// than one column; otherwise they remain caret movement.
 					if (this.IsPopupOpen && (this.MaxMenuColumnCount > 1))
 					{
-						var item = HighlightNextItemInMenu(e.Key == Key.Left ? NavigationDirection.Left : NavigationDirection.Right);
+						var item = HighlightNextItemInMenu(e.Key == global::Avalonia.Input.Key.Left ? NavigationDirection.Left : NavigationDirection.Right);
 						if (item != null)
 						{
 							UpdateTextBoxText(FetchText(item));
@@ -871,8 +871,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 					}
 					break;
 				}
-				case Key.Up:
-				case Key.Down:
+				case global::Avalonia.Input.Key.Up:
+				case global::Avalonia.Input.Key.Down:
 				{
 					if (!this.IsPopupOpen)
 					{
@@ -881,7 +881,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 					}
 					else
 					{
-						var item = HighlightNextItemInMenu(e.Key == Key.Up ? NavigationDirection.Up : NavigationDirection.Down);
+						var item = HighlightNextItemInMenu(e.Key == global::Avalonia.Input.Key.Up ? NavigationDirection.Up : NavigationDirection.Down);
 						if (item != null)
 						{
 							UpdateTextBoxText(FetchText(item));
@@ -1375,7 +1375,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 			{
 				switch (e.Key)
 				{
-					case Key.Back:
+					case global::Avalonia.Input.Key.Back:
 						e.Handled = true;
 						// Backspace removes the last character of the type-ahead buffer and
 						// searches again with what is left; it is swallowed even when the buffer
@@ -1387,8 +1387,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 							HighlightItemFromTextAndPerformCompletion(_keyText);
 						}
 						break;
-					case Key.Enter:
-					case Key.Space:
+					case global::Avalonia.Input.Key.Enter:
+					case global::Avalonia.Input.Key.Space:
 						if (!this.IsPopupOpen)
 						{
 							WasPopupOpenedWithKeyboard = true;
@@ -1396,8 +1396,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 							e.Handled = true;
 						}
 						break;
-					case Key.Up:
-					case Key.Down:
+					case global::Avalonia.Input.Key.Up:
+					case global::Avalonia.Input.Key.Down:
 						// Only Alt+Up or Alt+Down opens the popup here; plain arrow keys are left
 						// to the base class.
 						if (e.KeyModifiers.HasFlag(KeyModifiers.Alt))

@@ -383,7 +383,7 @@ public class BarGalleryItem : ContentControl
 	/// Gets the parent gallery.
 	/// </summary>
 	/// <value>The parent gallery.</value>
-	private BarGalleryBase? INTERNAL_ParentGallery => ItemsControl.ItemsControlFromItemContainer(this) as BarGalleryBase;
+	internal BarGalleryBase? INTERNAL_ParentGallery => ItemsControl.ItemsControlFromItemContainer(this) as BarGalleryBase;
 
 	/// <summary>
 	/// Performs click behavior on the item.

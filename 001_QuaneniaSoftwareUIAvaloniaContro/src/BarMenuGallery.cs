@@ -224,6 +224,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		}
 
 		/// <summary>
+		/// Gets a value indicating whether the user resized the gallery, so that its panels keep the requested width.
+		/// </summary>
+		internal bool HasRequestedSize => this.resizablePanel?.RequestedSize.HasValue == true;
+
+		/// <summary>
 		/// Gets a <see cref="bool"/> value indicating whether this gallery is categorizing.
 		/// </summary>
 		internal bool IsCategorizing => this.CanCategorize && (this.itemsSource is ICollectionView collectionView) && collectionView.HasGroups;

@@ -111,7 +111,7 @@ public class BarPopupButton : BarPopupButtonBase, IVariantSizeItem, ISupportsCoe
 		// Visibility is coerced so a button whose variant size is None stays hidden even when
 		// IsVisible is set to true; the coercion only ever narrows, never turns a hidden button
 		// visible.
-		Visual.IsVisibleProperty.OverrideMetadata<BarPopupButton>(new StyledPropertyMetadata<bool>(true, coerceValue: CoerceIsVisible));
+		Visual.IsVisibleProperty.OverrideMetadata<BarPopupButton>(new StyledPropertyMetadata<bool>(true, coerce: CoerceIsVisible));
 		// Each of these properties feeds the pseudo-class calculation, so a change to any of them
 		// must rerun it or the styles would show a stale size, orientation or image/label
 		// combination.

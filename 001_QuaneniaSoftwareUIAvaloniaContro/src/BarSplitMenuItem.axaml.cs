@@ -111,7 +111,7 @@ public class BarSplitMenuItem : BarMenuItem
     protected override void OnKeyDown(KeyEventArgs e)
     {
         // Forward pressing Return key to our OnClick method
-        if (e.Key == Key.Enter)
+        if (e.Key == global::Avalonia.Input.Key.Enter)
         {
             // Handled is set before calling base, so Enter runs the click instead of the base key
             // handling.

@@ -1,8 +1,6 @@
 using System.Runtime.CompilerServices;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Templates;
-using QuaneniaSoftware.UI.Avalonia.Controls.Themes;
-using QuaneniaSoftware.UI.Avalonia.Controls.Themes.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Themes;
 using Avalonia;
 using Avalonia.Controls;
@@ -237,8 +235,8 @@ internal static class BarsHelper {
 			BarMenuGallery => (container is RibbonGroup) ? typeof(RibbonGallery) : typeof(BarComboBox),
 
 			BarMenuHeading => null,
-			BarMenuItem menuItem => menuItem.HasSubMenu ? typeof(BarPopupButton) : (menuItem.IsCheckable ? typeof(BarToggleButton) : typeof(BarButton)),
 			BarSplitMenuItem splitMenuItem => splitMenuItem.IsCheckable ? typeof(BarSplitToggleButton) : typeof(BarSplitButton),
+			BarMenuItem menuItem => menuItem.HasSubMenu ? typeof(BarPopupButton) : (menuItem.IsCheckable ? typeof(BarToggleButton) : typeof(BarButton)),
 
 			_ => null
 		};
@@ -257,13 +255,13 @@ internal static class BarsHelper {
 			container = menuItemControl;
 
 		Type? replacementContainerType = container switch {
-			BarButton => typeof(BarMenuItem),
-			BarCheckBox => typeof(BarMenuItem),
-			BarPopupButton => typeof(BarMenuItem),
-			BarToggleButton => typeof(BarMenuItem),
-
-			BarSplitButton => typeof(BarSplitMenuItem),
 			BarSplitToggleButton => typeof(BarSplitMenuItem),
+			BarSplitButton => typeof(BarSplitMenuItem),
+
+			BarCheckBox => typeof(BarMenuItem),
+			BarToggleButton => typeof(BarMenuItem),
+			BarButton => typeof(BarMenuItem),
+			BarPopupButton => typeof(BarMenuItem),
 
 			BarComboBox => typeof(BarMenuGallery),
 			RibbonGallery => typeof(BarMenuGallery),

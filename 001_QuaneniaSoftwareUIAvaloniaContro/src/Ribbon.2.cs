@@ -16,18 +16,14 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 	using global::Avalonia.Media;
 	using global::Avalonia.Styling;
 	using global::Avalonia.VisualTree;
-	using QuaneniaSoftware.ComponentModel;
 	using QuaneniaSoftware.Logging;
 	using QuaneniaSoftware.Properties.Bars;
 	using QuaneniaSoftware.UI.Avalonia.Animation;
 	using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation;
 	using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
-	using QuaneniaSoftware.UI.Avalonia.Controls.Serialization.Avalonia;
 	using QuaneniaSoftware.UI.Avalonia.Controls.Templates;
-	using QuaneniaSoftware.UI.Avalonia.Controls.Utility;
 	using QuaneniaSoftware.UI.Avalonia.Input;
 	using QuaneniaSoftware.UI.Avalonia.Themes;
-	using QuaneniaSoftware.Utility;
 
 	/// <summary>
 	/// Represents a modern, rich, and dense user interface bar used across the top of a window.
@@ -44,7 +40,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// Initializes static members of the <see cref="Ribbon"/> class.
 		/// </summary>
 		static Ribbon() {
-			_log = LoggerFactory.DefaultInstance.CreateLogger<Ribbon>();
+			logger = LoggerFactory.DefaultInstance.CreateLogger<Ribbon>();
 
 			AreTabsVisibleProperty = AvaloniaProperty.Register<Ribbon, bool>("AreTabsVisible", true);
 			CanChangeLayoutModeProperty = AvaloniaProperty.Register<Ribbon, bool>("CanChangeLayoutMode", true);
@@ -77,6 +73,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			BackstageProperty = AvaloniaProperty.Register<Ribbon, RibbonBackstage>("Backstage");
 			BackstageContentProperty = AvaloniaProperty.Register<Ribbon, object>("BackstageContent");
 			BackstageThemeProperty = AvaloniaProperty.Register<Ribbon, ControlTheme>("BackstageTheme");
+			IsBackstageOpenProperty = AvaloniaProperty.Register<Ribbon, bool>("IsBackstageOpen");
 			IsApplicationButtonVisibleProperty = AvaloniaProperty.Register<Ribbon, bool>("IsApplicationButtonVisible", true);
 			IsMinimizedChangedEvent = RoutedEvent.Register<Ribbon, RoutedEventArgs>("IsMinimizedChanged", RoutingStrategies.Bubble);
 			LayoutModeProperty = AvaloniaProperty.RegisterAttached<Visual, RibbonLayoutMode>("LayoutMode", typeof(Ribbon), RibbonLayoutMode.Classic);
@@ -94,7 +91,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			IsQuickAccessToolBarSeparatorVisibleProperty = AvaloniaProperty.Register<Ribbon, bool>("IsQuickAccessToolBarSeparatorVisible");
 			QuickAccessToolBarContentProperty = AvaloniaProperty.Register<Ribbon, object>(
 				"QuickAccessToolBarContent",
-				coerce: OnQuickAccessToolBarContentCoerce);
+				coerce: InitializeAndCoerceQuickAccessToolBar);
 			QuickAccessToolBarProperty = AvaloniaProperty.Register<Ribbon, RibbonQuickAccessToolBar>("QuickAccessToolBar");
 			QuickAccessToolBarItemAddingEvent = RoutedEvent.Register<Ribbon, RibbonQuickAccessToolBarItemAddingEventArgs>("QuickAccessToolBarItemAdding", RoutingStrategies.Bubble);
 			QuickAccessToolBarItemAddedEvent = RoutedEvent.Register<Ribbon, RibbonQuickAccessToolBarItemAddedEventArgs>("QuickAccessToolBarItemAdded", RoutingStrategies.Bubble);
@@ -103,7 +100,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			QuickAccessToolBarModeProperty = AvaloniaProperty.Register<Ribbon, RibbonQuickAccessToolBarMode>(
 				"QuickAccessToolBarMode",
 				RibbonQuickAccessToolBarMode.Visible,
-				coerce: OnQuickAccessToolBarModeCoerce);
+				coerce: CoerceAndOnQuickAccessToolBarModeChanged);
 			QuickAccessToolBarModeChangedEvent = RoutedEvent.Register<Ribbon, RoutedEventArgs>("QuickAccessToolBarModeChanged", RoutingStrategies.Bubble);
 			QuickAccessToolBarThemeProperty = AvaloniaProperty.Register<Ribbon, ControlTheme>("QuickAccessToolBarTheme");
 			TabRowToolBarContentProperty = AvaloniaProperty.Register<Ribbon, object>("TabRowToolBarContent");
@@ -118,30 +115,29 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			KeyTipService.IsRootKeyTipScopeProperty.OverrideDefaultValue<Ribbon>(true);
 
 			// Class event handlers
-			AllowExternalQuickAccessToolBarHostProperty.Changed.AddClassHandler<Ribbon>((d, _) => d.UpdateQuickAccessToolBarHostAdorner());
+			AllowExternalQuickAccessToolBarHostProperty.Changed.AddClassHandler<Ribbon>((d, _) => d.UpdateExternalQuickAccessToolBarHost());
 			// Class handlers must follow the registrations above, since each uses a property or
 			// event field that is null until it is assigned. OldValue is null the first time the
 			// collection is set.
 			ContextualTabGroupsProperty.Changed.AddClassHandler<Ribbon>((d, e) => d.OnContextualTabGroupsChanged((IList)e.OldValue, (IList)e.NewValue));
-			FooterContentProperty.Changed.AddClassHandler<Ribbon>((x, e) => x.OnFooterContentChanged((BarItem)e.OldValue, (BarItem)e.NewValue));
-			FooterControlProperty.Changed.AddClassHandler<Ribbon>((x, e) => x.OnFooterControlChanged((RibbonFooterControl)e.OldValue, (RibbonFooterControl)e.NewValue));
-			// Only the old value is passed, so the handler reads the current value from the
-			// property itself.
-			IsCollapsedProperty.Changed.AddClassHandler<Ribbon>((d, e) => d.OnIsCollapsedChanged((bool)e.OldValue));
-			IsFooterVisibleProperty.Changed.AddClassHandler<Ribbon>((d, e) => d.OnIsFooterVisibleChanged((bool)e.OldValue));
-			IsMinimizedProperty.Changed.AddClassHandler<Ribbon>((d, e) => d.OnIsMinimizedChanged((bool)e.OldValue));
+			FooterContentProperty.Changed.AddClassHandler<Ribbon>((x, _) => x.UpdateFooterContent());
+			FooterControlProperty.Changed.AddClassHandler<Ribbon>((x, e) => x.OnFooterControl_PropertyChanged(e));
+			// No value is passed, so the handlers read the current value from the property itself.
+			IsCollapsedProperty.Changed.AddClassHandler<Ribbon>((d, _) => d.RaiseIsCollapsedChangedEvent());
+			IsFooterVisibleProperty.Changed.AddClassHandler<Ribbon>((d, _) => d.UpdateElementVisibility());
+			IsMinimizedProperty.Changed.AddClassHandler<Ribbon>((d, _) => d.RaiseIsMinimizedChangedEvent());
 			ItemContainerTemplateSelectorProperty.Changed.AddClassHandler<Ribbon>((d, _) => d.OnItemContainerTemplateSelectorChanged());
 			// LayoutMode is attached and can be set on any Visual, but this handler runs only when
 			// the value changes on a Ribbon.
 			LayoutModeProperty.Changed.AddClassHandler<Ribbon>((x, e) => x.OnLayoutModeChanged((RibbonLayoutMode)e.OldValue, (RibbonLayoutMode)e.NewValue));
-			QuickAccessToolBarContentProperty.Changed.AddClassHandler<Ribbon>((d, e) => d.UpdateQuickAccessToolBarHostAdorner());
+			QuickAccessToolBarContentProperty.Changed.AddClassHandler<Ribbon>((d, _) => d.UpdateQuickAccessToolBar());
 			// Location and mode changes are wrapped in args that carry both old and new values
 			// along with the routed event they belong to.
 			QuickAccessToolBarLocationProperty.Changed.AddClassHandler<Ribbon>((d, e) => d.OnQuickAccessToolBarLocationChanged(new BarQuickAccessToolBarLocationEventArgs(QuickAccessToolBarLocationChangedEvent, (RibbonQuickAccessToolBarLocation)e.OldValue, (RibbonQuickAccessToolBarLocation)e.NewValue)));
 			QuickAccessToolBarModeProperty.Changed.AddClassHandler<Ribbon>((d, e) => d.OnQuickAccessToolBarModeChanged(new BarQuickAccessToolBarModeEventArgs(QuickAccessToolBarModeChangedEvent, (RibbonQuickAccessToolBarMode)e.OldValue, (RibbonQuickAccessToolBarMode)e.NewValue)));
-			QuickAccessToolBarProperty.Changed.AddClassHandler<Ribbon>((x, e) => x.OnQuickAccessToolBarChanged((RibbonQuickAccessToolBar)e.OldValue, (RibbonQuickAccessToolBar)e.NewValue));
-			TabRowToolBarProperty.Changed.AddClassHandler<Ribbon>((x, e) => x.OnTabRowToolBarChanged((RibbonTabRowToolBar)e.OldValue, (RibbonTabRowToolBar)e.NewValue));
-			TabRowToolBarContentProperty.Changed.AddClassHandler<Ribbon>((d, e) => d.UpdateTabRowToolBarHostAdorner());
+			QuickAccessToolBarProperty.Changed.AddClassHandler<Ribbon>((x, e) => x.OnQuickAccessToolBarPropertyChanged(e));
+			TabRowToolBarProperty.Changed.AddClassHandler<Ribbon>((x, e) => x.OnTabRowToolBarPropertyChanged(e));
+			TabRowToolBarContentProperty.Changed.AddClassHandler<Ribbon>((d, _) => d.UpdateTabRowToolBar());
 		}
 
 		/// <summary>
@@ -149,6 +145,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// </summary>
 		public Ribbon() {
 			AssemblyInfo.Instance.ValidateLicense(this);
+
+			// The commands behind the coerced defaults of ClearFooterCommand and the next-item command
+			clearFooterCommand = new DelegateCommand<object>(this.ExecuteClearFooterContentCommand);
+			nextItemCommand = new DelegateCommand<object>((_) => this.SelectNextVisibleTabItem(true));
 
 			// The command toggles the popup from its current state, so the same command both opens
 			// and closes it. SetCurrentValue keeps any binding on the property.
@@ -163,9 +163,15 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			// The Ribbon registers itself as its own root bar control.
 			BarControlService.SetRootBarControl(this, this);
 
-			ContainerPrepared += OnContainerPrepared;
+			// Coercion gives these properties their per-instance defaults: the clear command, an
+			// application button and a quick access toolbar.
+			this.CoerceValue(ClearFooterCommandProperty);
+			this.CoerceValue(ApplicationButtonContentProperty);
+			this.CoerceValue(QuickAccessToolBarContentProperty);
+
+			ContainerPrepared += OnItemContainerGenerator_ItemContainerPreparedForLoading;
 			ContextRequested += OnContextRequested;
-			Items.CollectionChanged += OnItemsCollectionChanged;
+			Items.CollectionChanged += OnTabItem_CollectionChanged;
 			SelectionChanged += OnSelectionChanged;
 
 			// Direct plus Bubble means requests raised on the Ribbon itself and on its descendants
@@ -187,7 +193,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// <returns>
 		/// A value tuple containing a flag indicating whether the result is custom and the desired result element.
 		/// </returns>
-		(bool ShouldHandle, IInputElement? Next) ICustomKeyboardNavigation.GetNext(IInputElement? element, NavigationDirection direction) {
+		(bool handled, IInputElement? next) ICustomKeyboardNavigation.GetNext(IInputElement? element, NavigationDirection direction) {
 			IInputElement? retValue = null;
 
 			if (element is Visual candidate) {
@@ -210,7 +216,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 						retValue = tabHeaderItemsControl?.ContainerFromItem(SelectedTabItem);
 			}
 
-			// ShouldHandle is true only when a target was found. A non-Visual element, or a search
+			// handled is true only when a target was found. A non-Visual element, or a search
 			// that finds nothing, yields (false, null) and leaves navigation to the default
 			// handling.
 			return (retValue != null, retValue);

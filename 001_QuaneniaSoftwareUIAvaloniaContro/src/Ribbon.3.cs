@@ -29,7 +29,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		private void FocusTabHeader(bool focusContent = false) {
 			// Nothing happens until the tab header items control exists, so a call made before the
 			// template is applied is a no-op.
-			if (this.p3O != null) {
+			if (this.tabHeaderItemsControl != null) {
 				if (this.SelectedIndex != -1) {
 					if (this.SelectedTabItem is RibbonTabItem selectedTabItem) {
 						// The header can be null when its container has not been generated yet;
@@ -67,7 +67,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// <summary>
 		/// Gets the command that selects the next item.
 		/// </summary>
-		private System.Windows.Input.ICommand NextItemCommand => this.B38;
+		private System.Windows.Input.ICommand NextItemCommand => this.nextItemCommand;
 
 		/// <summary>
 		/// Gets the preferred size when in the floating simplified state.
@@ -90,20 +90,20 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// Gets or sets the <see cref="RibbonContextualTabGroupItemsControl"/> being used.
 		/// </summary>
 		private RibbonContextualTabGroupItemsControl? ContextualTabGroupItemsControl {
-			get => this.A3n;
+			get => this.contextualTabGroupItemsControl;
 			set {
-				if (this.A3n == value)
+				if (this.contextualTabGroupItemsControl == value)
 					return;
 
 				// Bindings are removed from the old control before the swap so it no longer tracks
 				// this ribbon's properties.
-				if (this.A3n is not null)
-					BarsHelper.ClearCommonParentElementPropertyBindings(this.A3n);
+				if (this.contextualTabGroupItemsControl is not null)
+					BarsHelper.ClearCommonParentElementPropertyBindings(this.contextualTabGroupItemsControl);
 
-				this.A3n = value!;
+				this.contextualTabGroupItemsControl = value!;
 
-				if (this.A3n is not null)
-					BarsHelper.BindToCommonPropertiesFromParentElement(this.A3n, this);
+				if (this.contextualTabGroupItemsControl is not null)
+					BarsHelper.BindToCommonPropertiesFromParentElement(this.contextualTabGroupItemsControl, this);
 			}
 		}
 
@@ -119,11 +119,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// Gets or sets the footer content presenter.
 		/// </summary>
 		private ContentPresenter? FooterPresenter {
-			get => this.i3K;
+			get => this.footerPresenter;
 			set {
-				if (this.i3K == value)
+				if (this.footerPresenter == value)
 					return;
-				this.i3K = value!;
+				this.footerPresenter = value!;
 			}
 		}
 
@@ -148,7 +148,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// <param name="tabItem">The <see cref="RibbonTabItem"/> for which to retrieve the header.</param>
 		/// <returns>The <see cref="RibbonTabHeader"/> associated with the specified <see cref="RibbonTabItem"/> if one was found; otherwise, <c>null</c>.</returns>
 		internal RibbonTabHeader? GetTabHeaderForTabItem(RibbonTabItem? tabItem) {
-			return (this.p3O?.ContainerFromItem(tabItem!)) as RibbonTabHeader;
+			return (this.tabHeaderItemsControl?.ContainerFromItem(tabItem!)) as RibbonTabHeader;
 		}
 
 		/// <summary>
@@ -242,7 +242,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		internal void NotifyTabHeaderFocused(RibbonTabHeader tabHeader) {
 			// Headers that do not belong to this ribbon map to -1 and leave the selection
 			// unchanged.
-			var index = this.p3O?.IndexFromContainer(tabHeader) ?? -1;
+			var index = this.tabHeaderItemsControl?.IndexFromContainer(tabHeader) ?? -1;
 			if (index == -1)
 				return;
 			if (this.SelectedIndex != index)
@@ -261,7 +261,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 
 			var index = tabHeader is null
 				? -1
-				: this.p3O?.IndexFromContainer(tabHeader) ?? -1;
+				: this.tabHeaderItemsControl?.IndexFromContainer(tabHeader) ?? -1;
 			if (index == -1)
 				return;
 
@@ -291,7 +291,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// Called when an item container has been prepared.
 		/// </summary>
 		private void OnItemContainerGenerator_ItemContainerPreparedForLoading(object sender, ContainerPreparedEventArgs e) {
-			this.u3q = true;
+			this.hasPreparedItemContainer = true;
 
 			// IsMinimized is coerced before the selection is applied, and the header list is
 			// rebuilt last so it sees the realized containers.
@@ -344,7 +344,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			if (e.OldValue is RibbonFooterControl oldValue) {
 				// DataContext is cleared only when UpdateFooterContent assigned it to a generated
 				// footer control, so a footer supplied directly keeps its own.
-				if (this.I3X)
+				if (this.isFooterControlContainerGenerated)
 					oldValue.DataContext = null;
 			}
 		}
@@ -420,10 +420,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 				this.AnimateTabSelectionIndicator();
 				this.UpdateSelectedTabContent();
 
-				if (this.p3O != null) {
+				if (this.tabHeaderItemsControl != null) {
 					// The automation peer is told about the change so assistive technology sees
 					// the new selected tab.
-					QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers.RibbonTabHeaderItemsControlAutomationPeer peer = ControlAutomationPeer.FromElement(this.p3O) as QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers.RibbonTabHeaderItemsControlAutomationPeer;
+					QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers.RibbonTabHeaderItemsControlAutomationPeer peer = ControlAutomationPeer.FromElement(this.tabHeaderItemsControl) as QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers.RibbonTabHeaderItemsControlAutomationPeer;
 					peer?.NotifySelectionChanged();
 				}
 			}
@@ -433,19 +433,19 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// Gets the primary content control.
 		/// </summary>
 		private Control? PrimaryContent {
-			get => this.o3P;
-			set => this.o3P = value!;
+			get => this.primaryContent;
+			set => this.primaryContent = value!;
 		}
 
 		/// <summary>
 		/// Gets the primary content host.
 		/// </summary>
 		private Decorator? PrimaryContentHost {
-			get => this.R3w;
+			get => this.primaryContentHost;
 			set {
-				if (this.R3w == value)
+				if (this.primaryContentHost == value)
 					return;
-				this.R3w = value!;
+				this.primaryContentHost = value!;
 			}
 		}
 
@@ -455,11 +455,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		internal void RequestUpdateContextualTabGroups() {
 			// While the flag is set, further requests are dropped, so many requests in one pass
 			// queue a single update.
-			if (this.t37)
+			if (this.isTabsUpdatePending)
 				return;
 			// Queued at render priority so the update runs outside the current measure instead of
 			// forcing another measure pass.
-			this.t37 = true;
+			this.isTabsUpdatePending = true;
 
 			// This event is usually called during an internal measure so would cause an additional pass of the measure cycle
 			Dispatcher.UIThread.InvokeAsync(this.UpdateContextualTabGroups, DispatcherPriority.Render);
@@ -539,30 +539,30 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// Gets or sets the <see cref="RibbonTabHeaderItemsControl"/> being used.
 		/// </summary>
 		private RibbonTabHeaderItemsControl? TabHeaderItemsControl {
-			get => this.p3O;
+			get => this.tabHeaderItemsControl;
 			set {
-				if (this.p3O == value)
+				if (this.tabHeaderItemsControl == value)
 					return;
 
-				if (this.p3O is not null) {
-					BarsHelper.ClearCommonParentElementPropertyBindings(this.p3O);
+				if (this.tabHeaderItemsControl is not null) {
+					BarsHelper.ClearCommonParentElementPropertyBindings(this.tabHeaderItemsControl);
 
 					// ItemsSource is cleared only if it is the list this ribbon assigned, so a
 					// source set by the caller is kept.
-					if (this.p3O.ItemsSource == this.Q3I)
-						this.p3O.ItemsSource = null;
+					if (this.tabHeaderItemsControl.ItemsSource == this.visibleTabItems)
+						this.tabHeaderItemsControl.ItemsSource = null;
 				}
 
-				this.p3O = value!;
-				if (this.p3O is null)
+				this.tabHeaderItemsControl = value!;
+				if (this.tabHeaderItemsControl is null)
 					return;
 
-				BarsHelper.BindToCommonPropertiesFromParentElement(this.p3O, this);
+				BarsHelper.BindToCommonPropertiesFromParentElement(this.tabHeaderItemsControl, this);
 
 				// An ItemsSource already set on the new control takes precedence over the ribbon's
 				// list.
-				if (this.p3O.ItemsSource is null)
-					this.p3O.ItemsSource = this.Q3I;
+				if (this.tabHeaderItemsControl.ItemsSource is null)
+					this.tabHeaderItemsControl.ItemsSource = this.visibleTabItems;
 			}
 		}
 
@@ -615,7 +615,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			var content = this.FooterContent;
 			// The flag is reset on every update and set again only when a template produced the
 			// footer control for this content.
-			this.I3X = false;
+			this.isFooterControlContainerGenerated = false;
 			if (content is RibbonFooterControl footerControl) {
 				this.FooterControl = footerControl;
 			}
@@ -629,7 +629,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 					// A generated footer control receives the footer content as its data context
 					// so its template can bind to it.
 					containerFooterControl.DataContext = content;
-					this.I3X = true;
+					this.isFooterControlContainerGenerated = true;
 					this.FooterControl = containerFooterControl;
 				}
 				else if (container is null)
@@ -660,15 +660,15 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 				var tabItem = (this.ContainerFromIndex(i)) as RibbonTabItem;
 				if (tabItem is not null) {
 					visibleItemCount++;
-					if (i < this.Q3I.Count)
-						this.Q3I[i] = tabItem;
+					if (i < this.visibleTabItems.Count)
+						this.visibleTabItems[i] = tabItem;
 					else
-						this.Q3I.Add(tabItem);
+						this.visibleTabItems.Add(tabItem);
 				}
 			}
 
-			for (var i = this.Q3I.Count - 1; i >= visibleItemCount; i--) {
-				this.Q3I.RemoveAt(ribbonItemCount);
+			for (var i = this.visibleTabItems.Count - 1; i >= visibleItemCount; i--) {
+				this.visibleTabItems.RemoveAt(i);
 			}
 		}
 

@@ -165,7 +165,7 @@ public partial class Ribbon {
 		if (menu == null) return true;
 
 		// Only ContextMenu can be cancelled if empty
-		if (menu is not ContextMenu) return true;
+		if (menu is not global::Avalonia.Controls.ContextMenu) return true;
 
 		// Don't show the menu if there's nothing to see
 		var resolvedMenu = e.Menu as MenuFlyout;
@@ -426,7 +426,7 @@ public partial class Ribbon {
 			// Add takes priority over remove: an element that can be added is never also offered
 			// for removal.
 			if (
-				RibbonQuickAccessToolBar.TryFindElementToClone(element, out var clonedElement, out var isItemToAdd) &&
+				RibbonQuickAccessToolBar.TryFindElementToClone(element, out var clonedElement, out var isRoutedToParentGallery) &&
 				this.CanAddToQuickAccessToolBar(clonedElement)
 			) {
 				menu.Items.Add(MenuHelper.CreateBarMenuItem(
@@ -434,7 +434,7 @@ public partial class Ribbon {
 					SR.GetString(
 						clonedElement is RibbonGroup
 							? SRName.UIRibbonMenuItemAddGroupToQatText
-							: (isItemToAdd ? SRName.UIRibbonMenuItemAddToQatText : SRName.UIRibbonMenuItemAddControlToQatText)
+							: (isRoutedToParentGallery ? SRName.UIRibbonMenuItemAddGalleryToQatText : SRName.UIRibbonMenuItemAddToQatText)
 					),
 					this.AddToQuickAccessToolBarCommand,
 					clonedElement
@@ -446,7 +446,7 @@ public partial class Ribbon {
 					"RemoveFromQuickAccessToolBar",
 					SR.GetString(SRName.UIRibbonMenuItemRemoveFromQatText),
 					this.RemoveFromQuickAccessToolBarCommand,
-					parameter: element
+					commandParameter: element
 				));
 				menu.Items.Add(MenuHelper.CreateBarMenuSeparator());
 			}
@@ -457,7 +457,7 @@ public partial class Ribbon {
 				mode == RibbonQuickAccessToolBarMode.Hidden ? "ShowQuickAccessToolBar" : "HideQuickAccessToolBar",
 				SR.GetString(mode == RibbonQuickAccessToolBarMode.Hidden ? SRName.UIRibbonMenuItemShowQatText : SRName.UIRibbonMenuItemHideQatText),
 				this.SetQuickAccessToolBarModeCommand,
-				parameter: mode == RibbonQuickAccessToolBarMode.Hidden ? RibbonQuickAccessToolBarMode.Visible : RibbonQuickAccessToolBarMode.Hidden
+				commandParameter: mode == RibbonQuickAccessToolBarMode.Hidden ? RibbonQuickAccessToolBarMode.Visible : RibbonQuickAccessToolBarMode.Hidden
 			));
 		}
 
@@ -469,8 +469,8 @@ public partial class Ribbon {
 				"ToggleRibbonMinimization",
 				SR.GetString(SRName.UIRibbonMenuItemCollapseRibbonText),
 				this.SetIsMinimizedCommand,
-				parameter: !this.IsMinimized,
-				toggleState: this.IsMinimized
+				commandParameter: !this.IsMinimized,
+				isChecked: this.IsMinimized
 			));
 		}
 

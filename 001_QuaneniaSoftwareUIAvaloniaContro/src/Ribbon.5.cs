@@ -197,7 +197,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
 	public ICommand AddToQuickAccessToolBarCommand {
 		get {
-			return this.addToQuickAccessToolBarCommand ??= new DelegateCommand<AvaloniaObject>(this.ExecuteAddToQuickAccessToolBarCommand, this.CanExecuteAddToQuickAccessToolBarCommand);
+			return this.addToQuickAccessToolBarCommand ??= new DelegateCommand<AvaloniaObject>(this.OnAddToQuickAccessToolBarExecute, this.CanExecuteAddToQuickAccessToolBar);
 		}
 	}
 
@@ -286,25 +286,25 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
 	public ICommand RemoveFromQuickAccessToolBarCommand {
 		get {
-			return this.removeFromQuickAccessToolBarCommand ??= new DelegateCommand<AvaloniaObject>(this.ExecuteRemoveFromQuickAccessToolBarCommand, this.CanExecuteRemoveFromQuickAccessToolBarCommand);
+			return this.removeFromQuickAccessToolBarCommand ??= new DelegateCommand<AvaloniaObject>(this.OnRemoveFromQuickAccessToolBarExecute, this.CanExecuteRemoveFromQuickAccessToolBar);
 		}
 	}
 
 	public ICommand SetQuickAccessToolBarLocationCommand {
 		get {
-			return this.setQuickAccessToolBarLocationCommand ??= new DelegateCommand<RibbonQuickAccessToolBarLocation>(this.ExecuteSetQuickAccessToolBarLocationCommand);
+			return this.setQuickAccessToolBarLocationCommand ??= new DelegateCommand<RibbonQuickAccessToolBarLocation>(this.SetQuickAccessToolBarLocation);
 		}
 	}
 
 	public ICommand SetQuickAccessToolBarModeCommand {
 		get {
-			return this.setQuickAccessToolBarModeCommand ??= new DelegateCommand<RibbonQuickAccessToolBarMode>(this.ExecuteSetQuickAccessToolBarModeCommand);
+			return this.setQuickAccessToolBarModeCommand ??= new DelegateCommand<RibbonQuickAccessToolBarMode>(this.SetQuickAccessToolBarMode);
 		}
 	}
 
 	public ICommand ToggleAllowLabelsOnQuickAccessToolBarCommand {
 		get {
-			return this.toggleAllowLabelsOnQuickAccessToolBarCommand ??= new DelegateCommand<object>(this.ExecuteToggleAllowLabelsOnQuickAccessToolBarCommand);
+			return this.toggleAllowLabelsOnQuickAccessToolBarCommand ??= new DelegateCommand<object>(this.OnToggleAllowLabelsOnQuickAccessToolBarExecute);
 		}
 	}
 
@@ -387,22 +387,22 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
 	internal TopLevel AncestorTopLevel {
 		get {
-			return this.ancestorTopLevel;
+			return this.topLevel;
 		}
 		private set {
-			if (this.ancestorTopLevel == value)
+			if (this.topLevel == value)
 				return;
 
 			// Handlers are moved from the old window to the new one so activation changes from a
 			// window the ribbon has left no longer reach it.
-			if (this.ancestorTopLevel is WindowBase oldWindow) {
+			if (this.topLevel is WindowBase oldWindow) {
 				oldWindow.Activated -= this.OnAncestorWindowActivationChanged;
 				oldWindow.Deactivated -= this.OnAncestorWindowActivationChanged;
 			}
 
-			this.ancestorTopLevel = value;
+			this.topLevel = value;
 
-			if (this.ancestorTopLevel is WindowBase newWindow) {
+			if (this.topLevel is WindowBase newWindow) {
 				newWindow.Activated += this.OnAncestorWindowActivationChanged;
 				newWindow.Deactivated += this.OnAncestorWindowActivationChanged;
 				// Style priority lets an explicit local value of

@@ -40,7 +40,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 
 			// T2R must return false for the item as well, so passing the first check is not enough
 			// to enable the add command.
-			return !T2R(item);
+			return !ContainsQuickAccessToolBarItem(item);
 		}
 
 		/// <summary>

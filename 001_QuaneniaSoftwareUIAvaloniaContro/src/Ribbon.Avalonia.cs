@@ -72,7 +72,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 
 			// Customization menu items
 			menu.Items.Add(MenuHelper.CreateBarMenuHeading(SR.GetString(SRName.UIRibbonMenuHeaderCustomizeQatText)));
-			List<BarMenuItem> customMenuItems = this.CreateCustomQuickAccessToolBarMenuItems();
+			List<BarMenuItem> customMenuItems = this.GetQATContextMenu();
 			// A null or empty custom list adds nothing, including no trailing separator.
 			if ((customMenuItems != null) && customMenuItems.Any()) {
 				foreach (BarMenuItem menuItem in customMenuItems) menu.Items.Add(menuItem);
@@ -84,7 +84,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			// Offers the opposite location to the current one, e.g. Below offers Above.
 			menu.Items.Add(MenuHelper.CreateBarMenuItem(
 					location == RibbonQuickAccessToolBarLocation.Below ? "ShowQuickAccessToolBarAbove" : "ShowQuickAccessToolBarBelow"
-					, SR.GetString(location == RibbonQuickAccessToolBarLocation.Below ? SRName.UIRibbonMenuItemShowEmbeddedAboveRibbonText : SRName.UIRibbonMenuItemShowEmbeddedBelowRibbonText)
+					, SR.GetString(location == RibbonQuickAccessToolBarLocation.Below ? SRName.UIRibbonMenuItemShowAboveRibbonText : SRName.UIRibbonMenuItemShowBelowRibbonText)
 					, this.SetQuickAccessToolBarLocationCommand
 					, (location == RibbonQuickAccessToolBarLocation.Below ? RibbonQuickAccessToolBarLocation.Above : RibbonQuickAccessToolBarLocation.Below)
 				));
@@ -100,7 +100,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			// Show always with labels menu item
 			if (location == RibbonQuickAccessToolBarLocation.Below) {
 				menu.Items.Add(MenuHelper.CreateBarMenuItem(allowLabelsOnQat ? "HideQuickAccessToolBarLabels" : "ShowQuickAccessToolBarLabels"
-					, SR.GetString(allowLabelsOnQat ? SRName.UIRibbonMenuItemHideQatLabelsText : SRName.UIRibbonMenuItemShowQatLabelsText)
+					, SR.GetString(allowLabelsOnQat ? SRName.UIRibbonMenuItemHideQatItemLabelsText : SRName.UIRibbonMenuItemShowQatItemLabelsText)
 					, this.ToggleAllowLabelsOnQuickAccessToolBarCommand
 					, null
 				));
@@ -122,10 +122,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			menu.Items.Clear();
 			if (menu.Owner is RibbonGroup group) {
 				foreach (var variantSizeItem in group.GetContainedVariantSizeItems()) {
-					if (variantSizeItem.VariantSize == RibbonGroupVariantSize.Large) {
+					if (variantSizeItem.VariantSize == VariantSize.Collapsed) {
 						// Clones are built for the menu context; any disposables they produce are
 						// returned so the caller can release them when the menu closes.
-						object container = this.CloneItemForMenuContext(this.CloneService, variantSizeItem, out var clonedDisposables);
+						object container = CloneItemForMenuContext(this.CloneService, variantSizeItem, out var clonedDisposables);
 						if (container != null)
 							menu.Items.Add(container);
 
@@ -180,9 +180,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 						hasOverflowedItemsInSubContainer = false;
 					}
 					else if (subContainer != null) {
-						// Items not at Large size are still shown inline, so only Large items,
+						// Items not collapsed are still shown inline, so only collapsed items,
 						// which are the overflowed ones here, are cloned into the menu.
-						if (variantSizeItem.VariantSize != RibbonGroupVariantSize.Large) {
+						if (variantSizeItem.VariantSize != VariantSize.Collapsed) {
 							hasOverflowedItems = true;
 						}
 						else if (!subContainer.OverflowsToSelf) {
@@ -200,7 +200,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 								}
 							}
 
-							object container = this.CloneItemForMenuContext(this.CloneService, variantSizeItem, out var clonedDisposables);
+							object container = CloneItemForMenuContext(this.CloneService, variantSizeItem, out var clonedDisposables);
 							if (container != null)
 								menu.Items.Add(container);
 
@@ -254,7 +254,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		public bool OpenContextMenuForElement(Control sourceObj) {
 			Control targetOb = MenuHelper.FindContextMenuTarget(sourceObj);
 			if (targetOb != null) {
-				var menu = this.GetContextMenu(targetOb);
+				var menu = this.QATContextMenuFactory(targetOb);
 				if (menu != null) {
 					menu.ShowAt(targetOb, true);
 					return true;
@@ -290,11 +290,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// </summary>
 		internal bool CloseMinimizedPopup(bool viaKeyboard) {
 			if (IsMinimizedPopupOpen) {
-				using (this.Logger?.BeginScope()) {
+				using (logger?.BeginScope()) {
 					// Focus returns to the selected tab only when both this close and the earlier
 					// open came from the keyboard, so mouse users keep their current focus.
 					if ((this.TabHeaderItemsControl?.WasPopupOpenedWithKeyboard == true) && viaKeyboard)
-						this.FocusSelectedTabItem(true);
+						this.FocusTabHeader(true);
 
 					// Set after focusing so the tab item still exists in its open-popup state when
 					// it receives focus.
@@ -326,7 +326,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			this.IsBackstageOpen = false;
 
 			// Close the popup
-			using (this.Logger?.BeginScope()) {
+			using (logger?.BeginScope()) {
 				// Closing with viaKeyboard false never moves focus, since minimize changes are not
 				// treated as keyboard popup closes.
 				this.CloseMinimizedPopup(false);
@@ -336,7 +336,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			peer?.RaiseExpandCollapseStatePropertyChangedAutomationEvent(this.IsMinimized);
 
 			// Update the ribbon tabview visibility based on the tab rows settings
-			this.UpdateTabViewVisibility();
+			this.UpdateElementVisibility();
 		}
 
 		private void UpdatePseudoClasses() {
@@ -356,15 +356,15 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			if (this.IsMinimized) {
 				// Both hosts must exist; before the template is applied they are null and the move
 				// is skipped, then retried on the next state change.
-				if ((this.primaryContentHost?.Child != null) && (this.minimizedPopupPresenter != null)) {
+				if ((this.primaryContentHost?.Child != null) && (this.tabHeaderItemsControl != null)) {
 					// The host child is cleared first because a control can have only one visual
 					// parent at a time.
 					this.primaryContentHost.Child = null;
-					this.minimizedPopupPresenter.MinimizedPopupContent = this.primaryContent;
+					this.tabHeaderItemsControl.MinimizedPopupContent = this.primaryContent;
 				}
 			}
-			else if ((this.primaryContentHost != null) && (this.primaryContentHost.Child == null) && (this.minimizedPopupPresenter != null)) {
-				this.minimizedPopupPresenter.MinimizedPopupContent = null;
+			else if ((this.primaryContentHost != null) && (this.primaryContentHost.Child == null) && (this.tabHeaderItemsControl != null)) {
+				this.tabHeaderItemsControl.MinimizedPopupContent = null;
 				this.primaryContentHost.Child = this.primaryContent;
 			}
 		}
@@ -391,7 +391,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			// Opening is ignored unless the ribbon is minimized, so the popup cannot open over
 			// visible tab content.
 			if (IsMinimized) {
-				using (this.Logger?.BeginScope()) {
+				using (logger?.BeginScope()) {
 					// The keyboard flag is stored before opening so CloseMinimizedPopup later
 					// knows whether to restore focus.
 					if (this.TabHeaderItemsControl != null)
@@ -457,7 +457,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// <summary>
 		/// Gets the command to set the <see cref="QuaneniaSoftware.UI.Avalonia.Controls.Bars.Ribbon.IsMinimized"/> property.
 		/// </summary>
-		public ICommand SetIsMinimizedCommand => this.setIsMinimizedCommand ??= new DelegateCommand<bool>(value => {
+		public ICommand SetIsMinimizedCommand => this.toggleMinimizationCommand ??= new DelegateCommand<bool>(value => {
 			// The value is ignored when the ribbon is not minimizable, matching ToggleMinimized.
 			if (this.IsMinimizable)
 				this.IsMinimized = value;

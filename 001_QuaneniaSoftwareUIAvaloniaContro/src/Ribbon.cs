@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.ObjectModel;
 using System.Windows.Input;
 using QuaneniaSoftware.Logging;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
@@ -247,5 +248,30 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
         /// window.
         /// </summary>
         internal static Ribbon activeRibbon;
+        
+        /// <summary>
+        /// Identifies the <see cref="IsBackstageOpen"/> dependency property.
+        /// </summary>
+        public static readonly StyledProperty<bool> IsBackstageOpenProperty;
+        
+        /// <summary>
+        /// Hosts the backstage over the window while it is open; made again when the backstage changes.
+        /// </summary>
+        private RibbonBackstageOverlayHost backstageOverlayHost;
+        private bool hasPreparedItemContainer;
+        /// <summary>
+        /// Set when the minimized popup is opened from the keyboard, until focus moves into it.
+        /// </summary>
+        private bool isFocusPending;
+        private bool isFooterControlContainerGenerated;
+        private bool isQuickAccessToolBarContainerGenerated;
+        private bool isTabRowToolBarContainerGenerated;
+        private readonly DelegateCommand<object> minimizedPopupCommand;
+        private readonly DelegateCommand<object> nextItemCommand;
+        private DelegateCommand<object> toggleAllowLabelsOnQuickAccessToolBarCommand;
+        /// <summary>
+        /// The tab items whose headers the tab header items control shows.
+        /// </summary>
+        private readonly ObservableCollection<RibbonTabItem> visibleTabItems = new ObservableCollection<RibbonTabItem>();
     }
 }

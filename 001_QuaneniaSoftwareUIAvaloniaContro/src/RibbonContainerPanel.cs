@@ -4,8 +4,6 @@ using global::Avalonia;
 using global::Avalonia.Layout;
 using System;
 using System.Linq;
-using QuaneniaSoftware.Markup;
-using QuaneniaSoftware.Utilities;
 using global::Avalonia.Controls;
 using global::Avalonia.Controls.Primitives;
 using global::Avalonia.Media;
@@ -43,7 +41,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 			// A directly hosted visible ribbon wins over one wrapped in a ContentControl; hidden
 			// ribbons are ignored so their space goes to content.
 			return
-				Children.OfType<Ribbon>().FirstOrDefault(e => e.IsEffectivelyVisible) ??
+				(Control?)Children.OfType<Ribbon>().FirstOrDefault(e => e.IsEffectivelyVisible) ??
 				Children.OfType<ContentControl>().FirstOrDefault(e => e.Content is Ribbon ribbon && ribbon.IsEffectivelyVisible);
 		}
 

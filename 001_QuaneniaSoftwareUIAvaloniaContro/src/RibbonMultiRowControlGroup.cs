@@ -7,7 +7,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Metadata;
 using Avalonia.Media;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
-using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Internal;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Templates;

@@ -396,8 +396,8 @@ public class RibbonQuickAccessToolBar : ItemsControl, IOverflowingBarItemsContro
 
 		// A tooltip stands for its owner, and the request is routed to the items control that
 		// holds that owner, such as a gallery.
-		if (sourceElement is BarToolTip) {
-			if (sourceElement.GetValue(ActionDispatchService.OwnerProperty) is not Control owner)
+		if (sourceElement is ScreenTip screenTip) {
+			if ((screenTip.Parent as Popup)?.PlacementTarget is not Control owner)
 				return false;
 			sourceElement = ItemsControl.ItemsControlFromItemContainer(owner);
 			isRoutedToParentGallery = true;
@@ -430,7 +430,7 @@ public class RibbonQuickAccessToolBar : ItemsControl, IOverflowingBarItemsContro
 			return true;
 		}
 		else if (sourceElement is BarGalleryItem galleryItem) {
-			if (galleryItem.ParentItemsControl is not { } parent)
+			if (galleryItem.INTERNAL_ParentGallery is not { } parent)
 				return false;
 			if (!BarControlService.GetCanCloneToRibbonQuickAccessToolBar(parent))
 				return false;
@@ -439,7 +439,7 @@ public class RibbonQuickAccessToolBar : ItemsControl, IOverflowingBarItemsContro
 			return true;
 		}
 		else if (sourceElement is RibbonGalleryMoreButton moreButton) {
-			if (moreButton.ParentItemsControl is not RibbonGallery parentGallery)
+			if (moreButton.Owner is not RibbonGallery parentGallery)
 				return false;
 			if (!BarControlService.GetCanCloneToRibbonQuickAccessToolBar(parentGallery))
 				return false;
@@ -652,7 +652,7 @@ public class RibbonQuickAccessToolBar : ItemsControl, IOverflowingBarItemsContro
 
 		// The variant size is set before the base prepare, so the container's first layout already
 		// uses its toolbar size.
-		container.TransferPropertyValueToControlChild(BarControlService.VariantSizeProperty, this.GetVariantSizeForContainer(container));
+		BarsHelper.TransferPropertyValueToControlChild<Control>(container, BarControlService.VariantSizeProperty, this.GetVariantSizeForContainer(container));
 		base.PrepareContainerForItemOverride(container, item, index);
 	}
 }

@@ -17,7 +17,6 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Templates;
-using QuaneniaSoftware.UI.Avalonia.KeyTips;
 using QuaneniaSoftware.UI.Avalonia.Themes;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
@@ -306,7 +305,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 						if (IsSelected && ribbon != null && ribbon.SelectedTabItem != this) {
 							var tabHeader = ribbon.GetTabHeaderForTabItem(this);
 							if (tabHeader != null)
-								ribbon.NotifyTabHeaderSelected(tabHeader, VisualStateTransition.None);
+								ribbon.NotifyTabHeaderSelected(tabHeader);
 						}
 					},
 					DispatcherPriority.Loaded

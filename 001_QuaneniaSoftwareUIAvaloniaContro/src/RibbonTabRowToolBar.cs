@@ -4,7 +4,6 @@ using Automation.Peers;
 using Media;
 using Primitives;
 using Templates;
-using Utilities;
 
 /// <summary>
 /// Represents the <see cref="ToolBar"/> that is displayed to the right of the tabs in a <see cref="Ribbon"/>.

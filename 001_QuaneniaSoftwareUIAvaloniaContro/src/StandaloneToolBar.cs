@@ -376,7 +376,7 @@ public class StandaloneToolBar : ItemsControl, IOrientedElement, IOverflowingBar
 	protected override void PrepareContainerForItemOverride(Control container, object? item, int index) {
 		// Validation and property binding happen before base preparation, so the container already
 		// fits the toolbar context when base runs.
-		container.ValidateContainerForToolBarContext();
+		BarsHelper.ValidateContainerForToolBarContext(container);
 		container.BindToCommonPropertiesFromParentElement(this);
 
 		base.PrepareContainerForItemOverride(container, item, index);

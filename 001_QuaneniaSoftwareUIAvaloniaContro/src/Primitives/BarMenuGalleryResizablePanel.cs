@@ -1,5 +1,4 @@
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
-using QuaneniaSoftware.UI.Avalonia.Internal;
 using QuaneniaSoftware.UI.Avalonia.Themes;
 using Avalonia;
 using Avalonia.Controls;

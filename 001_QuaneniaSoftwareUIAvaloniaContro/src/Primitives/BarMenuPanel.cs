@@ -1,6 +1,4 @@
-using QuaneniaSoftware.UI.Avalonia.Documents;
 using QuaneniaSoftware.UI.Avalonia.Input;
-using QuaneniaSoftware.UI.Avalonia.Internal;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Themes;
 using Avalonia;
@@ -38,7 +36,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
         /// </summary>
         public BarMenuPanel() { }
 
-        (bool found, IInputElement next) ICustomKeyboardNavigation.GetNext(IInputElement element, NavigationDirection direction)
+        (bool handled, IInputElement? next) ICustomKeyboardNavigation.GetNext(IInputElement element, NavigationDirection direction)
         {
             // Up from the first item falls through to the last, and Down from the last goes to the
             // first. Other directions report nothing found when there is no next element.

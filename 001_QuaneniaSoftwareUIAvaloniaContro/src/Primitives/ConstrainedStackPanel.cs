@@ -11,17 +11,9 @@ using Avalonia.Layout;
 using Avalonia.LogicalTree;
 using Avalonia.Media;
 using Avalonia.VisualTree;
-using QuaneniaSoftware.UI.Avalonia.Theming;
-using QuaneniaSoftware.ComponentModel;
 using QuaneniaSoftware.Properties.Shared;
-using QuaneniaSoftware.Text;
-using QuaneniaSoftware.Shared;
-using QuaneniaSoftware.UI.Avalonia.Shared.Controls;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
-using QuaneniaSoftware.Internal;
-using QuaneniaSoftware.Products.Bars;
 using QuaneniaSoftware.Properties.Bars;
-using QuaneniaSoftware.UI.Avalonia.Shared.Input;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 	/// <summary>

@@ -41,7 +41,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 		/// Gets the <see cref="RibbonGallery"/> that owns this element.
 		/// </summary>
 		/// <value>The <see cref="RibbonGallery"/> that owns this element.</value>
-		private RibbonGallery Owner => TemplatedParent as RibbonGallery;
+		internal RibbonGallery Owner => TemplatedParent as RibbonGallery;
 		
 		/// <summary>
 		/// Gets the control to position the menu relative to.

@@ -178,13 +178,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
    switch (e.Key)
    {
     // Alt+Up closes the flyout only while it is open; otherwise the key passes on unhandled.
-    case Key.Up when e.KeyModifiers.HasFlag(KeyModifiers.Alt) && this.IsPopupOpen:
+    case global::Avalonia.Input.Key.Up when e.KeyModifiers.HasFlag(KeyModifiers.Alt) && this.IsPopupOpen:
      this.WasPopupOpenedWithKeyboard = true;
      this.CloseFlyout();
      e.Handled = true;
      break;
     // Alt+Down opens the flyout only when closed; when already open the key is left unhandled.
-    case Key.Down when e.KeyModifiers.HasFlag(KeyModifiers.Alt):
+    case global::Avalonia.Input.Key.Down when e.KeyModifiers.HasFlag(KeyModifiers.Alt):
      if (!this.IsPopupOpen)
      {
       this.WasPopupOpenedWithKeyboard = true;

@@ -1,7 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
-using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Shapes;
 using System;
 using System.ComponentModel;
 

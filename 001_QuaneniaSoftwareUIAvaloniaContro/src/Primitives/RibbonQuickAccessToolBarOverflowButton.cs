@@ -64,7 +64,7 @@ public class RibbonQuickAccessToolBarOverflowButton : BarButton
 	{
 		switch (e.Key)
 		{
-			case Key.Down:
+			case global::Avalonia.Input.Key.Down:
 				// Alt+Down opens the flyout and Alt+Up closes it, while all keys still reach the
 				// base handler.
 				if (e.KeyModifiers.HasFlag(KeyModifiers.Alt))
@@ -74,7 +74,7 @@ public class RibbonQuickAccessToolBarOverflowButton : BarButton
 				}
 				break;
 
-			case Key.Up:
+			case global::Avalonia.Input.Key.Up:
 				if (e.KeyModifiers.HasFlag(KeyModifiers.Alt))
 				{
 					this.CloseFlyout();

@@ -2,17 +2,14 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using QuaneniaSoftware.Internal;
-using QuaneniaSoftware.Properties.Shared.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
-using QuaneniaSoftware.UI.Avalonia.Themes.Fluent;
-using Avalonia;
-using Avalonia.Automation.Peers;
-using Avalonia.Controls;
-using Avalonia.Controls.Metadata;
-using Avalonia.Controls.Primitives;
-using Avalonia.Input;
-using Avalonia.Interactivity;
+using global::Avalonia;
+using global::Avalonia.Automation.Peers;
+using global::Avalonia.Controls;
+using global::Avalonia.Controls.Metadata;
+using global::Avalonia.Controls.Primitives;
+using global::Avalonia.Input;
+using global::Avalonia.Interactivity;
 
 /// <summary>
 /// Represents a <see cref="RibbonTab"/> header item in a <see cref="Ribbon"/>.

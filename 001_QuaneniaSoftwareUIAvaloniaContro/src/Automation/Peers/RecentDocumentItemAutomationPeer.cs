@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Avalonia.Automation;
 using Avalonia.Automation.Peers;
 using Avalonia.Automation.Provider;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;

@@ -1,0 +1,22 @@
+// Several files of the library rely on these namespaces without importing them.
+global using System.ComponentModel;
+global using System.Diagnostics.CodeAnalysis;
+global using System.Windows.Input;
+global using Avalonia;
+global using Avalonia.Automation;
+global using Avalonia.Automation.Peers;
+global using Avalonia.Controls;
+global using Avalonia.Controls.Primitives;
+global using Avalonia.Controls.Templates;
+global using Avalonia.Data;
+global using Avalonia.Input;
+global using Avalonia.Interactivity;
+global using Avalonia.Layout;
+global using Avalonia.LogicalTree;
+global using Avalonia.Media;
+global using Avalonia.Styling;
+global using Avalonia.VisualTree;
+global using QuaneniaSoftware.Extensions;
+global using QuaneniaSoftware.Properties.Bars;
+global using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
+global using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;

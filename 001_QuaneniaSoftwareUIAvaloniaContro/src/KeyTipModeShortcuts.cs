@@ -1,0 +1,28 @@
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
+
+/// <summary>
+/// Specifies the keys that enter key tip mode.
+/// </summary>
+[System.Flags]
+public enum KeyTipModeShortcuts {
+	/// <summary>
+	/// No key enters key tip mode.
+	/// </summary>
+	None = 0,
+	/// <summary>
+	/// The left Alt key.
+	/// </summary>
+	LeftAlt = 1,
+	/// <summary>
+	/// The right Alt key.
+	/// </summary>
+	RightAlt = 2,
+	/// <summary>
+	/// The F10 key.
+	/// </summary>
+	F10 = 4,
+	/// <summary>
+	/// All of the keys.
+	/// </summary>
+	All = LeftAlt | RightAlt | F10
+}

@@ -1,0 +1,15 @@
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
+
+/// <summary>
+/// Specifies the layout of a ribbon.
+/// </summary>
+public enum RibbonLayoutMode {
+	/// <summary>
+	/// The classic layout: groups of large, medium and small controls in up to three rows.
+	/// </summary>
+	Classic,
+	/// <summary>
+	/// The simplified layout: a single row of controls.
+	/// </summary>
+	Simplified
+}
