@@ -95,6 +95,7 @@ namespace FenlaVan.Windows
             }
 
             Thread tch = new Thread(new ThreadStart(Touch));
+            tch.IsBackground = true;
 
             tch.Start();
        
