@@ -422,6 +422,14 @@ public class BarTextBox : TextBox, ICommandSource, IVariantSizeItem, ISupportsCo
 	/// <remarks>This member overrides <see cref="Control.OnCreateAutomationPeer()"/>.</remarks>
 	protected override AutomationPeer OnCreateAutomationPeer() => new BarTextBoxAutomationPeer(this);
 
+	/// <summary>
+	/// Measures the text box: without an explicit <see cref="Layoutable.Width"/> it is <see cref="RequestedWidth"/> (adjusted for the layout density) wide.
+	/// </summary>
+	protected override Size MeasureOverride(Size availableSize) {
+		var desiredSize = base.MeasureOverride(availableSize);
+		return double.IsNaN(Width) ? desiredSize.WithWidth(Math.Min(availableSize.Width, ActualRequestedWidth)) : desiredSize;
+	}
+
 	/// <inheritdoc />
 	protected override void OnDetachedFromLogicalTree(LogicalTreeAttachmentEventArgs e) {
 		base.OnDetachedFromLogicalTree(e);

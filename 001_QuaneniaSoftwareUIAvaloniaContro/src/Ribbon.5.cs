@@ -121,7 +121,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		RibbonQuickAccessToolBar quickAccessToolBar = this.QuickAccessToolBar;
 		Control target = null;
 		if (canShow && quickAccessToolBar != null && this.QuickAccessToolBarMode == RibbonQuickAccessToolBarMode.Visible) {
-			if (this.QuickAccessToolBarLocation != RibbonQuickAccessToolBarLocation.AboveTabRow) {
+			if (this.QuickAccessToolBarLocation == RibbonQuickAccessToolBarLocation.Below) {
 				target = this.QatBelowPresenter;
 			}
 			else {

@@ -45,9 +45,9 @@ public partial class Ribbon {
 	}
 
 	/// <summary>
-	/// Gives every ribbon its own application button when none is set.
+	/// Gives every ribbon its own application button when none is set; the button made the first time is kept.
 	/// </summary>
-	private static object OnApplicationButtonContentCoerce(AvaloniaObject obj, object value) => value ?? new RibbonApplicationButton();
+	private static object OnApplicationButtonContentCoerce(AvaloniaObject obj, object value) => value ?? ((Ribbon)obj).ApplicationButton ?? new RibbonApplicationButton();
 
 	/// <summary>
 	/// Replaces a null command with the ribbon's own command, which clears the footer.

@@ -465,9 +465,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 
 		/// <summary>
 		/// Coercion replaces null with a new toolbar, so the QuickAccessToolBar property is never
-		/// null once coerced.
+		/// null once coerced. The value is coerced again whenever the ribbon's styles change, so the toolbar
+		/// made the first time is kept.
 		/// </summary>
-		private static object InitializeAndCoerceQuickAccessToolBar(AvaloniaObject obj, object value) => value ?? new RibbonQuickAccessToolBar();
+		private static object InitializeAndCoerceQuickAccessToolBar(AvaloniaObject obj, object value) => value ?? ((Ribbon)obj).QuickAccessToolBar ?? new RibbonQuickAccessToolBar();
 
 		/// <summary>
 		/// Forces the mode to None whenever no toolbar exists, so menus that hide the toolbar item

@@ -4,6 +4,7 @@ using Avalonia;
 using Avalonia.Automation.Peers;
 using Avalonia.Controls;
 using Avalonia.Controls.Metadata;
+using Avalonia.Controls.Primitives;
 using Avalonia.Layout;
 using Avalonia.Media;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
@@ -16,7 +17,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 /// out of room in the classic layout, and heads its controls in the simplified layout.
 /// </summary>
 [PseudoClasses(":collapsed")]
+[TemplatePart("PART_ContentHost", typeof(Decorator))]
+[TemplatePart("PART_PopupContentHost", typeof(Decorator))]
 public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem {
+	private Decorator? contentHost;
+	private Decorator? popupContentHost;
+
 	/// <summary>
 	/// Identifies the <see cref="IsOverflowButtonVisible"/> dependency property.
 	/// </summary>
@@ -67,6 +73,7 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem {
 			coerce: (o, value) => value && !((o is RibbonGroup group) && (group.LayoutMode == RibbonLayoutMode.Simplified) && (group.VariantSize == VariantSize.Collapsed))));
 		AffectsRender<RibbonGroup>(SeparatorBrushProperty);
 
+		IsPopupOpenProperty.Changed.AddClassHandler<RibbonGroup>((x, _) => x.UpdatePopupContent());
 		LayoutModeProperty.Changed.AddClassHandler<RibbonGroup>((x, _) => x.OnVariantStateChanged());
 		VariantSizeProperty.Changed.AddClassHandler<RibbonGroup>((x, _) => x.OnVariantStateChanged());
 	}
@@ -226,6 +233,18 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem {
 		this.ItemsHostPanel?.InvalidateMeasure();
 	}
 
+	/// <summary>
+	/// Moves the content of the group into the popup of its collapsed button while the popup is open, and back once it
+	/// closes, since a control can have only one visual parent at a time.
+	/// </summary>
+	private void UpdatePopupContent() {
+		var (source, target) = this.IsPopupOpen ? (this.contentHost, this.popupContentHost) : (this.popupContentHost, this.contentHost);
+		if ((source?.Child is Control content) && (target != null)) {
+			source.Child = null;
+			target.Child = content;
+		}
+	}
+
 	private void UpdatePseudoClasses() {
 		PseudoClassesExtensionsWorkaround.SetWorkaround(this.PseudoClasses, ":collapsed", (this.VariantSize == VariantSize.Collapsed) && (this.LayoutMode != RibbonLayoutMode.Simplified));
 	}
@@ -251,6 +270,14 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem {
 
 		recycleKey = null;
 		return false;
+	}
+
+	/// <inheritdoc />
+	protected override void OnApplyTemplate(TemplateAppliedEventArgs e) {
+		base.OnApplyTemplate(e);
+		this.contentHost = e.NameScope.Find<Decorator>("PART_ContentHost");
+		this.popupContentHost = e.NameScope.Find<Decorator>("PART_PopupContentHost");
+		this.UpdatePopupContent();
 	}
 
 	/// <inheritdoc />

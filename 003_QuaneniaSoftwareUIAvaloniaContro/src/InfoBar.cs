@@ -1,6 +1,5 @@
 using QuaneniaSoftware.Properties.Shared;
 using QuaneniaSoftware.UI.Avalonia.Controls.Automation.Peers;
-using QuaneniaSoftware.UI.Avalonia.Internal;
 using QuaneniaSoftware.UI.Avalonia.Media;
 using QuaneniaSoftware.UI.Avalonia.Themes;
 using Avalonia;

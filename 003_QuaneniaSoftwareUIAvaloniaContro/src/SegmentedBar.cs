@@ -87,7 +87,7 @@ public class SegmentedBar : SelectingItemsControl, IOrientedElement
 		// AlwaysSelected keeps one segment selected whenever items exist. Contained keeps Tab
 		// navigation from moving past either end of the bar.
 		SelectionModeProperty.OverrideDefaultValue(typeof(SegmentedBar), SelectionMode.AlwaysSelected);
-		TabNavigationProperty.OverrideDefaultValue(typeof(SegmentedBar), KeyboardNavigationMode.Contained);
+		KeyboardNavigation.TabNavigationProperty.OverrideDefaultValue(typeof(SegmentedBar), KeyboardNavigationMode.Contained);
 
 		// Class handlers run for every instance, so per-instance subscriptions are not needed for
 		// these properties.

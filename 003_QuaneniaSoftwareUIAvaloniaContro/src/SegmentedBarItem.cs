@@ -83,7 +83,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
       if (e.Handled) return;
 
       // Only a SegmentedBar parent can select this item. Anywhere else, presses are ignored.
-      var parent = ItemsControlFromItemContainer(this) as SegmentedBar;
+      var parent = ItemsControl.ItemsControlFromItemContainer(this) as SegmentedBar;
       if (parent == null) return;
 
       var basePoint = e.GetCurrentPoint(this);
@@ -128,7 +128,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         // so a drag of more than 4 units in either direction cancels the selection.
         if (rect2.ContainsExclusive(currentPoint.Position) && rect1.ContainsExclusive(currentPoint.Position)) {
           if (
-            ItemsControlFromItemContainer(this) is SegmentedBar parent &&
+            ItemsControl.ItemsControlFromItemContainer(this) is SegmentedBar parent &&
             parent.UpdateSelectionFromPointerEvent(this, e)
           ) {
             if (e.Pointer.Type != PointerType.Mouse) {

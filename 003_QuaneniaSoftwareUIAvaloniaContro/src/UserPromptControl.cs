@@ -129,6 +129,85 @@ public class UserPromptControl : HeaderedContentControl {
 	public event EventHandler<UserPromptResponseEventArgs>? Responding;
 
 	/// <summary>
+	/// Initializes the <see cref="UserPromptControl"/> class: registers its properties and class handlers and sets its logger.
+	/// </summary>
+	static UserPromptControl() {
+		_logger = LoggerFactory.DefaultInstance?.CreateLogger<UserPromptControl>();
+
+		ButtonClipboardTextProperty = AvaloniaProperty.RegisterAttached<UserPromptControl, AvaloniaObject, string?>("ButtonClipboardText");
+		ButtonResultProperty = AvaloniaProperty.RegisterAttached<UserPromptControl, AvaloniaObject, MessageBoxResult>("ButtonResult");
+		ButtonItemsProperty = AvaloniaProperty.Register<UserPromptControl, IEnumerable?>(nameof(ButtonItems), coerce: OnButtonItemsCoerce);
+		ButtonItemsClipboardTextProperty = AvaloniaProperty.Register<UserPromptControl, string?>(nameof(ButtonItemsClipboardText), coerce: OnButtonItemsClipboardTextCoerce);
+		ButtonItemsHorizontalAlignmentProperty = AvaloniaProperty.Register<UserPromptControl, HorizontalAlignment>(nameof(ButtonItemsHorizontalAlignment), HorizontalAlignment.Right);
+		ButtonThemeProperty = AvaloniaProperty.Register<UserPromptControl, ControlTheme?>(nameof(ButtonTheme));
+		CanExpandProperty = AvaloniaProperty.RegisterDirect<UserPromptControl, bool>(nameof(CanExpand), o => o.CanExpand);
+		CheckBoxContentProperty = AvaloniaProperty.Register<UserPromptControl, object?>(nameof(CheckBoxContent), coerce: OnEmptyStringContentCoerce);
+		CheckBoxContentClipboardTextProperty = AvaloniaProperty.Register<UserPromptControl, string?>(nameof(CheckBoxContentClipboardText), coerce: OnCheckBoxContentClipboardTextCoerce);
+		CheckBoxContentTemplateProperty = AvaloniaProperty.Register<UserPromptControl, IDataTemplate?>(nameof(CheckBoxContentTemplate));
+		CloseResultProperty = AvaloniaProperty.Register<UserPromptControl, MessageBoxResult?>(nameof(CloseResult), coerce: OnCloseResultCoerce);
+		ContentClipboardTextProperty = AvaloniaProperty.Register<UserPromptControl, string?>(nameof(ContentClipboardText), coerce: OnContentClipboardTextCoerce);
+		ContentMaxHeightProperty = AvaloniaProperty.Register<UserPromptControl, double>(nameof(ContentMaxHeight), double.PositiveInfinity);
+		ContentMaxWidthProperty = AvaloniaProperty.Register<UserPromptControl, double>(nameof(ContentMaxWidth), double.PositiveInfinity);
+		DefaultButtonClassesProperty = AvaloniaProperty.Register<UserPromptControl, string?>(nameof(DefaultButtonClasses), "accent");
+		DefaultResultProperty = AvaloniaProperty.Register<UserPromptControl, MessageBoxResult>(nameof(DefaultResult));
+		ElevationProperty = ShadowChrome.ElevationProperty.AddOwner<UserPromptControl>();
+		ExpandedInformationCollapsedHeaderTextProperty = AvaloniaProperty.Register<UserPromptControl, string?>(nameof(ExpandedInformationCollapsedHeaderText), coerce: OnEmptyStringCoerce);
+		ExpandedInformationContentProperty = AvaloniaProperty.Register<UserPromptControl, object?>(nameof(ExpandedInformationContent), coerce: OnEmptyStringContentCoerce);
+		ExpandedInformationContentClipboardTextProperty = AvaloniaProperty.Register<UserPromptControl, string?>(nameof(ExpandedInformationContentClipboardText), coerce: OnExpandedInformationContentClipboardTextCoerce);
+		ExpandedInformationContentTemplateProperty = AvaloniaProperty.Register<UserPromptControl, IDataTemplate?>(nameof(ExpandedInformationContentTemplate));
+		ExpandedInformationExpandedHeaderTextProperty = AvaloniaProperty.Register<UserPromptControl, string?>(nameof(ExpandedInformationExpandedHeaderText), coerce: OnEmptyStringCoerce);
+		FooterProperty = AvaloniaProperty.Register<UserPromptControl, object?>(nameof(Footer), coerce: OnEmptyStringContentCoerce);
+		FooterClipboardTextProperty = AvaloniaProperty.Register<UserPromptControl, string?>(nameof(FooterClipboardText), coerce: OnFooterClipboardTextCoerce);
+		FooterIconProperty = AvaloniaProperty.Register<UserPromptControl, object?>(nameof(FooterIcon));
+		FooterIconTemplateProperty = AvaloniaProperty.Register<UserPromptControl, IDataTemplate?>(nameof(FooterIconTemplate));
+		FooterTemplateProperty = AvaloniaProperty.Register<UserPromptControl, IDataTemplate?>(nameof(FooterTemplate));
+		HasAlignedHeaderProperty = AvaloniaProperty.RegisterDirect<UserPromptControl, bool>(nameof(HasAlignedHeader), o => o.HasAlignedHeader);
+		HasCheckBoxContentProperty = AvaloniaProperty.RegisterDirect<UserPromptControl, bool>(nameof(HasCheckBoxContent), o => o.HasCheckBoxContent);
+		HasExpandedInformationContentProperty = AvaloniaProperty.RegisterDirect<UserPromptControl, bool>(nameof(HasExpandedInformationContent), o => o.HasExpandedInformationContent);
+		HasFooterProperty = AvaloniaProperty.RegisterDirect<UserPromptControl, bool>(nameof(HasFooter), o => o.HasFooter);
+		HasHeaderProperty = AvaloniaProperty.RegisterDirect<UserPromptControl, bool>(nameof(HasHeader), o => o.HasHeader);
+		HeaderBackgroundProperty = AvaloniaProperty.Register<UserPromptControl, IBrush?>(nameof(HeaderBackground));
+		HeaderBorderBrushProperty = AvaloniaProperty.Register<UserPromptControl, IBrush?>(nameof(HeaderBorderBrush));
+		HeaderBorderThicknessProperty = AvaloniaProperty.Register<UserPromptControl, Thickness>(nameof(HeaderBorderThickness));
+		HeaderClipboardTextProperty = AvaloniaProperty.Register<UserPromptControl, string?>(nameof(HeaderClipboardText), coerce: OnHeaderClipboardTextCoerce);
+		HeaderFontSizeProperty = AvaloniaProperty.Register<UserPromptControl, double>(nameof(HeaderFontSize), 18d);
+		HeaderForegroundProperty = AvaloniaProperty.Register<UserPromptControl, IBrush?>(nameof(HeaderForeground));
+		HelpCommandProperty = AvaloniaProperty.Register<UserPromptControl, ICommand?>(nameof(HelpCommand));
+		HelpCommandParameterProperty = AvaloniaProperty.Register<UserPromptControl, object?>(nameof(HelpCommandParameter));
+		HorizontalScrollBarVisibilityProperty = AvaloniaProperty.Register<UserPromptControl, ScrollBarVisibility>(nameof(HorizontalScrollBarVisibility), ScrollBarVisibility.Disabled);
+		IsAnimationEnabledProperty = Themes.ThemeProperties.IsAnimationEnabledProperty.AddOwner<UserPromptControl>();
+		IsCheckedProperty = AvaloniaProperty.Register<UserPromptControl, bool>(nameof(IsChecked), defaultBindingMode: global::Avalonia.Data.BindingMode.TwoWay);
+		IsExpandedProperty = AvaloniaProperty.Register<UserPromptControl, bool>(nameof(IsExpanded), defaultBindingMode: global::Avalonia.Data.BindingMode.TwoWay);
+		IsFooterIconVisibleProperty = AvaloniaProperty.Register<UserPromptControl, bool?>(nameof(IsFooterIconVisible), coerce: OnIsFooterIconVisibleCoerce);
+		IsShadowEnabledProperty = ShadowChrome.IsShadowEnabledProperty.AddOwner<UserPromptControl>();
+		IsStatusIconVisibleProperty = AvaloniaProperty.Register<UserPromptControl, bool?>(nameof(IsStatusIconVisible), coerce: OnIsStatusIconVisibleCoerce);
+		ResultProperty = AvaloniaProperty.Register<UserPromptControl, object?>(nameof(Result), coerce: OnResultCoerce);
+		ShadowColorProperty = ShadowChrome.ShadowColorProperty.AddOwner<UserPromptControl>();
+		ShadowOpacityProperty = ShadowChrome.ShadowOpacityProperty.AddOwner<UserPromptControl>();
+		StandardButtonsProperty = AvaloniaProperty.Register<UserPromptControl, MessageBoxButtons>(nameof(StandardButtons), MessageBoxButtons.OK);
+		StandardStatusIconProperty = AvaloniaProperty.Register<UserPromptControl, MessageBoxImage>(nameof(StandardStatusIcon));
+		StatusIconProperty = AvaloniaProperty.Register<UserPromptControl, object?>(nameof(StatusIcon), coerce: OnStatusIconCoerce);
+		StatusIconTemplateProperty = AvaloniaProperty.Register<UserPromptControl, IDataTemplate?>(nameof(StatusIconTemplate));
+		TrayBackgroundProperty = AvaloniaProperty.Register<UserPromptControl, IBrush?>(nameof(TrayBackground));
+		TrayForegroundProperty = AvaloniaProperty.Register<UserPromptControl, IBrush?>(nameof(TrayForeground));
+		VerticalScrollBarVisibilityProperty = AvaloniaProperty.Register<UserPromptControl, ScrollBarVisibility>(nameof(VerticalScrollBarVisibility), ScrollBarVisibility.Auto);
+
+		// The obsolete names read and write the same values as the properties that replaced them.
+#pragma warning disable CS0618
+		FooterImageSourceProperty = AvaloniaProperty.RegisterDirect<UserPromptControl, IImage?>(nameof(FooterImageSource), o => o.FooterImageSource, (o, v) => o.FooterImageSource = v);
+		HasFooterImageProperty = AvaloniaProperty.RegisterDirect<UserPromptControl, bool>(nameof(HasFooterImage), o => o.HasFooterImage);
+		HasStatusImageProperty = AvaloniaProperty.RegisterDirect<UserPromptControl, bool>(nameof(HasStatusImage), o => o.HasStatusImage);
+		StandardStatusImageProperty = AvaloniaProperty.RegisterDirect<UserPromptControl, MessageBoxImage>(nameof(StandardStatusImage), o => o.StandardStatusImage, (o, v) => o.StandardStatusImage = v);
+		StatusImageSourceProperty = AvaloniaProperty.RegisterDirect<UserPromptControl, IImage?>(nameof(StatusImageSource), o => o.StatusImageSource, (o, v) => o.StatusImageSource = v);
+#pragma warning restore CS0618
+
+		// An empty header counts as no header, as the other content properties do.
+		HeaderProperty.OverrideMetadata<UserPromptControl>(new StyledPropertyMetadata<object?>(coerce: OnEmptyStringContentCoerce));
+
+		RegisterClassHandlers();
+	}
+
+	/// <summary>
 	/// Initializes a new instance of the <see cref="UserPromptControl"/> class.
 	/// </summary>
 	public UserPromptControl() {

@@ -495,7 +495,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 			// held at its press-time value. For example, press at (40,10) on a window at (100,50),
 			// then move to (70,25): the offset is (30,15), so the new bounds start at (130,65).
 			var bounds = new Rect(new Point(pointerPressWindowPosition.X + point.X, pointerPressWindowPosition.Y + point.Y), pointerPressClientSize);
-			var adjustedBounds = GetAdjustedBounds(bounds, ResizeOperation.None);
+			var adjustedBounds = GetAdjustedBounds(bounds, ResizeOperation.Move);
 
 			// A derived GetAdjustedBounds may change the size as well as the position. When it
 			// does, all four bounds are applied together. Otherwise only Left and Top are set,

@@ -34,7 +34,7 @@ namespace QuaneniaSoftware.Internal
             AvaloniaObjectExtensions.AddClassHandler<AutoHidePopupPanel>(InputElement.IsKeyboardFocusWithinProperty.Changed, (AutoHidePopupPanel x, AvaloniaPropertyChangedEventArgs e) => x.OnKeyboardFocusWithinChanged(e));
             // Dragging over the panel counts as the pointer entering; already handled events are
             // skipped.
-            DragDrop.DragOverEvent.AddClassHandler<AutoHidePopupPanel>((AutoHidePopupPanel x, DragEventArgs e) => x.OnDragOver(), handledEventsToo: false);
+            DragDrop.DragOverEvent.AddClassHandler<AutoHidePopupPanel>((AutoHidePopupPanel x, global::Avalonia.Input.DragEventArgs e) => x.OnDragOver(), handledEventsToo: false);
             // Tunnel routing lets the panel see key presses before its descendants handle them.
             InputElement.KeyDownEvent.AddClassHandler<AutoHidePopupPanel>((AutoHidePopupPanel x, KeyEventArgs e) => x.OnPreviewKeyDown(e), RoutingStrategies.Tunnel);
         }
@@ -73,11 +73,11 @@ namespace QuaneniaSoftware.Internal
 
             // The continuation only runs when the animation task ran to completion; a faulted or
             // canceled animation never reaches OnAnimationCompleted, so it never closes the popup.
-            animator.M6O(this, new SetterGroup<Setter>(new Setter[]
+            animator.AnimateSetters(this, new SetterCollection<Setter>(new Setter[]
             {
                 new Setter(OpacityProperty, fromOpacity),
                 new Setter(offsetProperty, fromOffset),
-            }), new SetterGroup<Setter>(new Setter[]
+            }), new SetterCollection<Setter>(new Setter[]
             {
                 new Setter(OpacityProperty, toOpacity),
                 new Setter(offsetProperty, toOffset),
@@ -125,7 +125,7 @@ namespace QuaneniaSoftware.Internal
             if (dockHost == null)
                 return;
 
-            dockHost.tTJ.GAW();
+            dockHost.tTJ.Suspend();
         }
         private void NotifyPointerLeft()
         {
@@ -133,7 +133,7 @@ namespace QuaneniaSoftware.Internal
             if (dockHost == null)
                 return;
 
-            dockHost.tTJ.aAv();
+            dockHost.tTJ.Resume();
         }
         private void OnDragOver()
         {

@@ -26,7 +26,7 @@ internal abstract class BrushTinter
 		}
 		// Tints a deep clone, so the caller's brush is left unchanged. A transparent tint returns
 		// the clone untouched.
-		IBrush val = BrushExtensions.Clone(brush, true);
+		IBrush val = QuaneniaSoftware.UI.Avalonia.Media.BrushExtensions.Clone(brush, true);
 		if (tint != global::Avalonia.Media.Colors.Transparent)
 		{
 			if (val is SolidColorBrush solidColorBrush)

@@ -15,17 +15,17 @@ internal abstract class ControlFadeAnimator
     /// Keys are weak references so that an entry does not keep its control alive. Keys are compared
     /// by instance, so a lookup has to scan the whole dictionary.
     /// </summary>
-    private static readonly Dictionary<WeakReference<Control>, TransitionRunner> runners = new Dictionary<WeakReference<Control>, TransitionRunner>();
+    private static readonly Dictionary<WeakReference<Control>, FadeAnimator> runners = new Dictionary<WeakReference<Control>, FadeAnimator>();
 
     /// <summary>
     /// A linear scan that also prunes entries whose control has been collected. Dead keys are
     /// gathered first and removed after the loop, because removing while enumerating would throw.
     /// </summary>
-    private static TransitionRunner GetRunner(Control control)
+    private static FadeAnimator GetRunner(Control control)
     {
-        TransitionRunner runner = null;
+        FadeAnimator runner = null;
         HashSet<WeakReference<Control>> hashSet = null;
-        foreach (KeyValuePair<WeakReference<Control>, TransitionRunner> entry in runners)
+        foreach (KeyValuePair<WeakReference<Control>, FadeAnimator> entry in runners)
         {
             WeakReference<Control> key = entry.Key;
             if (key == null)
@@ -59,7 +59,7 @@ internal abstract class ControlFadeAnimator
         // reference.
         if (runner == null)
         {
-            runner = new TransitionRunner();
+            runner = new FadeAnimator();
             runners.Add(new WeakReference<Control>(control), runner);
         }
         return runner;
@@ -114,12 +114,12 @@ internal abstract class ControlFadeAnimator
             flag = false;
         // A property that is not animated gets its current value at both ends, so it holds steady
         // while the other one moves.
-        GetRunner(control).M6O(control, new global::ee<Setter>(new Setter[3]
+        GetRunner(control).AnimateSetters(control, new SetterCollection<Setter>(new Setter[3]
         {
       new Setter((AvaloniaProperty) Visual.OpacityProperty, (object) (animateOpacity ? fromOpacity : control.Opacity)),
       new Setter((AvaloniaProperty) ScaleTransform.ScaleXProperty, (object) (animateScale ? fromScale : control.GetValue<double>(ScaleTransform.ScaleXProperty))),
       new Setter((AvaloniaProperty) ScaleTransform.ScaleYProperty, (object) (animateScale ? fromScale : control.GetValue<double>(ScaleTransform.ScaleYProperty)))
-        }), new global::ee<Setter>(new Setter[3]
+        }), new SetterCollection<Setter>(new Setter[3]
         {
       new Setter((AvaloniaProperty) Visual.OpacityProperty, (object) (animateOpacity ? toOpacity : control.Opacity)),
       new Setter((AvaloniaProperty) ScaleTransform.ScaleXProperty, (object) (animateScale ? toScale : control.GetValue<double>(ScaleTransform.ScaleXProperty))),

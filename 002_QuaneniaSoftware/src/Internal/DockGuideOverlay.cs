@@ -31,7 +31,7 @@ namespace QuaneniaSoftware.Internal
       ScaleXY = 3
     }
 
-    private readonly TransitionRunner _pendingGuidePanelAnimator = new TransitionRunner();
+    private readonly FadeAnimator _pendingGuidePanelAnimator = new FadeAnimator();
     private bool _isDrag;
 
     private readonly bool _isAttachEnabled;
@@ -170,7 +170,7 @@ namespace QuaneniaSoftware.Internal
     /// <param name="isTrue">Whether the overlay is shown.</param>
     internal void AnimateOpacity(bool isTrue)
     {
-      this._pendingGuidePanelAnimator.M6O(this,
+      this._pendingGuidePanelAnimator.AnimateSetters(this,
         new SetterCollection<Setter>(new Setter(OpacityProperty, this.Opacity)),
         new SetterCollection<Setter>(new Setter(OpacityProperty, isTrue ? 1d : 0d)),
           isTrue ? AnimationSettings.Instance.StandardEnterDuration : AnimationSettings.Instance.StandardExitDuration,
@@ -599,7 +599,7 @@ namespace QuaneniaSoftware.Internal
       if ((dockHost != null) && (element != null))
       {
         var orientation = ((dock == Dock.Left) || (dock == Dock.Right)) ? Orientation.Horizontal : Orientation.Vertical;
-        var splitContainer = SplitContainer.nvU(element)?.Item1;
+        var splitContainer = SplitContainer.FindParentSplitContainer(element)?.Item1;
         // A split only counts when its orientation matches the dock axis; otherwise the preview is
         // placed flush inside the element, as the else branch below does.
         var isInSplit = (splitContainer != null) && (splitContainer.Orientation == orientation);
@@ -746,7 +746,7 @@ namespace QuaneniaSoftware.Internal
       {
         var renderTransform = this.TransformToVisual(guide);
         // The guide resolves the exact target from the point in its own coordinates.
-        selection = guide.kQJ(renderTransform.HasValue ? renderTransform.Value.Transform(point) : point);
+        selection = guide.HitTest(renderTransform.HasValue ? renderTransform.Value.Transform(point) : point);
       }
       else
       {
@@ -771,7 +771,7 @@ namespace QuaneniaSoftware.Internal
           && ((DockTarget)tabGroupTarget).SupportsAttach(this._source))
         {
           var dockGuideKinds = DockGuideKinds.Center;
-          var dockSite = ((IDockTarget)tabGroupTarget).DockSite;
+          var dockSite = ((DockTarget)tabGroupTarget).DockSite;
           if ((this._source != null) && (dockSite != null))
             dockGuideKinds = dockSite.bPu(this._source, tabGroupTarget, dockGuideKinds);
 

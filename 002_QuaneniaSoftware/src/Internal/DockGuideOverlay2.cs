@@ -19,7 +19,7 @@ internal class DockGuideOverlay2 : FloatingWindowDragController {
 	private readonly Point _originalOffset;
 
 	public DockGuideOverlay2(DockSite dockSite, DockGuideSource hostToExclude) : base(dockSite, hostToExclude) {
-		_floatingWindowControlToExclude = hostToExclude?.FindFloatingWindowControl();
+		_floatingWindowControlToExclude = hostToExclude?.GetFloatingWindow();
 		if (_floatingWindowControlToExclude != null) {
 			// Saved so Escape can put the window back where the drag began.
 			_originalOffset = new Point(_floatingWindowControlToExclude.Left, _floatingWindowControlToExclude.Top);

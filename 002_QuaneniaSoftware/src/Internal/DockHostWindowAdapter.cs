@@ -38,7 +38,7 @@ namespace QuaneniaSoftware.Internal {
 			floatingWindowControl.IsMaximizeButtonAllowed = false;
 			floatingWindowControl.IsMinimizeButtonAllowed = false;
 			floatingWindowControl.IsRestoreButtonAllowed = true;
-			floatingWindowControl.HasTitleBar = dockHost.HasTitleBar();
+			floatingWindowControl.HasTitleBar = dockHost.GetIsTitleBarVisible();
 		}
 		
 		/// <summary>

@@ -43,7 +43,7 @@ namespace QuaneniaSoftware.Internal
 		/// <returns>
 		/// <see langword="true" /> if the window was inserted; otherwise <see langword="false" />.
 		/// </returns>
-		private bool HandleInsertWindow(DockingWindow window, IDockTarget target, int windowIndex)
+		private bool HandleInsertWindow(DockingWindow window, DockTarget target, int windowIndex)
 		{
 			if ((window == null) || (target == null))
 				return false;
@@ -333,7 +333,7 @@ namespace QuaneniaSoftware.Internal
 		/// <returns>
 		/// <see langword="true" /> if the window was inserted; otherwise <see langword="false" />.
 		/// </returns>
-		private bool InsertWindowAtDockSiteTarget(DockingWindow window, IDockTarget target, Dock side)
+		private bool InsertWindowAtDockSiteTarget(DockingWindow window, DockTarget target, Dock side)
 		{
 			if (window == null)
 				return false;
@@ -364,7 +364,7 @@ namespace QuaneniaSoftware.Internal
 		/// <param name="target">The target.</param>
 		/// <param name="side">The side of the target.</param>
 		[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
-		private void InsertNodeAtDockTarget(DockNode node, IDockTarget target, Dock side)
+		private void InsertNodeAtDockTarget(DockNode node, DockTarget target, Dock side)
 		{
 			var control = node as Control;
 			if (control == null)
@@ -708,7 +708,7 @@ namespace QuaneniaSoftware.Internal
 
 					// Show the window host
 					bool sizeToContent = !size.HasValue && primaryWindow.SizeToContentModes.HasFlag(SizeToContentModes.Floating);
-					windowHost.Show(true, true, sizeToContent);
+					windowHost.SetDockState(true, true, sizeToContent);
 					return true;
 				}
 			}
@@ -887,7 +887,7 @@ namespace QuaneniaSoftware.Internal
 		/// <param name="state">The desired state, if any.</param>
 		/// <param name="side">The desired side, if any.</param>
 		/// <param name="windowIndex">The index within the target container.</param>
-		private void InsertWindowAtTarget(DockingWindow window, IDockTarget target, DockingWindowState? state, Dock? side, int windowIndex)
+		private void InsertWindowAtTarget(DockingWindow window, DockTarget target, DockingWindowState? state, Dock? side, int windowIndex)
 		{
 			if (window == null)
 				return;
@@ -1245,7 +1245,7 @@ namespace QuaneniaSoftware.Internal
 				if (breadcrumb == null)
 					continue;
 
-				var window = this.dockSite.FindWindow(breadcrumb.UniqueId);
+				var window = this.dockSite.FindDockingWindow(breadcrumb.UniqueId);
 				// When the window itself can't be found, the kind recorded for the ID decides
 				// whether a tool breadcrumb is removed.
 				bool isEligible = includeDocuments
@@ -1258,7 +1258,7 @@ namespace QuaneniaSoftware.Internal
 					var itemDockHost = item.DockHost;
 					if (itemDockHost != null)
 						this.InvalidateDockHost(itemDockHost);
-					item.RemoveBreadcrumb(breadcrumb);
+					item.RemoveBreadcrumbNode(breadcrumb);
 				}
 			}
 		}
@@ -1299,7 +1299,7 @@ namespace QuaneniaSoftware.Internal
 					var itemDockHost = item.DockHost;
 					if (itemDockHost != null)
 						this.InvalidateDockHost(itemDockHost);
-					item.RemoveBreadcrumb(match.GetNode());
+					item.RemoveBreadcrumbNode(match.GetNode());
 				}
 			}
 		}
@@ -1961,7 +1961,7 @@ namespace QuaneniaSoftware.Internal
 		/// <param name="side">The side of the target; otherwise, <see langword="null" /> to attach the windows to the target.</param>
 		/// <returns>A value indicating whether the windows were moved.</returns>
 		[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
-		public bool DockWindowsToTarget(DockHost dockHost, IDockTarget target, Dock? side)
+		public bool DockWindowsToTarget(DockHost dockHost, DockTarget target, Dock? side)
 		{
 			if ((dockHost == null) || (target == null))
 				return false;
@@ -2089,7 +2089,7 @@ namespace QuaneniaSoftware.Internal
 		/// <param name="state">The state.</param>
 		/// <param name="target">The target, if any.</param>
 		[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
-		public void FloatOrDockWindowGroup(IEnumerable<DockingWindow> windows, DockingWindowState state, IDockTarget target)
+		public void FloatOrDockWindowGroup(IEnumerable<DockingWindow> windows, DockingWindowState state, DockTarget target)
 		{
 			if (windows == null)
 				return;
@@ -2173,7 +2173,7 @@ namespace QuaneniaSoftware.Internal
 		/// <param name="target">The target.</param>
 		/// <param name="side">The side of the target.</param>
 		/// <returns>A value indicating whether the window was docked.</returns>
-		public bool DockWindowToTarget(DockingWindow window, IDockTarget target, Dock side)
+		public bool DockWindowToTarget(DockingWindow window, DockTarget target, Dock side)
 		{
 			if (window == null)
 				return false;
@@ -2223,7 +2223,7 @@ namespace QuaneniaSoftware.Internal
 		/// <param name="window">The tool window.</param>
 		/// <param name="state">The state.</param>
 		/// <param name="target">The target, if any.</param>
-		public void MoveToolWindow(ToolWindow window, DockingWindowState state, IDockTarget target)
+		public void MoveToolWindow(ToolWindow window, DockingWindowState state, DockTarget target)
 		{
 			if (window == null)
 				return;
@@ -2602,7 +2602,7 @@ namespace QuaneniaSoftware.Internal
 				deferredContentFactory(this, floatingDockHost, false);
 				dockHost.DeferredContentFactory = null;
 			}
-			windowHost.Show(false, true, false);
+			windowHost.SetDockState(false, true, false);
 
 			FocusNavigation.IsFocusTarget(floatingDockHost);
 			this.CompleteOperation();
@@ -2656,7 +2656,7 @@ namespace QuaneniaSoftware.Internal
 		/// <param name="window">The window.</param>
 		/// <param name="target">The target, if any.</param>
 		/// <returns>A value indicating whether the window was moved.</returns>
-		public bool DockDocumentWindow(DockingWindow window, IDockTarget target)
+		public bool DockDocumentWindow(DockingWindow window, DockTarget target)
 		{
 			if (window == null)
 				return false;

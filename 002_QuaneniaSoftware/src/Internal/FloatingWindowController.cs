@@ -44,11 +44,11 @@ namespace QuaneniaSoftware.Internal
 		{
 			if (dragController is not null)
 			{
-				dragController.IsDragging = e.GetIsDragging();
-				dragController.IsSuppressed = e.GetIsSuppressed();
+				dragController.IsDragging = e.IsDetached;
+				dragController.IsSuppressed = e.IsLocked;
 			}
 
-			currentDragWindowPosition = e.GetPointerWindowPosition();
+			currentDragWindowPosition = e.StartPoint;
 		}
 
 		/// <summary>
@@ -61,7 +61,7 @@ namespace QuaneniaSoftware.Internal
 			if (dockSite is null || DockHost is null)
 				return;
 
-			currentDragWindowPosition = e.GetPointerWindowPosition();
+			currentDragWindowPosition = e.StartPoint;
 			this.dragController = dockSite.CreateFloatingWindowDragController(this);
 		}
 
@@ -78,14 +78,14 @@ namespace QuaneniaSoftware.Internal
 			// A committed drag that has a drag controller completes its drop and drops the
 			// controller. Otherwise the dock site is told the drag stopped, and the cancel flag is
 			// the opposite of committed.
-			if (e.GetIsCommitted() && this.dragController is not null)
+			if (!e.IsActive && this.dragController is not null)
 			{
 				this.dragController.CompleteDrop(null);
 				this.dragController = null;
 				return;
 			}
 
-			DockSite?.OnFloatingWindowDragStopped(this, !e.GetIsCommitted(), null);
+			DockSite?.OnFloatingWindowDragStopped(this, e.IsActive, null);
 		}
 
 		/// <summary>
@@ -378,21 +378,21 @@ namespace QuaneniaSoftware.Internal
 				switch (edge.ToInt32())
 				{
 					case 1:
-						return ResizeOperation.SizeWest;
+						return ResizeOperation.Left;
 					case 2:
-						return ResizeOperation.SizeEast;
+						return ResizeOperation.Right;
 					case 3:
-						return ResizeOperation.SizeNorth;
+						return ResizeOperation.Top;
 					case 4:
-						return ResizeOperation.SizeNorthWest;
+						return ResizeOperation.TopLeft;
 					case 5:
-						return ResizeOperation.SizeNorthEast;
+						return ResizeOperation.TopRight;
 					case 6:
-						return ResizeOperation.SizeSouth;
+						return ResizeOperation.Bottom;
 					case 7:
-						return ResizeOperation.SizeSouthWest;
+						return ResizeOperation.BottomLeft;
 					case 8:
-						return ResizeOperation.SizeSouthEast;
+						return ResizeOperation.BottomRight;
 					default:
 						return null;
 				}
@@ -516,30 +516,30 @@ namespace QuaneniaSoftware.Internal
 				// keeps its desired value.
 				switch (operation)
 				{
-					case ResizeOperation.SizeWest:
-					case ResizeOperation.SizeNorthWest:
-					case ResizeOperation.SizeSouthWest:
+					case ResizeOperation.Left:
+					case ResizeOperation.TopLeft:
+					case ResizeOperation.BottomLeft:
 						left = GetDragRegionCoordinate(Dock.Left, desiredBounds);
 						break;
 
-					case ResizeOperation.SizeEast:
-					case ResizeOperation.SizeNorthEast:
-					case ResizeOperation.SizeSouthEast:
+					case ResizeOperation.Right:
+					case ResizeOperation.TopRight:
+					case ResizeOperation.BottomRight:
 						right = GetDragRegionCoordinate(Dock.Right, desiredBounds);
 						break;
 				}
 
 				switch (operation)
 				{
-					case ResizeOperation.SizeNorth:
-					case ResizeOperation.SizeNorthWest:
-					case ResizeOperation.SizeNorthEast:
+					case ResizeOperation.Top:
+					case ResizeOperation.TopLeft:
+					case ResizeOperation.TopRight:
 						top = GetDragRegionCoordinate(Dock.Top, desiredBounds);
 						break;
 
-					case ResizeOperation.SizeSouth:
-					case ResizeOperation.SizeSouthWest:
-					case ResizeOperation.SizeSouthEast:
+					case ResizeOperation.Bottom:
+					case ResizeOperation.BottomLeft:
+					case ResizeOperation.BottomRight:
 						bottom = GetDragRegionCoordinate(Dock.Bottom, desiredBounds);
 						break;
 				}
@@ -634,13 +634,13 @@ namespace QuaneniaSoftware.Internal
 			internal override void OnDragMove(DragEventArgs e)
 			{
 				// Apply magnetism for floating windows
-				if (e.GetPointerWindowPosition() is PixelPoint pointerWindowPosition &&
-					e.GetWindowPosition() is PixelPoint windowPosition)
+				if (e.StartPoint is PixelPoint pointerWindowPosition &&
+					e.EndPoint is PixelPoint windowPosition)
 				{
 					var desiredBounds = new Rect(new Point(windowPosition.X, windowPosition.Y), this.Bounds.Size);
 					var magnetizedBounds = ApplyMagnetism(pointerWindowPosition, desiredBounds);
 					if (desiredBounds != magnetizedBounds)
-						e.SetWindowPosition(PixelPoint.FromPoint(magnetizedBounds.Position, 1.0));
+						e.EndPoint = PixelPoint.FromPoint(magnetizedBounds.Position, 1.0);
 				}
 
 				base.OnDragMove(e);

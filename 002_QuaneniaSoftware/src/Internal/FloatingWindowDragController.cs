@@ -92,7 +92,7 @@ internal abstract class FloatingWindowDragController {
 				? new Size(bounds.Width, panel.DockedSize.Height)
 				: new Size(panel.DockedSize.Width, bounds.Height);
 		} else {
-			var size = this.SourceDockHost.VTi();
+			var size = this.SourceDockHost.GetFloatingSize();
 			// A host without a positive stored size is left unchanged instead of being given a
 			// preview-derived size.
 			if (!(size.Width > 0) || !(size.Height > 0))
@@ -101,9 +101,9 @@ internal abstract class FloatingWindowDragController {
 			if (!this.TryGetPreviewBounds(target, dock.Value, out var bounds))
 				return;
 
-			this.SourceDockHost.vTy(isHorizontal
-				? new Size(bounds.Width, this.SourceDockHost.VTi().Height)
-				: new Size(this.SourceDockHost.VTi().Width, bounds.Height));
+			this.SourceDockHost.SetFloatingSize(isHorizontal
+				? new Size(bounds.Width, this.SourceDockHost.GetFloatingSize().Height)
+				: new Size(this.SourceDockHost.GetFloatingSize().Width, bounds.Height));
 		}
 	}
 
@@ -132,20 +132,20 @@ internal abstract class FloatingWindowDragController {
 
 		// The state is read before XnP runs and is used below to choose between restoring and
 		// closing or moving the window to the drop point.
-		var windowState = this.SourceDockHost.bT8();
-		this.draggedFloatingWindow.XnP();
+		var windowState = this.SourceDockHost.GetPendingState();
+		this.draggedFloatingWindow.Refresh();
 		// If EJD reports true after XnP, nothing more happens here.
-		if (this.SourceDockHost.EJD())
+		if (this.SourceDockHost.IsEmpty)
 			return;
 
 		if (windowState.HasValue) {
-			this.SourceDockHost.GcL(windowState);
+			this.SourceDockHost.SetPendingState(windowState);
 			this.SourceDockHost.Close(true);
 		} else if (point.HasValue) {
 			if (this.draggedFloatingWindow is DockGuideSource guideSource)
-				guideSource.hnd(point.Value);
+				guideSource.SetFloatingPosition(point.Value);
 			else if (this.draggedFloatingWindow is IDockHostAware pixelWindow)
-				pixelWindow.hnd(ToPixelPoint(point.Value));
+				pixelWindow.MoveWindowTo(ToPixelPoint(point.Value));
 		}
 	}
 
@@ -159,9 +159,9 @@ internal abstract class FloatingWindowDragController {
 				var constrainedHeight = Math.Min(panel.MaxSize.Height, Math.Max(panel.MinSize.Height, panel.DockedSize.Height));
 				this.dockedSize = new Size(constrainedWidth, constrainedHeight);
 			} else {
-				var size = this.SourceDockHost.VTi();
+				var size = this.SourceDockHost.GetFloatingSize();
 				if (size.Width > 0 && size.Height > 0)
-					this.dockedSize = this.SourceDockHost.VTi();
+					this.dockedSize = this.SourceDockHost.GetFloatingSize();
 			}
 		}
 
@@ -306,12 +306,12 @@ internal abstract class FloatingWindowDragController {
 	}
 
 	public void EndDrag() {
-		this.DockSite.jD0(true);
+		this.DockSite.IsFloatingWindowDragging = true;
 		this.OnDragStarted();
 	}
 
 	public bool TryDrop(bool commit) {
-		this.SourceDockHost.rTh(null);
+		this.SourceDockHost.SetDragTarget(null);
 		this.OnDragEnded();
 
 		var dropInfo = this.DropInfo;
@@ -320,7 +320,7 @@ internal abstract class FloatingWindowDragController {
 		// target is present; it always returns false.
 		if (commit && this.IsActive && this.targetDockHost != null && dropInfo?.GetTarget() != null) {
 			this.ApplyDockedSize(dropInfo);
-			this.DockSite.bPv().jEm(this.SourceDockHost, dropInfo.GetTarget(), dropInfo.GetDockSide());
+			this.DockSite.DockingManager.DockWindowsToTarget(this.SourceDockHost, dropInfo.GetTarget(), dropInfo.GetDockSide());
 		}
 
 		return false;

@@ -281,7 +281,7 @@ internal abstract class FloatingWindowHost2 : DockHostAdapter, IDockHostAware, I
 			this.window.Loaded -= this.OnWindowLoaded;
 			this.window.PositionChanged -= this.OnWindowPositionChanged;
 			this.window.SizeChanged -= this.OnWindowSizeChanged;
-			this.window.WindowStateChanged -= this.OnWindowWindowStateChanged;
+			this.window.RemoveWindowStateChanged(this.OnWindowWindowStateChanged);
 			// Clearing the bindings releases the old window from the dock host's icon, title and
 			// flow direction.
 			this.window.ClearValue(Window.IconProperty);
@@ -300,7 +300,7 @@ internal abstract class FloatingWindowHost2 : DockHostAdapter, IDockHostAware, I
 			this.window.Loaded += this.OnWindowLoaded;
 			this.window.PositionChanged += this.OnWindowPositionChanged;
 			this.window.SizeChanged += this.OnWindowSizeChanged;
-			this.window.WindowStateChanged += this.OnWindowWindowStateChanged;
+			this.window.AddWindowStateChanged(this.OnWindowWindowStateChanged);
 
 			DockHost dockHost = DockHost;
 			if (dockHost is not null)
@@ -534,7 +534,7 @@ internal abstract class FloatingWindowHost2 : DockHostAdapter, IDockHostAware, I
 
 		// The drag starts last, after every position change above, so it begins from the adjusted
 		// window position.
-		window.StartPointerDrag(e.GetSourceEventArgs(), e.GetPixelOrigin());
+		window.StartDragSession(e.GetSourceEventArgs(), e.GetPixelOrigin());
 	}
 
 	/// <summary>

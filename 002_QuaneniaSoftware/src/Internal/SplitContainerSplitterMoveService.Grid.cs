@@ -23,7 +23,7 @@ internal class PanelSplitterDrag : SplitterDragBase
 	/// <summary>
 	/// Initializes a new instance of the <see cref="PanelSplitterDrag"/> class.
 	/// </summary>
-	public PanelSplitterDrag(SplitContainerPanel panel, SplitterInfo splitter, bool isBalanced, bool useHostedPopups) : base(splitter, isBalanced,
+	public PanelSplitterDrag(SplitContainerPanel panel, SplitterBase splitter, bool isBalanced, bool useHostedPopups) : base(splitter, isBalanced,
 		useHostedPopups)
 	{
 		_panel = panel ?? throw new ArgumentNullException(nameof(panel));

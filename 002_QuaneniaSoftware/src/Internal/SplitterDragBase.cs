@@ -15,7 +15,7 @@ using UI.Avalonia.Controls.Docking.Primitives;
 /// </summary>
 internal abstract class SplitterDragBase : DragOperation
 {
-	private readonly SplitterInfo _splitBox;
+	private readonly SplitterBase _splitBox;
 	private double _currentOffset;
 	private double _initialLocation;
 	private DragAdorner? _popup;
@@ -34,7 +34,7 @@ internal abstract class SplitterDragBase : DragOperation
 	/// <summary>
 	/// Initializes a new instance of the <see cref="SplitterDragBase"/> class.
 	/// </summary>
-	protected SplitterDragBase(SplitterInfo splitter, bool isBalanced, bool useHostedPopups)
+	protected SplitterDragBase(SplitterBase splitter, bool isBalanced, bool useHostedPopups)
 	{
 		this._splitBox = splitter ?? throw new ArgumentNullException(nameof(splitter));
 		this._isBalanced = isBalanced;
@@ -52,7 +52,7 @@ internal abstract class SplitterDragBase : DragOperation
 	/// <summary>
 	/// Gets the splitter that is moved.
 	/// </summary>
-	protected SplitterInfo GetSplitterInfo()
+	protected SplitterBase GetSplitterInfo()
 	{
 		return _splitBox;
 	}
@@ -77,14 +77,14 @@ internal abstract class SplitterDragBase : DragOperation
 			{
 				this._splitter.RenderTransform = new TranslateTransform()
 				{
-					X = this.GetSplitterInfo().TranslationOffset,
+					X = this.GetSplitterInfo().GetOffset(),
 				};
 			}
 			else
 			{
 				this._splitter.RenderTransform = new TranslateTransform()
 				{
-					Y = this.GetSplitterInfo().TranslationOffset,
+					Y = this.GetSplitterInfo().GetOffset(),
 				};
 			}
 		}
@@ -108,12 +108,12 @@ internal abstract class SplitterDragBase : DragOperation
 		// show a preview translation.
 		if (this._isBalanced || isFinal)
 		{
-			this.GetSplitterInfo().TranslationOffset = 0;
+			this.GetSplitterInfo().SetOffset(0);
 			this.ApplyOffset(value);
 		}
 		else
 		{
-			this.GetSplitterInfo().TranslationOffset = value;
+			this.GetSplitterInfo().SetOffset(value);
 			this.setVisualTransform();
 		}
 	}
@@ -125,7 +125,7 @@ internal abstract class SplitterDragBase : DragOperation
 		// the pointer without changing the layout.
 		this._popup = new DragAdorner(this.GetHostControl(), canvas, false, true, false);
 
-		var bounds = this.GetSplitterInfo().GetBounds();
+		var bounds = this.GetSplitterInfo().GetSplitterRect();
 		
 		var splitter = this._splitter = new SplitContainerSplitter()
 		{
@@ -173,7 +173,7 @@ internal abstract class SplitterDragBase : DragOperation
 	{
 		this._initialLocation = this.GetSplitterInfo().GetLocationExtent(actualPosition);
 		// The splitter itself may be translated only when no separate preview splitter is created.
-		this.GetSplitterInfo().CanVisuallyTranslate = this._isBalanced || this.UseHostedPopups;
+		this.GetSplitterInfo().SetApplyOffset(this._isBalanced || this.UseHostedPopups);
 		this.GetSplitterInfo().IsHighlighted = !this._isBalanced && this.UseHostedPopups;
 
 		if (!this._isBalanced && !this.UseHostedPopups)
@@ -193,12 +193,12 @@ internal abstract class SplitterDragBase : DragOperation
 			this.destroySplitter();
 		}
 
-		this.GetSplitterInfo().CanVisuallyTranslate = true;
+		this.GetSplitterInfo().SetApplyOffset(true);
 		this.GetSplitterInfo().IsHighlighted = false;
 		// Runs after the preview is removed and translation is re-enabled, so the final clamped
 		// offset is applied to the pane sizes.
 		this.initializeDragRelatedState(actualPosition, true);
 		// Cleared after the final apply so the splitter does not keep a leftover visual offset.
-		this.GetSplitterInfo().TranslationOffset = 0;
+		this.GetSplitterInfo().SetOffset(0);
 	}
 }

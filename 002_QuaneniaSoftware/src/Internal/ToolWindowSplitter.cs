@@ -1,5 +1,6 @@
 using QuaneniaSoftware.UI.Avalonia.Controls;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
@@ -20,7 +21,7 @@ internal class ToolWindowSplitter : SplitterDragBase
 
 	private double? maxForwardOffset;
 
-	public ToolWindowSplitter(DockHost dockHost, SplitterInfo splitter, Dock dock, bool primaryOption, bool secondaryOption)
+	public ToolWindowSplitter(DockHost dockHost, SplitterBase splitter, Dock dock, bool primaryOption, bool secondaryOption)
 		: base(splitter, primaryOption, secondaryOption)
 	{
 		if (dockHost == null)
@@ -53,10 +54,10 @@ internal class ToolWindowSplitter : SplitterDragBase
 		}
 		containerExtent = new double?(GetSplitterInfo().GetSizeExtent(container.Bounds.Size));
 		Size hostSize = GetHostControl().Bounds.Size;
-		Rect bounds = GetSplitterInfo().GetBounds();
+		Rect bounds = GetSplitterInfo().GetSplitterRect();
 		DockingWindow selectedWindow = container.SelectedWindow;
-		Size minSize = selectedWindow?.ContainerMinSizeResolved ?? container.zlJ();
-		Size maxSize = selectedWindow?.ContainerMaxSizeResolved ?? container.elc();
+		Size minSize = selectedWindow?.ContainerMinSizeResolved ?? container.MinSize;
+		Size maxSize = selectedWindow?.ContainerMaxSizeResolved ?? container.MaxSize;
 		// The limits are capped by the host extent, less the splitter thickness and 15, then
 		// floored at 0. For example, with a 500 host, a 5 splitter and a 700 max, maxExtent is
 		// 480.
@@ -96,11 +97,11 @@ internal class ToolWindowSplitter : SplitterDragBase
                 deltaLength *= -1.0;
                 break;
         }
-        double num = GetSplitterInfo().GetSizeExtent(GetSplitterInfo().GetBounds());
+        double num = GetSplitterInfo().GetSizeExtent(GetSplitterInfo().GetSplitterRect());
         // The new extent adds the delta to the extent captured at drag start, never to the current
         // size, and is floored at 0.
         double extent = Math.Max(0.0, GetContainerExtent() + deltaLength);
-        container.NRj(GetSplitterInfo().CreateSize(extent, GetSplitterInfo().GetSizeAscent(container.CRZ())));
+        container.DockedSize = GetSplitterInfo().CreateSize(extent, GetSplitterInfo().GetSizeAscent(container.DockedSize));
         if (container.Parent is Layoutable parent)
         {
             if (GetSplitterInfo().Orientation == Orientation.Horizontal)

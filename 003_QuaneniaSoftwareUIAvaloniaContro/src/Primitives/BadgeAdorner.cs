@@ -242,6 +242,11 @@ internal class BadgeAdorner : Canvas, IDisposable {
 		// each move.
 		if (AdornerLayer.GetIsClipEnabled(this) != isClipEnabled) {
 			AdornerLayer.SetIsClipEnabled(this, isClipEnabled);
+			// The layer takes the clip state only when it is given the adorned element, so it is given it again.
+			if (AdornerLayer.GetAdornedElement(this) is { } adornedElement) {
+				this.SetValue(AdornerLayer.AdornedElementProperty, null);
+				this.SetValue(AdornerLayer.AdornedElementProperty, adornedElement);
+			}
 			this.adornerLayer?.InvalidateArrange();
 		}
 	}

@@ -1,5 +1,6 @@
 using Avalonia.Automation.Peers;
 using Avalonia.Automation.Provider;
+using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Automation.Peers;

@@ -51,7 +51,7 @@ public class AdvancedTabControl : TabControl
 
     #endregion
 
-    private readonly SlG embeddedTabButtonResources = new SlG();
+    private readonly FadeAnimator embeddedTabButtonResources = new FadeAnimator();
     #region Private Fields
 
     private bool areScrollButtonsVisible;
@@ -139,11 +139,13 @@ public class AdvancedTabControl : TabControl
         EventHandler<PointerDragEventArgs>? tabDragRequested = this.TabDragRequested;
         if (tabDragRequested == null)
             return null;
-        PointerDragEventArgs e = new PointerDragEventArgs();
-        e.SetDragOffset(offset);
-        e.SetAnchor(startPosition);
-        e.SetPointerPressed(sourcePointerPressedEventArgs);
-        e.TabItem = tabItem;
+        PointerDragEventArgs e = new PointerDragEventArgs()
+        {
+            DragOffset = offset,
+            Anchor = startPosition,
+            PointerPressed = sourcePointerPressedEventArgs,
+            TabItem = tabItem,
+        };
         PointerDragEventArgs dragEventArgs = e;
         tabDragRequested((object)this, dragEventArgs);
         return dragEventArgs;
@@ -1344,7 +1346,7 @@ public class AdvancedTabControl : TabControl
             return;
         // Animates from the current opacity so an interrupted fade continues smoothly. The target
         // is clamped to 0..1.
-        this.embeddedTabButtonResources.M6O(
+        this.embeddedTabButtonResources.AnimateSetters(
             button,
             new SetterCollection<Setter>(new Setter(Visual.OpacityProperty, button.Opacity)),
             new SetterCollection<Setter>(new Setter(Visual.OpacityProperty, newOpacity.ClampToRange(0.0, 1.0))),
@@ -1802,11 +1804,15 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
           return;
         // The panel's orientation follows the strip placement through a converter, so Top and
         // Bottom give a horizontal panel.
-        tG converter = new tG();
-        converter.llE(true);
+        DockOrientationConverter converter = new DockOrientationConverter() { IsFlipped = true };
         this.tabPanel.BindToProperty(AdvancedTabPanel.OrientationProperty, (object)this, TabControl.TabStripPlacementProperty, BindingMode.OneWay, converter, null);
       }
     }
+
+    /// <summary>
+    /// Gets the panel that shows the tabs, which automation exposes while it shows any.
+    /// </summary>
+    internal Panel? ClassicTabPanel => this.TabPanel;
 
     internal Orientation GetTabOrientation()
     {
@@ -1839,13 +1845,13 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
 
     internal void UpdatePseudoClasses()
     {
-        fl.cx(this.PseudoClasses, ":active", this.IsActive);
-        fl.cx(this.PseudoClasses, ":overflowed", this.IsOverflowed);
+        this.PseudoClasses.Set(":active", this.IsActive);
+        this.PseudoClasses.Set(":overflowed", this.IsOverflowed);
         Dock tabStripPlacement = this.TabStripPlacement;
-        fl.cx(this.PseudoClasses, ":left", tabStripPlacement == Dock.Left);
-        fl.cx(this.PseudoClasses, ":top", tabStripPlacement == Dock.Top);
-        fl.cx(this.PseudoClasses, ":right", tabStripPlacement == Dock.Right);
-        fl.cx(this.PseudoClasses, ":bottom", tabStripPlacement == Dock.Bottom);
+        this.PseudoClasses.Set(":left", tabStripPlacement == Dock.Left);
+        this.PseudoClasses.Set(":top", tabStripPlacement == Dock.Top);
+        this.PseudoClasses.Set(":right", tabStripPlacement == Dock.Right);
+        this.PseudoClasses.Set(":bottom", tabStripPlacement == Dock.Bottom);
     }
 
     private void BindTemplateSettings()
@@ -2136,13 +2142,13 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
                     // callback. Without both, local reordering continues.
                     if (dragEventArgs != null && dragEventArgs.Cancel)
                     {
-                        Action? completionCallback = dragEventArgs.GetCompletionCallback();
+                        Action? completionCallback = dragEventArgs.CompletionCallback;
                         if (completionCallback != null)
                         {
                             // The drag ends as handed off, so no local reorder is applied. The
                             // callback runs only after tracking stops and the controller has been
                             // released.
-                            this.EndDrag(true, dragEventArgs.GetIsEnabled());
+                            this.EndDrag(true, dragEventArgs.IsEnabled);
                             completionCallback();
                             return;
                         }

@@ -44,9 +44,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives {
         /// Returns the dock guide target when the specified position lies within the dock guide.
         /// </summary>
         internal DockGuideTarget? HitTest(Point relativePosition) {
-            // Only a DockTargetHost target can report a hit. A guide with no Target, or with any
-            // other IDockTarget, always returns null.
-            if (Target is not DockTargetHost target)
+            // Only a guide with a Target can report a hit. A guide with no Target always returns
+            // null.
+            if (Target is not DockTarget target)
                 return null;
 
             // Bounds is in parent coordinates, so the rect is rebuilt at the origin to match a
@@ -81,10 +81,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives {
         }
 
         /// <summary>
-        /// Gets the <see cref="IDockTarget"/> target for the dock guide.
+        /// Gets the <see cref="DockTarget"/> target for the dock guide.
         /// </summary>
-        /// <value>The <see cref="IDockTarget"/> target.</value>
-        public IDockTarget? Target {
+        /// <value>The <see cref="DockTarget"/> target.</value>
+        public DockTarget? Target {
             // Only code in this assembly can assign the target. Until it does, HitTest returns
             // null.
             get; internal set;

@@ -108,7 +108,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives {
 
 			// Created lazily, so RestoreOpacity does nothing until the first fade has been queued.
 			fadeAnimator ??= new FadeAnimator();
-			fadeAnimator.Animate(this, null,
+			fadeAnimator.AnimateSetters(this, null,
 				new SetterCollection<Setter>(new Setter(OpacityProperty, dockSite.InactiveFloatingWindowFadeOpacity.ClampToPercentage())),
 				TimeSpan.FromMilliseconds(dockSite.InactiveFloatingWindowFadeDuration.ClampToNonnegative()),
 				AnimationSettings.Instance.StandardExitEasing,
@@ -121,7 +121,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives {
 		private void RestoreOpacity() {
 			var animator = fadeAnimator;
 			if (animator is not null) {
-				animator.Animate(this, null,
+				animator.AnimateSetters(this, null,
 					new SetterCollection<Setter>(new Setter(OpacityProperty, originalOpacity.GetValueOrDefault(1))),
 					AnimationSettings.Instance.StandardEnterDuration,
 					AnimationSettings.Instance.StandardEnterEasing,
@@ -171,34 +171,34 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives {
 					// on the resize
 					switch (resizeOperation) {
 
-						case ResizeOperation.Resize_TopLeft:
+						case ResizeOperation.TopLeft:
 							left = MagnetismCalculator.GetSnapValue(dockSite.MagnetismGapDistance, dockSite.MagnetismSnapDistance, floatingWindows, this, bounds, bounds.Left, Dock.Left);
 							top = MagnetismCalculator.GetSnapValue(dockSite.MagnetismGapDistance, dockSite.MagnetismSnapDistance, floatingWindows, this, bounds, bounds.Top, Dock.Top);
 							break;
-						case ResizeOperation.Resize_Top:
+						case ResizeOperation.Top:
 							top = MagnetismCalculator.GetSnapValue(dockSite.MagnetismGapDistance, dockSite.MagnetismSnapDistance, floatingWindows, this, bounds, bounds.Top, Dock.Top);
 							break;
-						case ResizeOperation.Resize_TopRight:
+						case ResizeOperation.TopRight:
 							top = MagnetismCalculator.GetSnapValue(dockSite.MagnetismGapDistance, dockSite.MagnetismSnapDistance, floatingWindows, this, bounds, bounds.Top, Dock.Top);
 							right = MagnetismCalculator.GetSnapValue(dockSite.MagnetismGapDistance, dockSite.MagnetismSnapDistance, floatingWindows, this, bounds, bounds.Right, Dock.Right);
 							break;
 
-						case ResizeOperation.Resize_Right:
+						case ResizeOperation.Right:
 							right = MagnetismCalculator.GetSnapValue(dockSite.MagnetismGapDistance, dockSite.MagnetismSnapDistance, floatingWindows, this, bounds, bounds.Right, Dock.Right);
 							break;
 
-						case ResizeOperation.Resize_BottomRight:
+						case ResizeOperation.BottomRight:
 							right = MagnetismCalculator.GetSnapValue(dockSite.MagnetismGapDistance, dockSite.MagnetismSnapDistance, floatingWindows, this, bounds, bounds.Right, Dock.Right);
 							bottom = MagnetismCalculator.GetSnapValue(dockSite.MagnetismGapDistance, dockSite.MagnetismSnapDistance, floatingWindows, this, bounds, bounds.Bottom, Dock.Bottom);
 							break;
-						case ResizeOperation.Resize_Bottom:
+						case ResizeOperation.Bottom:
 							bottom = MagnetismCalculator.GetSnapValue(dockSite.MagnetismGapDistance, dockSite.MagnetismSnapDistance, floatingWindows, this, bounds, bounds.Bottom, Dock.Bottom);
 							break;
-						case ResizeOperation.Resize_BottomLeft:
+						case ResizeOperation.BottomLeft:
 							left = MagnetismCalculator.GetSnapValue(dockSite.MagnetismGapDistance, dockSite.MagnetismSnapDistance, floatingWindows, this, bounds, bounds.Left, Dock.Left);
 							bottom = MagnetismCalculator.GetSnapValue(dockSite.MagnetismGapDistance, dockSite.MagnetismSnapDistance, floatingWindows, this, bounds, bounds.Bottom, Dock.Bottom);
 							break;
-						case ResizeOperation.Resize_Left:
+						case ResizeOperation.Left:
 							left = MagnetismCalculator.GetSnapValue(dockSite.MagnetismGapDistance, dockSite.MagnetismSnapDistance, floatingWindows, this, bounds, bounds.Left, Dock.Left);
 							break;
 					}
@@ -316,7 +316,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives {
 			if (dockHost is not null) {
 				// The dock host performs the drag, starting at zero offset; without a dock host
 				// the platform moves the window.
-				dockHost.StartDrag(Vector.Zero, e, null);
+				dockHost.BeginDrag(Vector.Zero, e, null);
 				return true;
 			}
 			return false;

@@ -507,7 +507,7 @@ public class SplitContainerPanel : Panel, IOrientedElement
 				// A splitter sits right after its preceding slot. The offset also moves past each
 				// earlier splitter, matching the child positions in ArrangeOverride.
 				offset += GetSlotLength(children[index]);
-				splitter.ExtentPosition = offset;
+				splitter.SetPosition(offset);
 				splitter.ElementBefore = children[index];
 				splitter.ElementAfter = children[index + 1];
 				splitter.IsHitTestVisible = true;
@@ -569,9 +569,9 @@ public class SplitContainerPanel : Panel, IOrientedElement
 			var orientation = Orientation;
 
 			if (orientation == Orientation.Horizontal)
-				rect = new Rect(splitter.ExtentPosition, 0, splitterSize, ascent);
+				rect = new Rect(splitter.GetPosition2(), 0, splitterSize, ascent);
 			else
-				rect = new Rect(0, splitter.ExtentPosition, ascent, splitterSize);
+				rect = new Rect(0, splitter.GetPosition2(), ascent, splitterSize);
 
 			splitter.Arrange(rect);
 		}

@@ -87,6 +87,23 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives
 			return new Rect(new Point(this.GetPosition2(), 0), Bounds.Size);
 		}
 
+		/// <summary>
+		/// Gets or sets the element before the splitter, which a drag resizes.
+		/// </summary>
+		internal Control? ElementBefore { get; set; }
+
+		/// <summary>
+		/// Gets or sets the element after the splitter, which a drag resizes.
+		/// </summary>
+		internal Control? ElementAfter { get; set; }
+
+		/// <summary>
+		/// Returns the coordinate of a point along the direction in which the splitter moves.
+		/// </summary>
+		/// <param name="point">The point.</param>
+		/// <returns>The coordinate.</returns>
+		internal double GetLocationExtent(Point point) => this.GetOrientedValue(point.X, point.Y);
+
 		internal double GetPosition2()
 		{
 			return this.position;
@@ -217,8 +234,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives
 			{
 				// Points are taken relative to the processor's panel, so begin, progress and end
 				// all share one coordinate space.
-				this.lastDragPoint = e.GetPosition(this.splitDragProcessor.GetPanel());
-				this.splitDragProcessor.HandleDragProgress(this.lastDragPoint);
+				this.lastDragPoint = e.GetPosition(this.splitDragProcessor.GetHostControl());
+				this.splitDragProcessor.UpdateDragPosition(this.lastDragPoint);
 			}
 
 			base.OnPointerMoved(e);
@@ -247,7 +264,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives
 					this.executeButtonPointerCaptor.Capture(this);
 
 					this.splitDragProcessor = splitDragProcessor;
-					this.splitDragProcessor.BeginDrag(e.GetPosition(this.splitDragProcessor.GetPanel()));
+					this.splitDragProcessor.BeginDrag(e.GetPosition(this.splitDragProcessor.GetHostControl()));
 				}
 			}
 
@@ -268,7 +285,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives
 				// The drag processor is cleared before capture is released. The capture-lost
 				// handler that runs when capture is released then finds no drag, so EndDrag is not
 				// called a second time.
-				this.splitDragProcessor.EndDrag(e.GetPosition(this.splitDragProcessor.GetPanel()));
+				this.splitDragProcessor.EndDrag(e.GetPosition(this.splitDragProcessor.GetHostControl()));
 				this.splitDragProcessor = null;
 
 				this.executeButtonPointerCaptor?.Capture(null);

@@ -12,6 +12,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives
 	/// </summary>
 	public class StandardMdiPanel : Panel
 	{
+		static StandardMdiPanel()
+		{
+			// A window that moves is placed again at its new location.
+			AffectsParentMeasure<StandardMdiPanel>(WindowControl.LeftProperty, WindowControl.TopProperty);
+		}
+
 		/// <summary>
 		/// Measures the control.
 		/// </summary>

@@ -3,7 +3,7 @@ using System;
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization
 {
     /// <summary>
-    /// Provides event data for the <see cref="DockingManager.DeserializeWindow" />.
+    /// Provides event data for the <see cref="DockSiteLayoutSerializer.DeserializeWindow" />.
     /// </summary>
     public class DockingWindowDeserializingEventArgs : EventArgs
     {

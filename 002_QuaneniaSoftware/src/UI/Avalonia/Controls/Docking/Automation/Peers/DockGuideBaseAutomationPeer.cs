@@ -1,6 +1,6 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
 
-using Avalonia.Automation.Peers;
+using global::Avalonia.Automation.Peers;
 
 /// <summary>Exposes <see cref="DockGuideBase" /> types to Microsoft UI Automation.</summary>
 public class DockGuideBaseAutomationPeer : ContentControlAutomationPeer {
@@ -52,7 +52,7 @@ public class DockGuideBaseAutomationPeer : ContentControlAutomationPeer {
 
 			// Guides aimed at a tabbed MDI area get an "Mdi" suffix, so "DockGuideInnerCenterMdi"
 			// stays distinct from the same guide over a tool area.
-			if (dockGuide.Target is QuaneniaSoftware.Internal.TabbedMdiContainerPresenter or TabbedMdiContainer)
+			if (dockGuide.Target is TabbedMdiHost or TabbedMdiContainer)
 				s += "Mdi";
 		}
 
@@ -96,7 +96,7 @@ public class DockGuideBaseAutomationPeer : ContentControlAutomationPeer {
 			// mdi".
 			s += (dockGuide.IsInner ? " inner " : " outer ") + zone;
 
-			if (dockGuide.Target is QuaneniaSoftware.Internal.TabbedMdiContainerPresenter or TabbedMdiContainer)
+			if (dockGuide.Target is TabbedMdiHost or TabbedMdiContainer)
 				s += " in mdi";
 		}
 

@@ -1,6 +1,6 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
 
-using Avalonia.Automation.Peers;
+using global::Avalonia.Automation.Peers;
 
 /// <summary>Exposes <see cref="DockSite" /> types to Microsoft UI Automation.</summary>
 public class DockSiteAutomationPeer : ControlAutomationPeer {

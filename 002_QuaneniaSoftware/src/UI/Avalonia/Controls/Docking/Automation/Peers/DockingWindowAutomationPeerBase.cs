@@ -1,7 +1,7 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
 
-using Avalonia.Automation.Peers;
-using Avalonia.Automation.Provider;
+using global::Avalonia.Automation.Peers;
+using global::Avalonia.Automation.Provider;
 
 /// <summary>
 /// Provides a basic automation peer for a docking window type that can add and remove child items.

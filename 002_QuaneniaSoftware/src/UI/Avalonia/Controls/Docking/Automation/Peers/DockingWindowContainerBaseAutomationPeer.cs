@@ -1,6 +1,6 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
 
-using Avalonia.Automation.Peers;
+using global::Avalonia.Automation.Peers;
 
 /// <summary>
 /// Provides a base automation peer class for <see cref="DockingWindowContainerBase" /> types.

@@ -1,6 +1,6 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
 
-using Avalonia.Automation.Peers;
+using global::Avalonia.Automation.Peers;
 
 /// <summary>
 /// Provides an automation peer for the <see cref="DockingWindowContainerTabItem" /> class.

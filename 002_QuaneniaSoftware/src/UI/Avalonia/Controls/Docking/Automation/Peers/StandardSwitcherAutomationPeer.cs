@@ -1,8 +1,8 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
 
-using Avalonia.Automation;
-using Avalonia.Automation.Peers;
-using Avalonia.Automation.Provider;
+using global::Avalonia.Automation;
+using global::Avalonia.Automation.Peers;
+using global::Avalonia.Automation.Provider;
 
 /// <summary>Exposes <see cref="StandardSwitcher" /> types to Microsoft UI Automation.</summary>
 public class StandardSwitcherAutomationPeer : ControlAutomationPeer, ISelectionProvider {

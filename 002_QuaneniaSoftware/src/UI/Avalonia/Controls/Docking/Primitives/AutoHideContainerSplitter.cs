@@ -1,0 +1,72 @@
+using Avalonia.Controls;
+using QuaneniaSoftware.Internal;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
+
+/// <summary>
+/// Represents the splitter at the inner edge of the auto-hide popup, which resizes the tool window container it shows.
+/// </summary>
+public class AutoHideContainerSplitter : SplitterBase {
+
+	private ToolWindowContainer? container;
+	private Dock dock = Dock.Left;
+	private double maxExtent = double.PositiveInfinity;
+
+	/// <summary>
+	/// Returns the tool window container that the splitter resizes.
+	/// </summary>
+	/// <returns>The container.</returns>
+	internal ToolWindowContainer? xye() => this.container;
+
+	/// <summary>
+	/// Sets the tool window container that the splitter resizes.
+	/// </summary>
+	/// <param name="value">The container.</param>
+	internal void eyO(ToolWindowContainer? value) {
+		this.container = value;
+		this.UpdateElements();
+	}
+
+	/// <summary>
+	/// Returns the side of the dock host where the popup is.
+	/// </summary>
+	/// <returns>The side.</returns>
+	internal Dock qyJ() => this.dock;
+
+	/// <summary>
+	/// Sets the side of the dock host where the popup is.
+	/// </summary>
+	/// <param name="value">The side.</param>
+	internal void Xyu(Dock value) {
+		this.dock = value;
+		this.UpdateElements();
+	}
+
+	/// <summary>
+	/// Sets how far the container can grow, which the popup computes from the room it has.
+	/// </summary>
+	/// <param name="value">The largest extent.</param>
+	internal void yIF(double value) => this.maxExtent = value;
+
+	/// <summary>
+	/// Gets how far the container can grow.
+	/// </summary>
+	internal double MaxExtent => this.maxExtent;
+
+	/// <summary>
+	/// Creates the drag of the splitter, which resizes the container live.
+	/// </summary>
+	/// <returns>The drag, or <see langword="null"/> when the splitter has no container.</returns>
+	internal override DragOperation CreateSplitDragProcessor()
+		=> (this.container?.DockHost is { } dockHost) ? new ToolWindowSplitter(dockHost, this, this.dock, false, true) : null!;
+
+	/// <summary>
+	/// Places the container before the splitter when the popup is at the left or top, and after it otherwise.
+	/// </summary>
+	private void UpdateElements() {
+		var isBefore = (this.dock == Dock.Left) || (this.dock == Dock.Top);
+		this.ElementBefore = isBefore ? this.container : null;
+		this.ElementAfter = isBefore ? null : this.container;
+	}
+
+}

@@ -1,0 +1,120 @@
+using Avalonia;
+using Avalonia.Automation.Peers;
+using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using QuaneniaSoftware.Internal;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking;
+
+/// <summary>
+/// Represents a tool window, which docks at the sides of a dock host, auto-hides, floats and can become a document.
+/// </summary>
+public class ToolWindow : DockingWindow {
+
+	/// <summary>Identifies the <see cref="CanBecomeDocument"/> property.</summary>
+	public static readonly StyledProperty<bool> CanBecomeDocumentProperty = AvaloniaProperty.Register<ToolWindow, bool>(nameof(CanBecomeDocument), true);
+
+	/// <summary>Identifies the <see cref="DefaultDockSide"/> property.</summary>
+	public static readonly StyledProperty<Dock> DefaultDockSideProperty = AvaloniaProperty.Register<ToolWindow, Dock>(nameof(DefaultDockSide), global::Avalonia.Controls.Dock.Right);
+
+	/// <summary>Identifies the <see cref="IsAutoHidePopupOpen"/> property.</summary>
+	public static readonly StyledProperty<bool> IsAutoHidePopupOpenProperty = AvaloniaProperty.Register<ToolWindow, bool>(nameof(IsAutoHidePopupOpen));
+
+	/// <summary>Identifies the <see cref="ToolWindowContainerTabContextContentTemplate"/> property.</summary>
+	public static readonly StyledProperty<IDataTemplate?> ToolWindowContainerTabContextContentTemplateProperty = AvaloniaProperty.Register<ToolWindow, IDataTemplate?>(nameof(ToolWindowContainerTabContextContentTemplate));
+
+	/// <summary>
+	/// Initializes a new instance of the <see cref="ToolWindow"/> class.
+	/// </summary>
+	public ToolWindow() : base(DockingWindowState.Docked) {
+	}
+
+	/// <summary>Gets or sets a value indicating whether the tool window can become a document.</summary>
+	public bool CanBecomeDocument { get => GetValue(CanBecomeDocumentProperty); set => SetValue(CanBecomeDocumentProperty, value); }
+
+	/// <summary>Gets or sets the side of the dock host where the tool window docks when it has no previous location.</summary>
+	public Dock DefaultDockSide { get => GetValue(DefaultDockSideProperty); set => SetValue(DefaultDockSideProperty, value); }
+
+	/// <summary>Gets a value indicating whether the tool window is shown in the auto-hide popup.</summary>
+	public bool IsAutoHidePopupOpen => GetValue(IsAutoHidePopupOpenProperty);
+
+	/// <summary>Gets the tool window container of the tool window, if any.</summary>
+	public ToolWindowContainer? ParentToolWindowContainer => this.ParentContainer as ToolWindowContainer;
+
+	/// <summary>Gets or sets the template of the context content of the tab in a tool window container.</summary>
+	public IDataTemplate? ToolWindowContainerTabContextContentTemplate { get => GetValue(ToolWindowContainerTabContextContentTemplateProperty); set => SetValue(ToolWindowContainerTabContextContentTemplateProperty, value); }
+
+	/// <summary>
+	/// Auto-hides the tool window at the side where it is docked.
+	/// </summary>
+	public void AutoHide() => this.DockSite?.DockingManager.AutoHideToolWindow(this, null);
+
+	/// <summary>
+	/// Auto-hides the tool window at the specified side of its dock host.
+	/// </summary>
+	/// <param name="side">The side.</param>
+	public void AutoHide(Dock side) => this.DockSite?.DockingManager.AutoHideToolWindow(this, side);
+
+	/// <summary>
+	/// Docks the tool window at the place it had when last docked, or at its default side.
+	/// </summary>
+	public void Dock() => this.DockSite?.DockingManager.MoveToolWindow(this, DockingWindowState.Docked, null);
+
+	/// <summary>
+	/// Floats the tool window.
+	/// </summary>
+	public void Float() => this.DockSite?.DockingManager.OpenWindowGroup(new SetterCollection<DockingWindow>(this), null, null);
+
+	/// <summary>
+	/// Moves the tool window into the MDI area as a document.
+	/// </summary>
+	public void MoveToMdi() => this.DockSite?.DockingManager.DockDocumentWindow(this, this.DockSite.PrimaryDockHost);
+
+	/// <summary>
+	/// Returns the side of its dock host where the tool window is docked or auto-hidden.
+	/// </summary>
+	/// <returns>The side, or <see langword="null"/> when the tool window isn't docked or its place isn't known yet.</returns>
+	public Dock? GetCurrentSide() {
+		var container = this.ParentToolWindowContainer;
+		if (container is null)
+			return null;
+		if (container.State == DockingWindowState.AutoHide)
+			return container.GetSide();
+
+		// A docked container is on the side of the dock host that its centre is nearest to
+		var dockHost = container.DockHost;
+		var area = dockHost?.QTW() ?? dockHost;
+		if ((area is null) || (area.Bounds.Width <= 0) || (area.Bounds.Height <= 0) || (container.Bounds.Width <= 0))
+			return null;
+		var origin = container.TranslatePoint(default, area);
+		if (!origin.HasValue)
+			return null;
+
+		var dx = ((origin.Value.X + (container.Bounds.Width / 2)) / area.Bounds.Width) - 0.5;
+		var dy = ((origin.Value.Y + (container.Bounds.Height / 2)) / area.Bounds.Height) - 0.5;
+		if (Math.Abs(dx) >= Math.Abs(dy))
+			return (dx < 0) ? global::Avalonia.Controls.Dock.Left : global::Avalonia.Controls.Dock.Right;
+		return (dy < 0) ? global::Avalonia.Controls.Dock.Top : global::Avalonia.Controls.Dock.Bottom;
+	}
+
+	/// <summary>
+	/// Returns the side where the tool window prefers to go when its state changes: its current side, else its default side.
+	/// </summary>
+	/// <returns>The side.</returns>
+	public Dock? GetPreferredSide() => this.GetCurrentSide() ?? this.DefaultDockSide;
+
+	/// <inheritdoc/>
+	private protected override bool GetCanBecomeDocument() => this.CanBecomeDocument;
+
+	/// <inheritdoc/>
+	protected override AutomationPeer OnCreateAutomationPeer() => new ToolWindowAutomationPeer(this);
+
+	/// <inheritdoc/>
+	protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change) {
+		base.OnPropertyChanged(change);
+		if (change.Property == CanBecomeDocumentProperty)
+			this.UpdateResolvedValues();
+	}
+
+}

@@ -1,0 +1,20 @@
+using Avalonia.Automation.Peers;
+using Avalonia.Controls;
+using QuaneniaSoftware.UI.Avalonia.Controls.Automation.Peers;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls;
+
+/// <summary>
+/// Represents a person as a round button showing a picture or, for text content, initials drawn by an
+/// <see cref="Primitives.AvatarTextPresenter"/>.
+/// </summary>
+public class Avatar : Button {
+
+	/// <summary>
+	/// Creates an <see cref="AvatarAutomationPeer"/> for this instance.
+	/// </summary>
+	/// <returns>An <see cref="AvatarAutomationPeer"/> for this instance.</returns>
+	protected override AutomationPeer OnCreateAutomationPeer() {
+		return new AvatarAutomationPeer(this);
+	}
+}

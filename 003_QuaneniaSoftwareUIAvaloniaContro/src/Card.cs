@@ -1,0 +1,19 @@
+using Avalonia.Automation.Peers;
+using Avalonia.Controls;
+using QuaneniaSoftware.UI.Avalonia.Controls.Automation.Peers;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls;
+
+/// <summary>
+/// Represents a clickable card that groups related content on a raised surface.
+/// </summary>
+public class Card : Button {
+
+	/// <summary>
+	/// Creates a <see cref="CardAutomationPeer"/> for this instance.
+	/// </summary>
+	/// <returns>A <see cref="CardAutomationPeer"/> for this instance.</returns>
+	protected override AutomationPeer OnCreateAutomationPeer() {
+		return new CardAutomationPeer(this);
+	}
+}

@@ -1,0 +1,107 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Layout;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
+using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
+using QuaneniaSoftware.UI.Avalonia.Data;
+using QuaneniaSoftware.UI.Avalonia.Input;
+using Xunit;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Tests;
+
+public class BarGalleryTests {
+
+	[AvaloniaFact]
+	public void MenuGallerySelectsFiltersAndResizes() {
+		var executed = new List<object?>();
+		var shapes = new[] { "Red", "Green", "Blue", "Circle", "Square" };
+		var gallery = new BarMenuGallery {
+			ItemsSource = new CollectionView(shapes, s => (s is "Circle" or "Square") ? "Shapes" : "Colours"),
+			CanFilter = true, ResizeMode = ControlResizeMode.Both, Command = new DelegateCommand<object?>(executed.Add),
+		};
+		var button = new BarPopupButton { Label = "Styles", VariantSize = VariantSize.Medium, HorizontalAlignment = HorizontalAlignment.Left };
+		button.Items.Add(gallery);
+		var window = BarTestHelper.Show(new StackPanel { Children = { button } }, 500, 400);
+		button.Open();
+		Assert.True(window.Renders(gallery, "menu-gallery"));
+
+		// The filter button lists the categories; choosing one leaves its items only.
+		var filterButton = gallery.Part<BarMenuGalleryFilterButton>("PART_FilterButton");
+		window.Click(filterButton);
+		Assert.Equal(["All", "Colours", "Shapes"], filterButton.Items.Cast<BarMenuItem>().Select(i => i.Label));
+		window.Click(filterButton.ContainerFromIndex(2)!);
+		Assert.Equal(["Circle", "Square"], gallery.Items);
+		Assert.Equal("Shapes", filterButton.Label);
+		Assert.False(filterButton.IsOpen);
+
+		// Choosing an item selects it, runs the command and closes the menu.
+		window.Click(gallery.ContainerFromItem("Square")!);
+		Assert.Equal("Square", gallery.SelectedItem);
+		Assert.Equal(["Square"], executed);
+		Assert.False(button.IsOpen);
+		button.Open();
+		Dispatcher.UIThread.RunJobs();
+
+		// The popup's resize grip drags the gallery larger.
+		var host = gallery.FindAncestorOfType<ResizablePopupContentHost>()!;
+		Assert.Same(gallery, host.DragResizableControl);
+		var grip = host.Part<Thumb>("PART_ResizeGrip");
+		var size = gallery.Bounds.Size;
+		var start = grip.TranslatePoint(new Point(grip.Bounds.Width - 2, grip.Bounds.Height / 2), window)!.Value;
+		window.MouseDown(start, MouseButton.Left);
+		window.MouseMove(start + new Point(60, 40));
+		window.MouseUp(start + new Point(60, 40), MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		Assert.Equal(size.Width + 60, gallery.Bounds.Width, 0);
+		Assert.Equal(size.Height + 40, gallery.Bounds.Height, 0);
+		Assert.True(window.Renders(gallery, "menu-gallery-resized"));
+	}
+
+	[AvaloniaFact]
+	public void RibbonGalleryScrollsByRowsAndCollapsesToAButtonWithTheGalleryAsMenu() {
+		var gallery = new RibbonGallery { Label = "Styles", ItemsSource = Enumerable.Range(1, 12).Select(i => $"S{i}").ToList(), MaxItemsPresenterHeight = 24 };
+		var window = BarTestHelper.Show(new StackPanel { Children = { gallery } }, 300, 200);
+		Assert.True(window.Renders(gallery, "ribbon-gallery"));
+		Assert.True(gallery.ScrollDownCommand.CanExecute(null));
+		Assert.False(gallery.ScrollUpCommand.CanExecute(null));
+		gallery.ScrollDownCommand.Execute(null);
+		Assert.True(gallery.ScrollUpCommand.CanExecute(null));
+
+		gallery.VariantSize = VariantSize.Small;
+		Dispatcher.UIThread.RunJobs();
+		var collapsedButton = gallery.Part<RibbonGalleryCollapsedButton>("PART_CollapsedButton");
+		Assert.True(collapsedButton.IsVisible);
+		Assert.False(gallery.Part<Control>("PART_ExpandedElement").IsVisible);
+		window.Click(collapsedButton);
+		var menuGallery = Assert.IsType<BarMenuGallery>(collapsedButton.ContainerFromIndex(0));
+		window.Click(menuGallery.ContainerFromItem("S3")!);
+		Assert.Equal("S3", gallery.SelectedItem);
+	}
+
+	[AvaloniaFact]
+	public void SizeSelectionGalleryHighlightsTheCellsUpToThePointedOne() {
+		var executed = new List<object?>();
+		var gallery = new BarSizeSelectionMenuGallery {
+			RowCount = 3, ColumnCount = 4, DefaultHeadingText = "Insert table", SizeHeadingTextFormat = "{0} x {1} table",
+			Command = new DelegateCommand<object?>(executed.Add),
+		};
+		var window = BarTestHelper.Show(new StackPanel { Children = { gallery } });
+		Assert.Equal("Insert table", gallery.HeadingText);
+		var cell = gallery.ContainerFromItem(new Size(3, 2))!;
+		window.MouseMove(cell.TranslatePoint(new Point(cell.Bounds.Width / 2, cell.Bounds.Height / 2), window)!.Value);
+		Dispatcher.UIThread.RunJobs();
+		Assert.Equal("3 x 2 table", gallery.HeadingText);
+		Assert.Equal(6, gallery.GetRealizedContainers().OfType<BarGalleryItem>().Count(c => c.IsHighlighted));
+		Assert.True(window.Renders(gallery, "size-gallery"));
+
+		window.Click(cell);
+		Assert.Equal([new Size(3, 2)], executed);
+		Assert.Null(gallery.SelectedItem);
+	}
+}

@@ -1,0 +1,300 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Media.Imaging;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using QuaneniaSoftware.Properties.Bars;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
+using Xunit;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Tests;
+
+/// <summary>
+/// The ribbon's jobs, one test each, through the real controls in a <see cref="RibbonWindow"/>.
+/// </summary>
+public class RibbonTests {
+
+	/// <summary>
+	/// A ribbon with a Home tab (Clipboard: Paste, Cut; Font: Bold, Italic), an Insert tab and a contextual Layout tab.
+	/// </summary>
+	internal static Ribbon NewRibbon() {
+		var ribbon = new Ribbon();
+		var home = new RibbonTabItem { Label = "Home", KeyTipText = "H" };
+		home.Items.Add(Group("Clipboard", "Paste", "Cut"));
+		home.Items.Add(Group("Font", "Bold", "Italic"));
+		ribbon.Items.Add(home);
+		ribbon.Items.Add(new RibbonTabItem { Label = "Insert", Items = { Group("Pictures", "Picture") } });
+		ribbon.ContextualTabGroups.Add(new RibbonContextualTabGroup { Key = "Table", Label = "Table Tools" });
+		ribbon.Items.Add(new RibbonTabItem { Label = "Layout", ContextualTabGroupKey = "Table" });
+		return ribbon;
+	}
+
+	internal static RibbonGroup Group(string label, params string[] buttons) {
+		var group = new RibbonGroup { Label = label, Key = label };
+		foreach (var button in buttons)
+			group.Items.Add(new BarButton { Key = button, Label = button, VariantSize = VariantSize.Large });
+		return group;
+	}
+
+	/// <summary>
+	/// Shows the ribbon at the top of a <see cref="RibbonWindow"/>, above a document area.
+	/// </summary>
+	internal static RibbonWindow Show(Ribbon ribbon, double width = 700) {
+		DockPanel.SetDock(ribbon, Dock.Top);
+		var window = new RibbonWindow { Width = width, Height = 400, Content = new DockPanel { Children = { ribbon, new Border() } } };
+		window.Show();
+		Layout(window);
+		return window;
+	}
+
+	internal static void Layout(TopLevel window) {
+		for (var pass = 0; pass < 3; pass++) {
+			Dispatcher.UIThread.RunJobs();
+			window.UpdateLayout();
+		}
+	}
+
+	internal static T Find<T>(Visual root, Func<T, bool>? match = null) where T : Visual
+		=> root.GetVisualDescendants().OfType<T>().First(x => match?.Invoke(x) ?? true);
+
+	internal static void Click(TopLevel window, Visual target) {
+		var point = target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), window)!.Value;
+		window.MouseDown(point, MouseButton.Left);
+		window.MouseUp(point, MouseButton.Left);
+		Layout(window);
+	}
+
+	internal static string[] HeaderLabels(Visual root)
+		=> root.GetVisualDescendants().OfType<RibbonTabHeader>().Where(x => x.IsEffectivelyVisible).Select(x => x.Label!).ToArray();
+
+	/// <summary>
+	/// Returns whether the rendered frame draws anything but the background within the bounds of the specified element.
+	/// </summary>
+	internal static bool IsDrawn(WriteableBitmap frame, Visual element, TopLevel window) {
+		var origin = element.TranslatePoint(default, window)!.Value;
+		using var buffer = frame.Lock();
+		var pixels = new HashSet<int>();
+		for (var y = (int)origin.Y; y < (int)(origin.Y + element.Bounds.Height); y++)
+			for (var x = (int)origin.X; x < (int)(origin.X + element.Bounds.Width); x++)
+				pixels.Add(System.Runtime.InteropServices.Marshal.ReadInt32(buffer.Address, (y * buffer.RowBytes) + (x * 4)));
+		return pixels.Count > 1;
+	}
+
+	internal static WriteableBitmap Frame(TopLevel window) {
+		AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+		using var frame = window.CaptureRenderedFrame()!;
+		using var stream = new MemoryStream();
+		frame.Save(stream);
+		stream.Position = 0;
+		return WriteableBitmap.Decode(stream);
+	}
+
+	[AvaloniaFact]
+	public void RibbonShowsItsTabsGroupsContextualTabsFooterAndToolBars() {
+		var ribbon = NewRibbon();
+		ribbon.FooterContent = "Saved";
+		ribbon.TabRowToolBarContent = new RibbonTabRowToolBar { Items = { new BarButton { Label = "Share" } } };
+		ribbon.AddToQuickAccessToolBar((AvaloniaObject)((RibbonGroup)((RibbonTabItem)ribbon.Items[0]!).Items[0]!).Items[0]!);
+		var window = Show(ribbon);
+
+		// The first tab is selected; the contextual tab shows only while its group does
+		Assert.Equal(["Home", "Insert"], HeaderLabels(window));
+		Assert.True(Find<RibbonGroup>(window, x => x.Label == "Font").IsEffectivelyVisible);
+		((RibbonContextualTabGroup)ribbon.ContextualTabGroups[0]!).IsVisible = true;
+		Layout(window);
+		Assert.Equal(["Home", "Insert", "Layout"], HeaderLabels(window));
+
+		// The tabs, the groups, the footer and both toolbars are drawn
+		var frame = Frame(window);
+		Assert.All(new Visual[] {
+			Find<RibbonTabHeader>(window, x => x.Label == "Home"),
+			Find<RibbonGroup>(window, x => x.Label == "Font"),
+			Find<RibbonFooterControl>(window),
+			Find<BarButton>(window, x => x.Label == "Share"),
+			Find<RibbonQuickAccessToolBar>(window),
+			Find<RibbonContextualTabGroup>(window),
+		}, x => Assert.True(IsDrawn(frame, x, window), x.ToString()));
+
+		// A click on a header selects its tab, which shows its own groups
+		Click(window, Find<RibbonTabHeader>(window, x => x.Label == "Insert"));
+		Assert.Equal(1, ribbon.SelectedIndex);
+		Assert.False(Find<RibbonGroup>(window, x => x.Label == "Font").IsEffectivelyVisible);
+		Assert.True(Find<RibbonGroup>(window, x => x.Label == "Pictures").IsEffectivelyVisible);
+
+		// The footer's close button clears it
+		Click(window, Find<Button>(Find<RibbonFooterControl>(window)));
+		Assert.Null(ribbon.FooterContent);
+		Assert.False(ribbon.IsFooterVisible);
+	}
+
+	[AvaloniaFact]
+	public void GroupsCollapseRightToLeftAsTheWindowNarrowsAndOpenInAPopup() {
+		var window = Show(NewRibbon(), 700);
+		var clipboard = Find<RibbonGroup>(window, x => x.Label == "Clipboard");
+		var font = Find<RibbonGroup>(window, x => x.Label == "Font");
+		Assert.Equal([VariantSize.Large, VariantSize.Large], [clipboard.VariantSize, font.VariantSize]);
+
+		window.Width = 180;
+		Layout(window);
+		Assert.Equal([VariantSize.Large, VariantSize.Collapsed], [clipboard.VariantSize, font.VariantSize]);
+		var collapsedButton = Find<RibbonGroupCollapsedButton>(font);
+		Assert.True(collapsedButton.IsEffectivelyVisible);
+		Assert.False(Find<BarButton>(window, x => x.Label == "Bold").IsEffectivelyVisible);
+
+		// The collapsed group's button shows its controls in a popup
+		Click(window, collapsedButton);
+		Assert.True(font.IsPopupOpen);
+		Assert.True(Find<BarButton>(window, x => x.Label == "Bold").IsEffectivelyVisible);
+		font.IsPopupOpen = false;
+
+		window.Width = 700;
+		Layout(window);
+		Assert.Equal([VariantSize.Large, VariantSize.Large], [clipboard.VariantSize, font.VariantSize]);
+		Assert.True(Find<BarButton>(window, x => x.Label == "Bold").IsEffectivelyVisible);
+	}
+
+	[AvaloniaFact]
+	public void QuickAccessToolBarAddsMovesLabelsAndRemovesItems() {
+		var ribbon = NewRibbon();
+		var window = Show(ribbon);
+		var qat = (RibbonQuickAccessToolBar)ribbon.QuickAccessToolBarContent;
+		var paste = Find<BarButton>(window, x => x.Label == "Paste");
+		ribbon.AddToQuickAccessToolBarCommand.Execute(paste);
+		Layout(window);
+		var copy = Assert.IsType<BarButton>(Assert.Single(qat.Items));
+		Assert.NotSame(paste, copy);
+		Assert.Equal("Paste", copy.Key);
+		Assert.False(ribbon.AddToQuickAccessToolBarCommand.CanExecute(paste));
+
+		// Above the ribbon the toolbar is in the window's title bar, without labels
+		Assert.NotNull(qat.FindAncestorOfType<RibbonTitleBar>());
+		Assert.Equal(VariantSize.Small, copy.VariantSize);
+
+		// Below the ribbon, it shows the labels it is allowed
+		ribbon.QuickAccessToolBarLocation = RibbonQuickAccessToolBarLocation.Below;
+		ribbon.AllowLabelsOnQuickAccessToolBar = true;
+		Layout(window);
+		Assert.Null(qat.FindAncestorOfType<RibbonTitleBar>());
+		Assert.Same(ribbon, qat.FindAncestorOfType<Ribbon>());
+		Assert.Equal(VariantSize.Medium, copy.VariantSize);
+		Assert.True(IsDrawn(Frame(window), copy, window));
+
+		Assert.True(ribbon.RemoveFromQuickAccessToolBarCommand.CanExecute(copy));
+		ribbon.RemoveFromQuickAccessToolBarCommand.Execute(copy);
+		Assert.Empty(qat.Items);
+	}
+
+	[AvaloniaFact]
+	public void ApplicationButtonOpensTheBackstageAndEscapeClosesIt() {
+		var ribbon = NewRibbon();
+		var recent = new RecentDocumentControl { Items = {
+			new RecentDocumentItem { Location = new Uri("file:///home/kim/Budget.xlsx"), LastOpenedDateTime = DateTime.Now.AddDays(-3) },
+			new RecentDocumentItem { Location = new Uri("file:///home/kim/Notes.txt") },
+			new RecentDocumentItem { Location = new Uri("file:///home/kim/Plan.docx"), LastOpenedDateTime = DateTime.Now.AddDays(-9), IsPinned = true },
+		} };
+		var backstage = new RibbonBackstage { Items = {
+			new RibbonBackstageTabItem { Label = "Open", Content = new TaskTabControl { Items = { new TaskTabItem { Label = "Recent", Content = recent } } } },
+			new RibbonBackstageHeaderSeparator(),
+			new RibbonBackstageHeaderButton { Label = "Save" },
+		} };
+		ribbon.BackstageContent = backstage;
+		var window = Show(ribbon);
+
+		Click(window, Find<RibbonApplicationButton>(window));
+		Assert.True(ribbon.IsBackstageOpen);
+		Assert.True(backstage.IsOpen);
+		Assert.True(IsDrawn(Frame(window), backstage, window));
+
+		// The recent documents are ordered pinned first, then by date, under their group headers
+		var items = recent.Items.Cast<RecentDocumentItem>().ToArray();
+		Assert.Equal(["Plan.docx", "Notes.txt", "Budget.xlsx"], items.Select(x => x.DocumentName));
+		Assert.Equal([SR.GetString(SRName.UIRecentDocumentGroupPinnedText), SR.GetString(SRName.UIRecentDocumentGroupTodayText), SR.GetString(SRName.UIRecentDocumentGroupOlderText)],
+			items.Select(RecentDocumentControl.GetGroupHeader));
+		Assert.True(Find<RecentDocumentItem>(window).IsEffectivelyVisible);
+
+		window.KeyPress(Key.Escape, RawInputModifiers.None);
+		Layout(window);
+		Assert.False(ribbon.IsBackstageOpen);
+		Assert.Null(backstage.GetVisualRoot());
+
+		// The backstage's own close button closes it too
+		ribbon.IsBackstageOpen = true;
+		Layout(window);
+		Click(window, Find<RibbonBackstageCloseButton>(window));
+		Assert.False(ribbon.IsBackstageOpen);
+	}
+
+	internal static string[] KeyTips(Visual root)
+		=> root.GetVisualDescendants().OfType<KeyTip>().Where(x => x.IsEffectivelyVisible).Select(x => x.Text).Order().ToArray();
+
+	[AvaloniaFact]
+	public void AltShowsKeyTipsAndTypingOneInvokesIt() {
+		var ribbon = NewRibbon();
+		var window = Show(ribbon);
+		window.KeyPress(Key.LeftAlt, RawInputModifiers.Alt);
+		window.KeyRelease(Key.LeftAlt, RawInputModifiers.None);
+		Layout(window);
+		Assert.Equal(["00", "F", "H", "I", "ZR"], KeyTips(window));
+
+		// Typing a tab's key tip selects the tab and shows the key tips of its controls
+		window.KeyTextInput("I");
+		Layout(window);
+		Assert.Equal(1, ribbon.SelectedIndex);
+		Assert.Equal(["P"], KeyTips(window));
+
+		window.KeyPress(Key.Escape, RawInputModifiers.None);
+		Layout(window);
+		Assert.Equal(["00", "F", "H", "I", "ZR"], KeyTips(window));
+		window.KeyPress(Key.Escape, RawInputModifiers.None);
+		Layout(window);
+		Assert.Empty(KeyTips(window));
+	}
+
+	[AvaloniaFact]
+	public void SerializerRestoresTheLayoutOfAnotherRibbon() {
+		var ribbon = NewRibbon();
+		var window = Show(ribbon);
+		ribbon.AddToQuickAccessToolBar(Find<BarButton>(window, x => x.Label == "Paste"));
+		ribbon.AddToQuickAccessToolBar(Find<BarButton>(window, x => x.Label == "Bold"));
+		ribbon.QuickAccessToolBarLocation = RibbonQuickAccessToolBarLocation.Below;
+		ribbon.AllowLabelsOnQuickAccessToolBar = true;
+		ribbon.LayoutMode = RibbonLayoutMode.Simplified;
+		ribbon.IsMinimized = true;
+		var xml = new RibbonSerializer().Serialize(ribbon);
+		Assert.Contains("<Key>Bold</Key>", xml);
+		window.Close();
+
+		var other = NewRibbon();
+		Show(other);
+		new RibbonSerializer().Deserialize(other, xml);
+		Assert.Equal(["Paste", "Bold"], ((RibbonQuickAccessToolBar)other.QuickAccessToolBarContent).Items.Select(x => BarControlService.GetKey((AvaloniaObject)x!)));
+		Assert.Equal(RibbonQuickAccessToolBarLocation.Below, other.QuickAccessToolBarLocation);
+		Assert.True(other.AllowLabelsOnQuickAccessToolBar);
+		Assert.Equal(RibbonLayoutMode.Simplified, other.LayoutMode);
+		Assert.True(other.IsMinimized);
+	}
+
+	[AvaloniaFact]
+	public void CustomStringsReplaceTheRibbonsOwnTexts() {
+		var window = Show(NewRibbon());
+		var customizeButton = Find<RibbonQuickAccessToolBarCustomizeButton>(window);
+		string Heading() {
+			customizeButton.Open();
+			var heading = ((BarMenuHeading)customizeButton.Items[0]!).Label;
+			customizeButton.Close();
+			return heading!;
+		}
+
+		SR.SetCustomString(SRName.UIRibbonMenuHeaderCustomizeQatText, "Pick commands");
+		try {
+			Assert.Equal("Pick commands", Heading());
+		}
+		finally {
+			SR.RemoveCustomString(SRName.UIRibbonMenuHeaderCustomizeQatText);
+		}
+		Assert.Equal("Customize Quick Access Toolbar", Heading());
+	}
+}

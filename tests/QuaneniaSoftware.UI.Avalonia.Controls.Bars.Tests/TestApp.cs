@@ -1,0 +1,35 @@
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless;
+using Avalonia.Markup.Xaml.Styling;
+using Avalonia.Themes.Fluent;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Tests;
+using QuaneniaSoftware.UI.Avalonia.Themes;
+
+[assembly: AvaloniaTestApplication(typeof(TestApp))]
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Tests;
+
+/// <summary>
+/// The application of the tests: the Fluent theme, the shared ModernTheme and the Bars themes, rendered by Skia.
+/// </summary>
+public class TestApp : Application {
+
+	public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<TestApp>()
+		.UseSkia()
+		.UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
+
+	public override void RegisterServices() {
+		// A desktop lifetime, as in a desktop program.
+		ApplicationLifetime = new ClassicDesktopStyleApplicationLifetime();
+		base.RegisterServices();
+	}
+
+	public override void Initialize() {
+		Styles.Add(new FluentTheme());
+		Styles.Add(new ModernTheme());
+		Styles.Add(new StyleInclude(new Uri("avares://QuaneniaSoftware.UI.Avalonia.Controls.Bars.Tests/")) {
+			Source = new Uri("avares://QuaneniaSoftware.UI.Avalonia.Controls.Bars/src/Themes/Generic.axaml")
+		});
+	}
+}
