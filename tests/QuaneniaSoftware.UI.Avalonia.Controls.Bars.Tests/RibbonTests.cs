@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
@@ -44,7 +45,7 @@ public class RibbonTests {
 	/// </summary>
 	internal static RibbonWindow Show(Ribbon ribbon, double width = 700) {
 		DockPanel.SetDock(ribbon, Dock.Top);
-		var window = new RibbonWindow { Width = width, Height = 400, Content = new DockPanel { Children = { ribbon, new Border() } } };
+		var window = new RibbonWindow { Width = width, Height = 400, Content = new DockPanel { Children = { ribbon, new Border { Background = Brushes.White } } } };
 		window.Show();
 		Layout(window);
 		return window;
@@ -98,9 +99,12 @@ public class RibbonTests {
 		ribbon.FooterContent = "Saved";
 		ribbon.TabRowToolBarContent = new RibbonTabRowToolBar { Items = { new BarButton { Label = "Share" } } };
 		ribbon.AddToQuickAccessToolBar((AvaloniaObject)((RibbonGroup)((RibbonTabItem)ribbon.Items[0]!).Items[0]!).Items[0]!);
+		((RibbonApplicationButton)ribbon.ApplicationButtonContent).Label = "Start";
 		var window = Show(ribbon);
+		Assert.Equal("Start", Find<RibbonApplicationButton>(window).Label);
 
 		// The first tab is selected; the contextual tab shows only while its group does
+		Assert.Equal(0, ribbon.SelectedIndex);
 		Assert.Equal(["Home", "Insert"], HeaderLabels(window));
 		Assert.True(Find<RibbonGroup>(window, x => x.Label == "Font").IsEffectivelyVisible);
 		((RibbonContextualTabGroup)ribbon.ContextualTabGroups[0]!).IsVisible = true;

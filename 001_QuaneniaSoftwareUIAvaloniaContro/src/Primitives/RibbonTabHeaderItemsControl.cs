@@ -403,8 +403,19 @@ public class RibbonTabHeaderItemsControl : ItemsControl {
 
 	private Popup? MinimizedPopup {
 		get => this.minimizedPopup;
-		set => this.minimizedPopup = value;
+		set {
+			if (this.minimizedPopup != null)
+				this.minimizedPopup.Closed -= this.OnMinimizedPopupClosed;
+			this.minimizedPopup = value;
+			if (this.minimizedPopup != null)
+				this.minimizedPopup.Closed += this.OnMinimizedPopupClosed;
+		}
 	}
+
+	/// <summary>
+	/// A popup that closes itself, such as on a click outside of it, is no longer open.
+	/// </summary>
+	private void OnMinimizedPopupClosed(object? sender, EventArgs e) => this.SetCurrentValue(IsMinimizedPopupOpenProperty, false);
 
 	private void UpdateMinimizedPopup() {
 		using var logScope = logger?.BeginScope();
