@@ -1307,7 +1307,8 @@ public class AdvancedTabControl : TabControl
     private bool ActivateRelativeTab(bool isNext)
     {
         AdvancedTabItem? advancedTab = this.SelectedTab;
-        int num = advancedTab != null ? this.IndexFromContainer((Control)advancedTab) : -1;
+        // The index counts the tabs as they show (pinned first), the order ActivateTabAt picks from.
+        int num = advancedTab != null ? this.tabPanel?.GetTabItemElements(null).ToList().IndexOf(advancedTab) ?? -1 : -1;
         // Returns false when there is no selection or the selected container is not found.
         if (num == -1)
             return false;
@@ -1781,11 +1782,8 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
         // Only a StyledElement item supplies its own DataContext as the tab's context content.
         if (item is StyledElement styledElement)
             container.BindToProperty(AdvancedTabItem.ContextContentProperty, (object)styledElement, StyledElement.DataContextProperty, BindingMode.OneWay, new NonVisualConverter(), null);
-        // Marks a freshly prepared container selected when its item already is, since the
-        // selection may have been set before the container existed.
-        if (((SelectingItemsControl)this).SelectedItem != item)
-            return;
-        container.IsSelected = true;
+        // The selection marks the container once it is prepared: an IsSelected set here would be
+        // taken as a click on the selected tab, which deselects it.
     }
 #endregion
 

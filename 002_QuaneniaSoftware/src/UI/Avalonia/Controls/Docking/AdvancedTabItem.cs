@@ -10,6 +10,7 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Styling;
+using Avalonia.VisualTree;
 using QuaneniaSoftware.Internal;
 using QuaneniaSoftware.UI.Avalonia.Animation;
 
@@ -295,6 +296,16 @@ public class AdvancedTabItem : TabItem {
 	}
 
 	/// <inheritdoc/>
+	protected override void OnAttachedToVisualTree(VisualTreeAttachmentEventArgs e) {
+		base.OnAttachedToVisualTree(e);
+
+		// The tab control that prepared the tab is known only once the tab is in its panel
+		this.mg8();
+		this.Lgo();
+		this.ogL();
+	}
+
+	/// <inheritdoc/>
 	protected override void OnLoaded(RoutedEventArgs e) {
 		base.OnLoaded(e);
 
@@ -350,7 +361,7 @@ public class AdvancedTabItem : TabItem {
 		else if (change.Property == LayoutKindProperty) {
 			this.PseudoClasses.Set(":pinned", this.LayoutKind == TabLayoutKind.Pinned);
 			this.PseudoClasses.Set(":preview", this.LayoutKind == TabLayoutKind.Preview);
-			(this.Parent as Layoutable)?.InvalidateMeasure();
+			(this.GetVisualParent() as Layoutable)?.InvalidateMeasure();
 		}
 		else if ((change.Property == FlashModeProperty) || (change.Property == FlashColorProperty)) {
 			this.PseudoClasses.Set(":flashing", (this.FlashMode != TabFlashMode.None) && this.FlashColor.HasValue);

@@ -719,7 +719,7 @@ public class DockSite : TemplatedControl, DockNode {
 			canvas.Children.Add(floatingWindow);
 			this.BringToFront(floatingWindow);
 			// A window with no known location opens in the middle of the dock site
-			if (floatingWindow.DockSite is not null && (floatingWindow.Content as DockHost)?.GetFloatingWindowLocation() is null) {
+			if (floatingWindow.DockSite is not null && floatingWindow.DockHost?.GetFloatingWindowLocation() is null) {
 				floatingWindow.Left = Math.Max(0, Math.Round((this.Bounds.Width - floatingWindow.Width) / 2));
 				floatingWindow.Top = Math.Max(0, Math.Round((this.Bounds.Height - floatingWindow.Height) / 2));
 			}

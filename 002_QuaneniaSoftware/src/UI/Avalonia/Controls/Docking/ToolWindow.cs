@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Automation.Peers;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
+using Avalonia.Layout;
 using QuaneniaSoftware.Internal;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
 
@@ -74,7 +75,7 @@ public class ToolWindow : DockingWindow {
 	/// <summary>
 	/// Returns the side of its dock host where the tool window is docked or auto-hidden.
 	/// </summary>
-	/// <returns>The side, or <see langword="null"/> when the tool window isn't docked or its place isn't known yet.</returns>
+	/// <returns>The side, or <see langword="null"/> when the tool window isn't docked or auto-hidden beside other content.</returns>
 	public Dock? GetCurrentSide() {
 		var container = this.ParentToolWindowContainer;
 		if (container is null)
@@ -82,20 +83,23 @@ public class ToolWindow : DockingWindow {
 		if (container.State == DockingWindowState.AutoHide)
 			return container.GetSide();
 
-		// A docked container is on the side of the dock host that its centre is nearest to
-		var dockHost = container.DockHost;
-		var area = dockHost?.QTW() ?? dockHost;
-		if ((area is null) || (area.Bounds.Width <= 0) || (area.Bounds.Height <= 0) || (container.Bounds.Width <= 0))
+		// A docked container is on the side of the workspace where its branch of the split containers lies; without a
+		// workspace, on the side of the outermost split container where it lies
+		if (container.DockHost is not { } dockHost)
 			return null;
-		var origin = container.TranslatePoint(default, area);
-		if (!origin.HasValue)
-			return null;
-
-		var dx = ((origin.Value.X + (container.Bounds.Width / 2)) / area.Bounds.Width) - 0.5;
-		var dy = ((origin.Value.Y + (container.Bounds.Height / 2)) / area.Bounds.Height) - 0.5;
-		if (Math.Abs(dx) >= Math.Abs(dy))
-			return (dx < 0) ? global::Avalonia.Controls.Dock.Left : global::Avalonia.Controls.Dock.Right;
-		return (dy < 0) ? global::Avalonia.Controls.Dock.Top : global::Avalonia.Controls.Dock.Bottom;
+		var parents = NodeSearch.FindNodes<DockNode>(dockHost).ToDictionary(x => x.GetNode(), x => x.GetParentNode());
+		Dock? side = null;
+		for (DockNode node = container; parents.TryGetValue(node, out var parent) && (parent is SplitContainer split); node = parent) {
+			var index = split.Children.IndexOf((Control)node);
+			var workspaceIndex = split.Children.ToList().FindIndex(x => (x != node) && (x is DockablePanel { ContainsWorkspace: true }));
+			var isBefore = (workspaceIndex >= 0) ? (index < workspaceIndex) : (index * 2 < split.Children.Count - 1);
+			side = (split.Orientation == Orientation.Horizontal)
+				? (isBefore ? global::Avalonia.Controls.Dock.Left : global::Avalonia.Controls.Dock.Right)
+				: (isBefore ? global::Avalonia.Controls.Dock.Top : global::Avalonia.Controls.Dock.Bottom);
+			if (workspaceIndex >= 0)
+				break;
+		}
+		return side;
 	}
 
 	/// <summary>

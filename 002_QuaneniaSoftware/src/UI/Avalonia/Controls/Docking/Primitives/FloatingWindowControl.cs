@@ -51,6 +51,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives {
 		public DockSite? DockSite => floatingWindow.DockHost?.DockSite;
 
 		/// <summary>
+		/// Gets the dock host that the window shows, or whose drag it previews.
+		/// </summary>
+		internal DockHost? DockHost => floatingWindow.DockHost;
+
+		/// <summary>
 		/// Keeps the specified bounds within reach of the dock site bounds.
 		/// </summary>
 		/// <param name="bounds">The bounds to examine.</param>
