@@ -38,7 +38,7 @@ public class DockSiteFloatingTests {
 		var window = Assert.IsAssignableFrom<ChromedWindow>(TopLevel.GetTopLevel(doc));
 		Assert.Equal("Doc", window.Title);
 		Assert.True(window.IsVisible && doc.IsEffectivelyVisible && doc.Bounds.Height > 50);
-		window.CaptureRenderedFrame()?.Save("/tmp/dock-chromed.png");
+		DockSiteHarness.Save(window, "chromed");
 
 		doc.MoveToMdi();
 		h.Pump();

@@ -44,10 +44,17 @@ internal sealed class DockSiteHarness {
 		}
 	}
 
-	/// <summary>Lays out, renders the window and saves the frame as /tmp/dock-NAME.png to look at.</summary>
+	/// <summary>Lays out and renders the window; with DOCKING_FRAMES set to a folder, saves the frame there as NAME.png to look at.</summary>
 	public void Shot(string name) {
 		this.Pump();
-		this.Window.CaptureRenderedFrame()?.Save($"/tmp/dock-{name}.png");
+		Save(this.Window, name);
+	}
+
+	/// <summary>Renders a window; with DOCKING_FRAMES set to a folder, saves the frame there as NAME.png.</summary>
+	public static void Save(Window window, string name) {
+		var frame = window.CaptureRenderedFrame();
+		if (Environment.GetEnvironmentVariable("DOCKING_FRAMES") is { Length: > 0 } folder)
+			frame?.Save(Path.Combine(folder, name + ".png"));
 	}
 
 	/// <summary>Presses the left button at a point, moves the pointer by an offset in steps, and releases it.</summary>
