@@ -5,27 +5,16 @@ namespace QuaneniaSoftware;
 /// </summary>
 public abstract class DisposableObjectBase : IDisposable {
 
-	private int isDisposed;
-
-	/// <summary>
-	/// Finalizes the object, releasing unmanaged resources only.
-	/// </summary>
-	~DisposableObjectBase() {
-		this.Dispose(false);
-	}
-
-	/// <summary>
-	/// Gets whether the object has been disposed.
-	/// </summary>
-	public bool IsDisposed => Volatile.Read(ref this.isDisposed) != 0;
+	private bool isDisposed;
 
 	/// <summary>
 	/// Releases the resources of the object. Only the first call has an effect.
 	/// </summary>
 	public void Dispose() {
-		if (Interlocked.Exchange(ref this.isDisposed, 1) != 0)
+		if (this.isDisposed)
 			return;
 
+		this.isDisposed = true;
 		this.Dispose(true);
 		GC.SuppressFinalize(this);
 	}
@@ -33,7 +22,7 @@ public abstract class DisposableObjectBase : IDisposable {
 	/// <summary>
 	/// Releases the resources of the object.
 	/// </summary>
-	/// <param name="disposing"><see langword="true"/> when called from <see cref="Dispose()"/>; <see langword="false"/> when called from the finalizer.</param>
+	/// <param name="disposing"><see langword="true"/> when called from <see cref="Dispose()"/>; <see langword="false"/> when called from a finalizer of a derived class.</param>
 	protected virtual void Dispose(bool disposing) {
 	}
 

@@ -38,8 +38,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			if (!CanAddToQuickAccessToolBar(item))
 				return false;
 
-			// T2R must return false for the item as well, so passing the first check is not enough
-			// to enable the add command.
+			// ContainsQuickAccessToolBarItem must return false for the item as well, so passing the
+			// first check is not enough to enable the add command.
 			return !ContainsQuickAccessToolBarItem(item);
 		}
 

@@ -29,7 +29,7 @@ public class BadgeService {
 	/// Identifies the BadgeService.HorizontalAlignment attached property.
 	/// </summary>
 	public static readonly AttachedProperty<AdornmentHorizontalAlignment> HorizontalAlignmentProperty = 
-		AvaloniaProperty.RegisterAttached<Visual, AdornmentHorizontalAlignment>("HorizontalAlignment", typeof(BadgeService), AdornmentHorizontalAlignment.RightOutside, false, BindingMode.OneWay);
+		AvaloniaProperty.RegisterAttached<Visual, AdornmentHorizontalAlignment>("HorizontalAlignment", typeof(BadgeService), AdornmentHorizontalAlignment.RightOuter, false, BindingMode.OneWay);
 
 	/// <summary>
 	/// Identifies the BadgeService.HorizontalOffset attached property.
@@ -41,7 +41,7 @@ public class BadgeService {
 	/// Identifies the BadgeService.VerticalAlignment attached property.
 	/// </summary>
 	public static readonly AttachedProperty<AdornmentVerticalAlignment> VerticalAlignmentProperty = 
-		AvaloniaProperty.RegisterAttached<Visual, AdornmentVerticalAlignment>("VerticalAlignment", typeof(BadgeService), AdornmentVerticalAlignment.TopOutside, false, BindingMode.OneWay);
+		AvaloniaProperty.RegisterAttached<Visual, AdornmentVerticalAlignment>("VerticalAlignment", typeof(BadgeService), AdornmentVerticalAlignment.TopOuter, false, BindingMode.OneWay);
 
 	/// <summary>
 	/// Identifies the BadgeService.VerticalOffset attached property.

@@ -20,7 +20,7 @@ namespace FenlaVan.Main
         {
             // The stored settings are only consulted when a configuration file exists and no --url
             // option is given.
-            Dictionary<string, string> Config = Big2WinConfigManager.Read();
+            Dictionary<string, string> Config = Big2WinConfigManager.Load();
 
             string NewUrl = "http://203.0.113.10:8085/agent";
             string UrlString;

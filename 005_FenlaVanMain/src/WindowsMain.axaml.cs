@@ -40,7 +40,7 @@ namespace FenlaVan.Main
             Big2WinJobTxManager.JobTxContextMenu.Items.Add(menuItemRun);
 
             // The saved address, id and password. On a first run (no environment yet) the address is typed.
-            Dictionary<string, string> config = Big2WinConfigManager.Read();
+            Dictionary<string, string> config = Big2WinConfigManager.Load();
             string value;
             if (config.TryGetValue("UrlString", out value)) textBoxUrl.Text = value;
             textBoxUrl.IsReadOnly = Big2WinEnvironment.MCI != null;
@@ -97,7 +97,7 @@ namespace FenlaVan.Main
                 return;
             }
 
-            Dictionary<string, string> config = Big2WinConfigManager.Read();
+            Dictionary<string, string> config = Big2WinConfigManager.Load();
             config["UrlString"] = urlString;
             if (isSaveId) config["UserId"] = userId; else config.Remove("UserId");
             if (isSavePasswd) config["Passwd"] = passwd; else config.Remove("Passwd");

@@ -25,12 +25,12 @@ namespace FenlaVan.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(Big2WinEnvironment.ConfFilePath));
             File.Delete(Big2WinEnvironment.ConfFilePath);
             Assert.False(Big2WinConfigManager.Exists);
-            Assert.Empty(Big2WinConfigManager.Read());
+            Assert.Empty(Big2WinConfigManager.Load());
 
             Big2WinConfigManager.Save(new Dictionary<string, string> { { "UrlString", "http://127.0.0.1:8085/agent" }, { "Empty", "" } });
 
             Assert.True(Big2WinConfigManager.Exists);
-            Assert.Equal("http://127.0.0.1:8085/agent", Big2WinConfigManager.Read()["UrlString"]);
+            Assert.Equal("http://127.0.0.1:8085/agent", Big2WinConfigManager.Load()["UrlString"]);
             File.Delete(Big2WinEnvironment.ConfFilePath);
         }
 

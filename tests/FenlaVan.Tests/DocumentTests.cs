@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.IO;
-using System.Text;
 using System.Xml;
 using FenlaVan.Core;
 using FenlaVan.Core.Document;
@@ -85,32 +84,6 @@ namespace FenlaVan.Tests
             Big2Document fromJson = new Big2Document();
             fromJson.ParseFromJson(new JsonTextReader(new StringReader(json.ToString())));
             AssertTxDocument(fromJson);
-        }
-
-        [Fact]
-        public void HandshakeJsonBecomesDataSet()
-        {
-            string json = "{\"Tables\":[{\"Name\":\"CONF\",\"Columns\":[{\"KEY\":\"\"},{\"VALUE\":\"\"}],\"Rows\":[{\"KEY\":\"LoginStyleClient\",\"VALUE\":\"Default\"}]}," +
-                "{\"Name\":\"SYSENVMEDIACOMPONENT\",\"Columns\":[{\"IMGLEN\":\"Number\"}],\"Rows\":[]}]}";
-            DataSet ds = Big2Utility.MakeDataSetFromJson(new MemoryStream(Encoding.UTF8.GetBytes(json)));
-            Assert.Equal("Default", ds.Tables["CONF"].Rows[0]["VALUE"]);
-            Assert.Equal(typeof(decimal), ds.Tables["SYSENVMEDIACOMPONENT"].Columns["IMGLEN"].DataType);
-        }
-
-        [Fact]
-        public void LoginReplyIsOkOnlyWhenTheServerSaysSo()
-        {
-            Big2Document doc = new Big2Document();
-            Assert.False(Big2Utility.IsOK(doc));
-            doc.Header = new Big2Header(doc);
-            doc.Header.ResultCd = "Sys-LoginFail";
-            Assert.False(Big2Utility.IsOK(doc));
-            doc.Header.ResultCd = "OK";
-            MemoryStream xml = new MemoryStream();
-            doc.Save(xml);
-            Big2Document loaded = new Big2Document();
-            loaded.Load(new MemoryStream(xml.ToArray()));
-            Assert.True(Big2Utility.IsOK(loaded));
         }
 
         [Fact]

@@ -50,8 +50,8 @@ namespace FenlaVan.Tests
             Assert.Equal(new[] { "Sales", "Stock" }, jobs.Items.Cast<TabItem>().Select(tab => (string)tab.Header));
             TreeView sales = (TreeView)((TabItem)jobs.Items[0]).Content;
             Assert.Same(Big2WinJobTxManager.JobTxContextMenu, sales.ContextMenu);
-            Assert.Equal("kim", Big2WinConfigManager.Read()["UserId"]);
-            Assert.False(Big2WinConfigManager.Read().ContainsKey("Passwd"));
+            Assert.Equal("kim", Big2WinConfigManager.Load()["UserId"]);
+            Assert.False(Big2WinConfigManager.Load().ContainsKey("Passwd"));
 
             // Order entry (S100), the first of Orders, chosen with the menu's Run.
             sales.SelectedItem = ((TreeViewItem)sales.Items[0]).Items[0];

@@ -37,7 +37,7 @@ internal static class BarTestHelper {
 	}
 
 	/// <summary>
-	/// Renders the window (saved under /tmp when BARS_TEST_PNG names a folder) and tells whether the target drew more than one colour.
+	/// Renders the window (saved as a PNG in the folder BARS_TEST_PNG names, if set) and tells whether the target drew more than one colour.
 	/// </summary>
 	public static bool Renders(this Window window, Visual target, string? name = null) {
 		Dispatcher.UIThread.RunJobs();

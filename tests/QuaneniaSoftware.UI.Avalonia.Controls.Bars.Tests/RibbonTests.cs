@@ -4,7 +4,6 @@ using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Media;
-using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.Properties.Bars;
@@ -61,37 +60,13 @@ public class RibbonTests {
 	internal static T Find<T>(Visual root, Func<T, bool>? match = null) where T : Visual
 		=> root.GetVisualDescendants().OfType<T>().First(x => match?.Invoke(x) ?? true);
 
-	internal static void Click(TopLevel window, Visual target) {
-		var point = target.TranslatePoint(new Point(target.Bounds.Width / 2, target.Bounds.Height / 2), window)!.Value;
-		window.MouseDown(point, MouseButton.Left);
-		window.MouseUp(point, MouseButton.Left);
+	internal static void Click(Window window, Visual target) {
+		BarTestHelper.Click(window, target);
 		Layout(window);
 	}
 
 	internal static string[] HeaderLabels(Visual root)
 		=> root.GetVisualDescendants().OfType<RibbonTabHeader>().Where(x => x.IsEffectivelyVisible).Select(x => x.Label!).ToArray();
-
-	/// <summary>
-	/// Returns whether the rendered frame draws anything but the background within the bounds of the specified element.
-	/// </summary>
-	internal static bool IsDrawn(WriteableBitmap frame, Visual element, TopLevel window) {
-		var origin = element.TranslatePoint(default, window)!.Value;
-		using var buffer = frame.Lock();
-		var pixels = new HashSet<int>();
-		for (var y = (int)origin.Y; y < (int)(origin.Y + element.Bounds.Height); y++)
-			for (var x = (int)origin.X; x < (int)(origin.X + element.Bounds.Width); x++)
-				pixels.Add(System.Runtime.InteropServices.Marshal.ReadInt32(buffer.Address, (y * buffer.RowBytes) + (x * 4)));
-		return pixels.Count > 1;
-	}
-
-	internal static WriteableBitmap Frame(TopLevel window) {
-		AvaloniaHeadlessPlatform.ForceRenderTimerTick();
-		using var frame = window.CaptureRenderedFrame()!;
-		using var stream = new MemoryStream();
-		frame.Save(stream);
-		stream.Position = 0;
-		return WriteableBitmap.Decode(stream);
-	}
 
 	[AvaloniaFact]
 	public void RibbonShowsItsTabsGroupsContextualTabsFooterAndToolBars() {
@@ -112,7 +87,6 @@ public class RibbonTests {
 		Assert.Equal(["Home", "Insert", "Layout"], HeaderLabels(window));
 
 		// The tabs, the groups, the footer and both toolbars are drawn
-		var frame = Frame(window);
 		Assert.All(new Visual[] {
 			Find<RibbonTabHeader>(window, x => x.Label == "Home"),
 			Find<RibbonGroup>(window, x => x.Label == "Font"),
@@ -120,7 +94,7 @@ public class RibbonTests {
 			Find<BarButton>(window, x => x.Label == "Share"),
 			Find<RibbonQuickAccessToolBar>(window),
 			Find<RibbonContextualTabGroup>(window),
-		}, x => Assert.True(IsDrawn(frame, x, window), x.ToString()));
+		}, x => Assert.True(window.Renders(x, "ribbon"), x.ToString()));
 
 		// A click on a header selects its tab, which shows its own groups
 		Click(window, Find<RibbonTabHeader>(window, x => x.Label == "Insert"));
@@ -184,7 +158,7 @@ public class RibbonTests {
 		Assert.Null(qat.FindAncestorOfType<RibbonTitleBar>());
 		Assert.Same(ribbon, qat.FindAncestorOfType<Ribbon>());
 		Assert.Equal(VariantSize.Medium, copy.VariantSize);
-		Assert.True(IsDrawn(Frame(window), copy, window));
+		Assert.True(window.Renders(copy, "ribbon-qat-below"));
 
 		Assert.True(ribbon.RemoveFromQuickAccessToolBarCommand.CanExecute(copy));
 		ribbon.RemoveFromQuickAccessToolBarCommand.Execute(copy);
@@ -210,7 +184,7 @@ public class RibbonTests {
 		Click(window, Find<RibbonApplicationButton>(window));
 		Assert.True(ribbon.IsBackstageOpen);
 		Assert.True(backstage.IsOpen);
-		Assert.True(IsDrawn(Frame(window), backstage, window));
+		Assert.True(window.Renders(backstage, "ribbon-backstage"));
 
 		// The recent documents are ordered pinned first, then by date, under their group headers
 		var items = recent.Items.Cast<RecentDocumentItem>().ToArray();

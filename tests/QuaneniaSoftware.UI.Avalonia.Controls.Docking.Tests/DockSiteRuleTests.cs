@@ -22,8 +22,8 @@ public class DockSiteRuleTests {
 		foreach (var window in new DockingWindow[] { tool, a, b, c })
 			window.Open();
 		h.Pump();
-		b.Activate();
-		c.Activate();
+		b.Activate(true);
+		c.Activate(true);
 
 		Assert.True(c.Close());
 		Assert.Same(b, h.Site.PrimaryDocument);

@@ -22,8 +22,8 @@ public class DockSiteSwitcherTests {
 		h.Pump();
 		var switcher = new StandardSwitcher();
 		h.Site.Switcher = switcher;
-		a.Activate();
-		b.Activate();
+		a.Activate(true);
+		b.Activate(true);
 
 		// The most recent window after the active one comes first; each Tab goes one further.
 		h.Window.KeyPressQwerty(PhysicalKey.Tab, RawInputModifiers.Control);

@@ -24,7 +24,7 @@ public class DockSiteWindowTests {
 		doc.Open();
 		h.Pump();
 
-		left.Activate();
+		left.Activate(true);
 		Assert.Same(left, h.Site.ActiveWindow);
 		Assert.True(left.IsActive && left.ParentContainer!.IsActive && !doc.IsActive);
 

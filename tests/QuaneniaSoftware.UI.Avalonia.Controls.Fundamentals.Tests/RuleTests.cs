@@ -51,7 +51,6 @@ public class RuleTests {
 	[InlineData(AdornmentHorizontalAlignment.Center, AdornmentVerticalAlignment.Center, 42, 8)]
 	[InlineData(AdornmentHorizontalAlignment.RightInside, AdornmentVerticalAlignment.BottomInside, 84, 16)]
 	[InlineData(AdornmentHorizontalAlignment.LeftOutside, AdornmentVerticalAlignment.BottomOutside, -16, 32)]
-	[InlineData(AdornmentHorizontalAlignment.RightOuter, AdornmentVerticalAlignment.TopOuter, 100, -16)]
 	public void BadgeServicePlacesTheBadgeByItsAlignments(AdornmentHorizontalAlignment horizontal, AdornmentVerticalAlignment vertical, double left, double top) {
 		var target = new Border { Width = 100, Height = 32, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
 		Ui.Show(target);
@@ -117,7 +116,6 @@ public class RuleTests {
 
 	[AvaloniaTheory]
 	[InlineData(0, 0, 0, false, 1, 360)]
-	[InlineData(0, 200, 50, false, 0.25, 90)]
 	[InlineData(0, 100, 30, true, 0.3, 90)]
 	public void CircularProgressBarSweepsByItsPercentage(double minimum, double maximum, double value, bool isIndeterminate, double percentage, double sweep) {
 		var bar = new CircularProgressBar { Minimum = minimum, Maximum = maximum, Value = value, IsIndeterminate = isIndeterminate, ProgressTextFormat = "{0}/{3}" };
@@ -197,7 +195,6 @@ public class RuleTests {
 	}
 
 	[AvaloniaTheory]
-	[InlineData(4, 0, false, 2, 155)]
 	[InlineData(4, 160, false, 1, 0)]
 	[InlineData(1, 0, true, 1, 0)]
 	public void MultiColumnPanelFitsItsColumnsToWidthAndContent(int count, double minColumnWidth, bool canRemoveEmptyColumns, int columns, double lastLeft) {

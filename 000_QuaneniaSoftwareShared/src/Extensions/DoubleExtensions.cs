@@ -73,7 +73,6 @@ public static class DoubleExtensions {
 	/// <returns>The rounded value.</returns>
 	public static double Round(this double value, RoundMode mode = RoundMode.Normal) => mode switch {
 		RoundMode.Ceiling => Math.Ceiling(value),
-		RoundMode.Floor => Math.Floor(value),
 		_ => Math.Round(value, MidpointRounding.AwayFromZero),
 	};
 

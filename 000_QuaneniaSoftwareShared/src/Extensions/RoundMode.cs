@@ -15,9 +15,4 @@ public enum RoundMode {
 	/// </summary>
 	Ceiling,
 
-	/// <summary>
-	/// Rounds down to the previous whole number.
-	/// </summary>
-	Floor,
-
 }

@@ -13,6 +13,7 @@ namespace QuaneniaSoftware.Logging;
 /// </remarks>
 public sealed class Logger {
 
+	private readonly string category;
 	private readonly LoggerFactory factory;
 
 	/// <summary>
@@ -22,13 +23,8 @@ public sealed class Logger {
 	/// <param name="category">The category name.</param>
 	internal Logger(LoggerFactory factory, string category) {
 		this.factory = factory;
-		this.Category = category;
+		this.category = category;
 	}
-
-	/// <summary>
-	/// Gets the category name.
-	/// </summary>
-	public string Category { get; }
 
 	/// <summary>
 	/// Begins a method scope, which is traced on entry and when the returned object is disposed.
@@ -39,7 +35,7 @@ public sealed class Logger {
 		if (!this.factory.IsScopeTracingEnabled)
 			return Scope.Empty;
 
-		Trace.WriteLine($"{this.Category}.{member} entered", this.Category);
+		Trace.WriteLine($"{this.category}.{member} entered", this.category);
 		Trace.Indent();
 		return new Scope(this, member);
 	}
@@ -64,12 +60,12 @@ public sealed class Logger {
 	}
 
 	private void Write(string level, string message) {
-		var line = $"{this.Category} {level}: {message}";
+		var line = $"{this.category} {level}: {message}";
 		if (level == "error")
 			Trace.TraceError(line);
 		else
 			Trace.TraceWarning(line);
-		this.factory.Output?.WriteLine(line);
+		Console.Error.WriteLine(line);
 	}
 
 	/// <summary>
@@ -93,7 +89,7 @@ public sealed class Logger {
 				return;
 
 			Trace.Unindent();
-			Trace.WriteLine($"{logger.Category}.{this.member} exited", logger.Category);
+			Trace.WriteLine($"{logger.category}.{this.member} exited", logger.category);
 		}
 
 	}

@@ -16,11 +16,6 @@ public class LoggerFactory {
 	public bool IsScopeTracingEnabled { get; set; }
 
 	/// <summary>
-	/// Gets or sets the writer that receives warnings and errors besides the trace listeners; the standard error stream by default.
-	/// </summary>
-	public TextWriter? Output { get; set; } = Console.Error;
-
-	/// <summary>
 	/// Creates a logger whose category is the full name of <typeparamref name="T"/>.
 	/// </summary>
 	/// <typeparam name="T">The type that logs.</typeparam>

@@ -130,11 +130,11 @@ internal abstract class FloatingWindowDragController {
 		if (this.DockSite == null || this.draggedFloatingWindow == null)
 			return;
 
-		// The state is read before XnP runs and is used below to choose between restoring and
+		// The state is read before Refresh runs and is used below to choose between restoring and
 		// closing or moving the window to the drop point.
 		var windowState = this.SourceDockHost.GetPendingState();
 		this.draggedFloatingWindow.Refresh();
-		// If EJD reports true after XnP, nothing more happens here.
+		// If the host is empty after Refresh, nothing more happens here.
 		if (this.SourceDockHost.IsEmpty)
 			return;
 

@@ -528,7 +528,7 @@ internal abstract class FloatingWindowHost2 : DockHostAdapter, IDockHostAware, I
 		}
 
 		// An inactive window first has its dock state set before the platform drag starts, because
-		// StartPointerDrag takes over the pointer.
+		// StartDragSession takes over the pointer.
 		if (!window.IsActive)
 			this.SetDockState(false, true, false);
 

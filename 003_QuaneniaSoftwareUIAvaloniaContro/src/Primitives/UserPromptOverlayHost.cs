@@ -53,7 +53,7 @@ public class UserPromptOverlayHost : WindowControlOverlayHost {
             getter: x => x.UserPromptControl
         );
 
-		global::Avalonia.AvaloniaObjectExtensions.AddClassHandler<UserPromptOverlayHost>(
+		AvaloniaObjectExtensions.AddClassHandler<UserPromptOverlayHost>(
                 TitleProperty.Changed,
 				delegate (UserPromptOverlayHost x, AvaloniaPropertyChangedEventArgs c) {
 					// HasTitleBar depends on Title through its coercion, so every change to Title

@@ -76,10 +76,6 @@ public static class Big2WinConfigManager
         get { return File.Exists(Big2WinEnvironment.ConfFilePath); }
     }
 
-    public static Dictionary<string, string> Read() {
-        return Load();
-    }
-
     public static void Save(Dictionary<string, string> keyValues) {
         var strBuf = new StringBuilder();
         foreach (var keyValue in keyValues)

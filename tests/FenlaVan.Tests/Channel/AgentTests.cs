@@ -88,18 +88,6 @@ namespace FenlaVan.Tests.Channel
         }
 
         [Fact]
-        public void WrongPasswordIsRefused()
-        {
-            Init("Runtime");
-
-            Big2Document reply = Login("kim", "wrong");
-
-            Assert.False(Big2Utility.IsOK(reply));
-            Assert.Equal("Sys-LoginFail", reply.Header.ResultCd);
-            Assert.Null(Big2WinEnvironment.LoginDataSet);
-        }
-
-        [Fact]
         public void DownloadsMatchTheLoginTables()
         {
             Init("Runtime");

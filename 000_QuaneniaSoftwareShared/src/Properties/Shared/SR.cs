@@ -3,7 +3,7 @@ using System.Resources;
 namespace QuaneniaSoftware.Properties.Shared;
 
 /// <summary>
-/// Provides access to the shared string resources, including custom string overrides.
+/// Provides access to the shared string resources.
 /// </summary>
 public sealed class SR : SRBase {
 
@@ -17,31 +17,6 @@ public sealed class SR : SRBase {
 	private static SR Instance => instance ??= new SR();
 
 	/// <summary>
-	/// Removes all custom strings.
-	/// </summary>
-	public static void ClearCustomStrings() {
-		Instance.ClearCustomStringsCore();
-	}
-
-	/// <summary>
-	/// Returns whether a custom string is defined for the specified name.
-	/// </summary>
-	/// <param name="name">The string resource name.</param>
-	/// <returns><see langword="true"/> if a custom string is defined; otherwise, <see langword="false"/>.</returns>
-	public static bool ContainsCustomString(SRName name) {
-		return Instance.ContainsCustomStringCore(name.ToString());
-	}
-
-	/// <summary>
-	/// Returns the custom string defined for the specified name.
-	/// </summary>
-	/// <param name="name">The string resource name.</param>
-	/// <returns>The custom string.</returns>
-	public static string GetCustomString(SRName name) {
-		return Instance.GetCustomStringCore(name.ToString());
-	}
-
-	/// <summary>
 	/// Returns the string for the specified name, formatted with the specified arguments.
 	/// </summary>
 	/// <param name="name">The string resource name.</param>
@@ -52,25 +27,8 @@ public sealed class SR : SRBase {
 	}
 
 	/// <summary>
-	/// Removes the custom string defined for the specified name.
-	/// </summary>
-	/// <param name="name">The string resource name.</param>
-	public static void RemoveCustomString(SRName name) {
-		Instance.RemoveCustomStringCore(name.ToString());
-	}
-
-	/// <summary>
 	/// Gets the <see cref="System.Resources.ResourceManager"/> that provides the default strings.
 	/// </summary>
 	public override ResourceManager ResourceManager => resourceManager ??= new ResourceManager("QuaneniaSoftware.Properties.Shared.Resources", typeof(SR).Assembly);
-
-	/// <summary>
-	/// Sets a custom string for the specified name.
-	/// </summary>
-	/// <param name="name">The string resource name.</param>
-	/// <param name="value">The custom string.</param>
-	public static void SetCustomString(SRName name, string value) {
-		Instance.SetCustomStringCore(name.ToString(), value);
-	}
 
 }

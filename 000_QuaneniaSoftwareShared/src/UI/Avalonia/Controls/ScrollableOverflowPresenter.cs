@@ -1,7 +1,4 @@
 using Avalonia;
-using Avalonia.Automation;
-using Avalonia.Automation.Peers;
-using Avalonia.Automation.Provider;
 using Avalonia.Controls;
 using Avalonia.Controls.Metadata;
 using Avalonia.Controls.Presenters;
@@ -119,11 +116,6 @@ public class ScrollableOverflowPresenter : ContentControl, IOrientedElement {
 	}
 
 	/// <summary>
-	/// Gets the length of the visible part along the orientation.
-	/// </summary>
-	internal double ViewportExtent => this.viewportExtent;
-
-	/// <summary>
 	/// Gets whether the specified visual shows within the viewport of every <see cref="ScrollableOverflowPresenter"/> that contains it.
 	/// </summary>
 	/// <param name="descendant">The visual to examine.</param>
@@ -187,9 +179,6 @@ public class ScrollableOverflowPresenter : ContentControl, IOrientedElement {
 	}
 
 	/// <inheritdoc/>
-	protected override AutomationPeer OnCreateAutomationPeer() => new ScrollableOverflowPresenterAutomationPeer(this);
-
-	/// <inheritdoc/>
 	protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs change) {
 		base.OnPropertyChanged(change);
 
@@ -227,7 +216,7 @@ public class ScrollableOverflowPresenter : ContentControl, IOrientedElement {
 	/// Scrolls the content by a number of steps of a quarter of the viewport.
 	/// </summary>
 	/// <param name="steps">The number of steps; negative values scroll back.</param>
-	internal void ScrollBy(double steps) => this.ScrollOffset += steps * Math.Max(16, this.viewportExtent / 4);
+	private void ScrollBy(double steps) => this.ScrollOffset += steps * Math.Max(16, this.viewportExtent / 4);
 
 	private void UpdateScrollState() {
 		this.IsOverflowed = this.childExtent > this.viewportExtent + 0.5;
@@ -244,64 +233,6 @@ public class ScrollableOverflowPresenter : ContentControl, IOrientedElement {
 			this.scrollBackButton.IsVisible = this.IsOverflowed && (offset > 0.5);
 		if (this.scrollForwardButton is not null)
 			this.scrollForwardButton.IsVisible = this.IsOverflowed && (offset < this.MaxScrollOffset - 0.5);
-	}
-
-	/// <summary>
-	/// Exposes a <see cref="ScrollableOverflowPresenter"/> to automation, with scrolling through <see cref="IScrollProvider"/>.
-	/// </summary>
-	private sealed class ScrollableOverflowPresenterAutomationPeer : ControlAutomationPeer, IScrollProvider {
-
-		public ScrollableOverflowPresenterAutomationPeer(ScrollableOverflowPresenter owner) : base(owner) {
-		}
-
-		private new ScrollableOverflowPresenter Owner => (ScrollableOverflowPresenter)base.Owner;
-
-		private bool IsHorizontal => this.Owner.Orientation == Orientation.Horizontal;
-
-		public bool HorizontallyScrollable => this.IsHorizontal && this.Owner.IsOverflowed;
-
-		public double HorizontalScrollPercent => this.IsHorizontal ? this.GetScrollPercent() : ScrollPatternIdentifiers.NoScroll;
-
-		public double HorizontalViewSize => this.IsHorizontal ? this.GetViewSize() : 100;
-
-		public bool VerticallyScrollable => !this.IsHorizontal && this.Owner.IsOverflowed;
-
-		public double VerticalScrollPercent => this.IsHorizontal ? ScrollPatternIdentifiers.NoScroll : this.GetScrollPercent();
-
-		public double VerticalViewSize => this.IsHorizontal ? 100 : this.GetViewSize();
-
-		private double GetScrollPercent()
-			=> (this.Owner.MaxScrollOffset > 0) ? this.Owner.ScrollOffset * 100 / this.Owner.MaxScrollOffset : ScrollPatternIdentifiers.NoScroll;
-
-		private double GetViewSize()
-			=> (this.Owner.ChildExtent > 0) ? Math.Min(100, this.Owner.ViewportExtent * 100 / this.Owner.ChildExtent) : 100;
-
-		protected override AutomationControlType GetAutomationControlTypeCore() => AutomationControlType.Pane;
-
-		public void Scroll(ScrollAmount horizontalAmount, ScrollAmount verticalAmount) {
-			var amount = this.IsHorizontal ? horizontalAmount : verticalAmount;
-			switch (amount) {
-				case ScrollAmount.SmallDecrement:
-					this.Owner.ScrollBy(-1);
-					break;
-				case ScrollAmount.SmallIncrement:
-					this.Owner.ScrollBy(1);
-					break;
-				case ScrollAmount.LargeDecrement:
-					this.Owner.ScrollOffset -= this.Owner.ViewportExtent;
-					break;
-				case ScrollAmount.LargeIncrement:
-					this.Owner.ScrollOffset += this.Owner.ViewportExtent;
-					break;
-			}
-		}
-
-		public void SetScrollPercent(double horizontalPercent, double verticalPercent) {
-			var percent = this.IsHorizontal ? horizontalPercent : verticalPercent;
-			if (percent >= 0)
-				this.Owner.ScrollOffset = this.Owner.MaxScrollOffset * percent / 100;
-		}
-
 	}
 
 }

@@ -16,7 +16,7 @@ public class ShadowChrome : Decorator {
 	/// <summary>
 	/// The angle, in degrees counterclockwise from the positive x-axis, in which the light casts the shadow.
 	/// </summary>
-	private const double ShadowAngle = 270.0;
+	internal const double ShadowAngle = 270.0;
 
 	/// <summary>
 	/// Identifies the <see cref="Elevation"/> property.

@@ -58,11 +58,6 @@ public class CollectionView : ICollectionView, INotifyCollectionChanged {
 	/// <inheritdoc/>
 	public bool HasGroups => this.groupNameSelector is not null;
 
-	/// <summary>
-	/// Gets the source collection.
-	/// </summary>
-	public IEnumerable SourceCollection => this.source;
-
 	/// <inheritdoc/>
 	public IEnumerator GetEnumerator() {
 		this.EnsureBuilt();

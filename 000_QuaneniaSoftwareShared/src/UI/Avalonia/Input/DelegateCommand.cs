@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Globalization;
 using System.Windows.Input;
 
@@ -81,19 +80,15 @@ public class DelegateCommand<T> : ICommand {
 				converted = parameter is string text ? Enum.Parse(targetType, text, ignoreCase: true) : Enum.ToObject(targetType, parameter);
 			else if (parameter is IConvertible && typeof(IConvertible).IsAssignableFrom(targetType))
 				converted = Convert.ChangeType(parameter, targetType, CultureInfo.InvariantCulture);
-			else {
-				var converter = TypeDescriptor.GetConverter(targetType);
-				if (!converter.CanConvertFrom(parameter.GetType()))
-					return false;
-				converted = converter.ConvertFrom(null, CultureInfo.InvariantCulture, parameter);
-			}
+			else
+				return false;
 
 			if (converted is T result) {
 				value = result;
 				return true;
 			}
 		}
-		catch (Exception ex) when (ex is FormatException or InvalidCastException or ArgumentException or OverflowException or NotSupportedException) {
+		catch (Exception ex) when (ex is FormatException or InvalidCastException or ArgumentException or OverflowException) {
 		}
 		return false;
 	}

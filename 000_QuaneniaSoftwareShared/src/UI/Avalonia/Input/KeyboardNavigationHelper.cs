@@ -57,52 +57,27 @@ public static class KeyboardNavigationHelper {
 	}
 
 	private static IInputElement? GetNearestInDirection(Visual element, NavigationDirection direction, Visual root, List<Visual> candidates) {
-		if (GetBoundsIn(element, root) is not { } from)
+		if (GetBoundsIn(element, root) is not { } elementBounds)
 			return null;
 
+		var from = ToRightward(elementBounds, direction);
 		IInputElement? best = null;
 		var bestScore = double.MaxValue;
 		foreach (var candidate in candidates) {
 			if (ReferenceEquals(candidate, element) || candidate.IsVisualAncestorOf(element) || element.IsVisualAncestorOf(candidate))
 				continue;
-			if (GetBoundsIn(candidate, root) is not { } to)
+			if (GetBoundsIn(candidate, root) is not { } candidateBounds)
 				continue;
 
 			// The candidate's center must lie beyond the element's edge on the side of the direction.
-			double gap, crossGap, crossOffset;
-			switch (direction) {
-				case NavigationDirection.Left:
-					if (to.Center.X >= from.Left)
-						continue;
-					gap = Math.Max(0, from.Left - to.Right);
-					crossGap = Math.Max(0, Math.Max(to.Top - from.Bottom, from.Top - to.Bottom));
-					crossOffset = Math.Abs(to.Center.Y - from.Center.Y);
-					break;
-				case NavigationDirection.Right:
-					if (to.Center.X <= from.Right)
-						continue;
-					gap = Math.Max(0, to.Left - from.Right);
-					crossGap = Math.Max(0, Math.Max(to.Top - from.Bottom, from.Top - to.Bottom));
-					crossOffset = Math.Abs(to.Center.Y - from.Center.Y);
-					break;
-				case NavigationDirection.Up:
-					if (to.Center.Y >= from.Top)
-						continue;
-					gap = Math.Max(0, from.Top - to.Bottom);
-					crossGap = Math.Max(0, Math.Max(to.Left - from.Right, from.Left - to.Right));
-					crossOffset = Math.Abs(to.Center.X - from.Center.X);
-					break;
-				default:
-					if (to.Center.Y <= from.Bottom)
-						continue;
-					gap = Math.Max(0, to.Top - from.Bottom);
-					crossGap = Math.Max(0, Math.Max(to.Left - from.Right, from.Left - to.Right));
-					crossOffset = Math.Abs(to.Center.X - from.Center.X);
-					break;
-			}
+			var to = ToRightward(candidateBounds, direction);
+			if (to.Center.X <= from.Right)
+				continue;
 
 			// Elements in line with the start (no cross gap) win over nearer ones that are off to the side.
-			var score = gap + crossGap * 4 + crossOffset / 1000;
+			var gap = Math.Max(0, to.Left - from.Right);
+			var crossGap = Math.Max(0, Math.Max(to.Top - from.Bottom, from.Top - to.Bottom));
+			var score = gap + crossGap * 4 + Math.Abs(to.Center.Y - from.Center.Y) / 1000;
 			if (score < bestScore) {
 				bestScore = score;
 				best = candidate as IInputElement;
@@ -115,6 +90,16 @@ public static class KeyboardNavigationHelper {
 		var transform = visual.TransformToVisual(root);
 		return transform is { } matrix ? new Rect(visual.Bounds.Size).TransformToAABB(matrix) : null;
 	}
+
+	/// <summary>
+	/// Mirrors and turns a rectangle so that the specified direction points right.
+	/// </summary>
+	private static Rect ToRightward(Rect rect, NavigationDirection direction) => direction switch {
+		NavigationDirection.Left => new Rect(-rect.Right, rect.Top, rect.Width, rect.Height),
+		NavigationDirection.Up => new Rect(-rect.Bottom, rect.Left, rect.Height, rect.Width),
+		NavigationDirection.Down => new Rect(rect.Top, rect.Left, rect.Height, rect.Width),
+		_ => rect,
+	};
 
 	private static bool IsCandidate(Visual visual)
 		=> visual is InputElement { Focusable: true, IsEffectivelyEnabled: true, IsEffectivelyVisible: true };

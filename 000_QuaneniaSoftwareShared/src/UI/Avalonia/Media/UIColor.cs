@@ -5,7 +5,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Media;
 /// <summary>
 /// Represents a color with an HSL (hue, saturation, lightness) view and an RGB view.
 /// </summary>
-public struct UIColor : IEquatable<UIColor> {
+public struct UIColor {
 
 	private double hue;
 	private double saturation;
@@ -149,18 +149,6 @@ public struct UIColor : IEquatable<UIColor> {
 		return Color.FromArgb(this.RgbAlpha, ToByte(r), ToByte(g), ToByte(b));
 	}
 
-	/// <inheritdoc/>
-	public readonly bool Equals(UIColor other) => this.ToRgb() == other.ToRgb();
-
-	/// <inheritdoc/>
-	public override readonly bool Equals(object? obj) => obj is UIColor other && this.Equals(other);
-
-	/// <inheritdoc/>
-	public override readonly int GetHashCode() => this.ToRgb().GetHashCode();
-
-	/// <inheritdoc/>
-	public override readonly string ToString() => this.ToRgb().ToString();
-
 	/// <summary>Converts an RGB color to a <see cref="UIColor"/>.</summary>
 	/// <param name="color">The RGB color.</param>
 	public static explicit operator UIColor(Color color) => FromRgb(color);
@@ -168,16 +156,6 @@ public struct UIColor : IEquatable<UIColor> {
 	/// <summary>Converts a <see cref="UIColor"/> to an RGB color.</summary>
 	/// <param name="color">The color.</param>
 	public static explicit operator Color(UIColor color) => color.ToRgb();
-
-	/// <summary>Returns whether two colors are equal.</summary>
-	/// <param name="left">The first color.</param>
-	/// <param name="right">The second color.</param>
-	public static bool operator ==(UIColor left, UIColor right) => left.Equals(right);
-
-	/// <summary>Returns whether two colors differ.</summary>
-	/// <param name="left">The first color.</param>
-	/// <param name="right">The second color.</param>
-	public static bool operator !=(UIColor left, UIColor right) => !left.Equals(right);
 
 	private static double Clamp01(double value) => double.IsNaN(value) ? 0 : Math.Max(0, Math.Min(1, value));
 

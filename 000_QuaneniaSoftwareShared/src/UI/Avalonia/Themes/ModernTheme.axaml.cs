@@ -7,7 +7,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Themes;
 
 /// <summary>
 /// The shared theme of the control libraries: the one <see cref="Styles"/> object an application adds (after its base theme, such as Fluent)
-/// to get the shared control themes, theme resources and images.
+/// to get the shared control themes and theme resources.
 /// </summary>
 public class ModernTheme : Styles {
 

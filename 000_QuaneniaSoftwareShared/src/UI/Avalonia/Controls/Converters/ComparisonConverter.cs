@@ -19,36 +19,8 @@ public class ComparisonConverter : IValueConverter {
 	public ComparisonConverterOperator Operator { get; set; }
 
 	/// <inheritdoc/>
-	public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) {
-		var compareTo = this.CompareTo;
-		// A compared value given as text (e.g. from markup) takes the type of the value.
-		if (compareTo is string text && value is not null and not string) {
-			try {
-				compareTo = value.GetType().IsEnum ? Enum.Parse(value.GetType(), text, true) : System.Convert.ChangeType(text, value.GetType(), CultureInfo.InvariantCulture);
-			}
-			catch (Exception ex) when (ex is FormatException or InvalidCastException or ArgumentException or OverflowException) {
-			}
-		}
-
-		switch (this.Operator) {
-			case ComparisonConverterOperator.EqualTo:
-				return Equals(value, compareTo);
-			case ComparisonConverterOperator.NotEqualTo:
-				return !Equals(value, compareTo);
-		}
-
-		if (value is not IComparable comparable || compareTo is null || value.GetType() != compareTo.GetType())
-			return false;
-
-		var result = comparable.CompareTo(compareTo);
-		return this.Operator switch {
-			ComparisonConverterOperator.LessThan => result < 0,
-			ComparisonConverterOperator.LessThanOrEqualTo => result <= 0,
-			ComparisonConverterOperator.GreaterThan => result > 0,
-			ComparisonConverterOperator.GreaterThanOrEqualTo => result >= 0,
-			_ => false,
-		};
-	}
+	public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+		=> Equals(value, this.CompareTo) == (this.Operator == ComparisonConverterOperator.EqualTo);
 
 	/// <inheritdoc/>
 	public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => throw new NotSupportedException();

@@ -38,7 +38,7 @@ public class ChromedPopup : Popup {
 		this.border.Bind(Border.BorderBrushProperty, this.border.GetResourceObservable("FlyoutBorderThemeBrush"));
 
 		var shadowChrome = new ShadowChrome() { Child = this.border };
-		shadowChrome.Margin = ShadowChrome.GetShadowThickness(270.0, shadowChrome.Elevation);
+		shadowChrome.Margin = ShadowChrome.GetShadowThickness(ShadowChrome.ShadowAngle, shadowChrome.Elevation);
 		this.Child = new Decorator() { Child = shadowChrome };
 	}
 

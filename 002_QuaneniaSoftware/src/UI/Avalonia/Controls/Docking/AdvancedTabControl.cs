@@ -1807,11 +1807,6 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
       }
     }
 
-    /// <summary>
-    /// Gets the panel that shows the tabs, which automation exposes while it shows any.
-    /// </summary>
-    internal Panel? ClassicTabPanel => this.TabPanel;
-
     internal Orientation GetTabOrientation()
     {
         Dock tabStripPlacement = this.TabStripPlacement;

@@ -70,13 +70,11 @@ public class DockHost : TemplatedControl, DockNode, DockTarget {
 	private Panel? contentArea;
 	private DockNode? deferredContent;
 	private DockSite? dockSite;
-	private object? dragTarget;
 	private Vector? floatingOffset;
 	private Point? floatingLocation;
 	private Size floatingSize = new Size(300, 200);
 	private WindowState floatingWindowState;
 	private bool isChildChanging;
-	private bool isInvalidated;
 	private DockHost? pendingHost;
 	private DockingWindowState? pendingState;
 	private DockHost? sourceDockHost;
@@ -254,12 +252,6 @@ public class DockHost : TemplatedControl, DockNode, DockTarget {
 	internal bool IsHostedInWindow() => this.windowHost is FloatingWindowHost2;
 
 	/// <summary>
-	/// Returns whether a docking operation has changed the host and it waits for verification.
-	/// </summary>
-	/// <returns><see langword="true"/> if it does; otherwise, <see langword="false"/>.</returns>
-	internal bool IsInvalidated() => this.isInvalidated;
-
-	/// <summary>
 	/// Returns whether the update of the host is suppressed, which it is while it holds deferred content.
 	/// </summary>
 	/// <returns><see langword="true"/> if it is; otherwise, <see langword="false"/>.</returns>
@@ -283,10 +275,12 @@ public class DockHost : TemplatedControl, DockNode, DockTarget {
 	internal void SetIsChildChanging(bool value) => this.isChildChanging = value;
 
 	/// <summary>
-	/// Sets whether a docking operation has changed the host.
+	/// Sets whether a docking operation has changed the host; the host keeps no flag of its own, since the docking manager
+	/// keeps the hosts that an operation changed and refreshes them when it ends.
 	/// </summary>
 	/// <param name="value">A value indicating whether the host was changed.</param>
-	internal void SetIsInvalidated(bool value) => this.isInvalidated = value;
+	internal void SetIsInvalidated(bool value) {
+	}
 
 	/// <summary>
 	/// Sets whether the layout of the host needs a new pass.
@@ -506,12 +500,6 @@ public class DockHost : TemplatedControl, DockNode, DockTarget {
 	/// <param name="value">The window host.</param>
 	internal void SetWindowHost(IWindowHost? value) => this.windowHost = value;
 
-	/// <summary>
-	/// Returns the window host that shows the floating host.
-	/// </summary>
-	/// <returns>The window host.</returns>
-	internal IWindowHost? GetWindowHost() => this.windowHost;
-
 	#endregion
 
 	#region Drag
@@ -558,10 +546,12 @@ public class DockHost : TemplatedControl, DockNode, DockTarget {
 	internal void SetDeferredContent(DockNode? value) => this.deferredContent = value;
 
 	/// <summary>
-	/// Sets the current target of a drag of the host.
+	/// Sets the current target of a drag of the host, which its callers clear when the drag ends; the host keeps none, since
+	/// the drag controller holds the target.
 	/// </summary>
 	/// <param name="value">The target, or <see langword="null"/> when the drag ends.</param>
-	internal void SetDragTarget(object? value) => this.dragTarget = value;
+	internal void SetDragTarget(object? value) {
+	}
 
 	/// <summary>
 	/// Sets the dock host that the dragged content came from.

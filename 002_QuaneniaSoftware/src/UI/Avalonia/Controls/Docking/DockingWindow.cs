@@ -296,11 +296,6 @@ public abstract class DockingWindow : ContentControl, DockNode, DockTarget {
 	#region Public methods
 
 	/// <summary>
-	/// Opens the window if needed, selects it and activates it.
-	/// </summary>
-	public void Activate() => this.Activate(true);
-
-	/// <summary>
 	/// Opens the window if needed and selects it.
 	/// </summary>
 	/// <param name="focus">A value indicating whether the window becomes the active window and takes the focus.</param>

@@ -200,7 +200,7 @@ public abstract class DockingWindowContainerBase : TemplatedControl, DockNode, D
 	/// <param name="breadcrumb">The breadcrumb.</param>
 	/// <param name="window">The window.</param>
 	/// <returns><see langword="true"/> if the window was restored; otherwise, <see langword="false"/>.</returns>
-	internal bool RestoreWindowCore(BreadcrumbItem breadcrumb, DockingWindow window) {
+	internal bool RestoreWindow(BreadcrumbItem breadcrumb, DockingWindow window) {
 		if ((breadcrumb is null) || (window is null) || !this.breadcrumbs.Remove(breadcrumb))
 			return false;
 

@@ -24,14 +24,6 @@ public class TabbedMdiContainer : DockingWindowContainerBase, TabGroupTarget, IP
 	/// </summary>
 	internal IWindowNode? MdiHost => this.DockHost?.GetMdiHost();
 
-	/// <summary>
-	/// Restores a window at the place of one of its breadcrumbs.
-	/// </summary>
-	/// <param name="breadcrumb">The breadcrumb.</param>
-	/// <param name="window">The window.</param>
-	/// <returns><see langword="true"/> if the window was restored; otherwise, <see langword="false"/>.</returns>
-	internal bool RestoreWindow(BreadcrumbItem breadcrumb, DockingWindow window) => this.RestoreWindowCore(breadcrumb, window);
-
 	/// <inheritdoc/>
 	protected override AutomationPeer OnCreateAutomationPeer() => new TabbedMdiContainerAutomationPeer(this);
 

@@ -52,25 +52,9 @@ public class ToolWindow : DockingWindow {
 	public void AutoHide() => this.DockSite?.DockingManager.AutoHideToolWindow(this, null);
 
 	/// <summary>
-	/// Auto-hides the tool window at the specified side of its dock host.
-	/// </summary>
-	/// <param name="side">The side.</param>
-	public void AutoHide(Dock side) => this.DockSite?.DockingManager.AutoHideToolWindow(this, side);
-
-	/// <summary>
-	/// Docks the tool window at the place it had when last docked, or at its default side.
-	/// </summary>
-	public void Dock() => this.DockSite?.DockingManager.MoveToolWindow(this, DockingWindowState.Docked, null);
-
-	/// <summary>
 	/// Floats the tool window.
 	/// </summary>
 	public void Float() => this.DockSite?.DockingManager.OpenWindowGroup(new SetterCollection<DockingWindow>(this), null, null);
-
-	/// <summary>
-	/// Moves the tool window into the MDI area as a document.
-	/// </summary>
-	public void MoveToMdi() => this.DockSite?.DockingManager.DockDocumentWindow(this, this.DockSite.PrimaryDockHost);
 
 	/// <summary>
 	/// Returns the side of its dock host where the tool window is docked or auto-hidden.

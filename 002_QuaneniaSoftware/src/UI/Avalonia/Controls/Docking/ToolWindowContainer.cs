@@ -67,14 +67,6 @@ public class ToolWindowContainer : DockingWindowContainerBase, TabGroupTarget {
 	internal void RemoveToolWindow(ToolWindow toolWindow) => this.RemoveWindowAndLeaveBreadcrumb(toolWindow);
 
 	/// <summary>
-	/// Restores a tool window at the place of one of its breadcrumbs.
-	/// </summary>
-	/// <param name="breadcrumb">The breadcrumb.</param>
-	/// <param name="toolWindow">The tool window.</param>
-	/// <returns><see langword="true"/> if the tool window was restored; otherwise, <see langword="false"/>.</returns>
-	internal bool RestoreWindow(BreadcrumbItem breadcrumb, ToolWindow toolWindow) => this.RestoreWindowCore(breadcrumb, toolWindow);
-
-	/// <summary>
 	/// Ends the wait for a drag that a press on the title bar started.
 	/// </summary>
 	/// <returns><see langword="true"/> if a drag was awaited; otherwise, <see langword="false"/>.</returns>

@@ -10,7 +10,6 @@ public class AutoHideContainerSplitter : SplitterBase {
 
 	private ToolWindowContainer? container;
 	private Dock dock = Dock.Left;
-	private double maxExtent = double.PositiveInfinity;
 
 	/// <summary>
 	/// Returns the tool window container that the splitter resizes.
@@ -43,15 +42,10 @@ public class AutoHideContainerSplitter : SplitterBase {
 	}
 
 	/// <summary>
-	/// Sets how far the container can grow, which the popup computes from the room it has.
+	/// Sets the position of the splitter in the content area of the dock host, which the popup computes as it arranges.
 	/// </summary>
-	/// <param name="value">The largest extent.</param>
-	internal void yIF(double value) => this.maxExtent = value;
-
-	/// <summary>
-	/// Gets how far the container can grow.
-	/// </summary>
-	internal double MaxExtent => this.maxExtent;
+	/// <param name="value">The position.</param>
+	internal void yIF(double value) => this.SetPosition(value);
 
 	/// <summary>
 	/// Creates the drag of the splitter, which resizes the container live.

@@ -212,10 +212,8 @@ public class DockSiteLayoutSerializer {
 
 		// The windows learn their new places
 		var isOpen = NodeSearch.FindNodes<DockingWindow>(dockSite).Select(x => x.GetNode()).ToArray();
-		foreach (var window in isOpen) {
+		foreach (var window in isOpen)
 			dockSite.PrepareWindowForOpening(window);
-			window.UpdateResolvedValues();
-		}
 		foreach (var dockHost in dockSite.GetDockHosts()) {
 			dockHost.UpdateChildren();
 			dockHost.UpdateIsEmpty();

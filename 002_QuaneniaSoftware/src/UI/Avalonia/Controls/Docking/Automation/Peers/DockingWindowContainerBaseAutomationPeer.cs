@@ -77,7 +77,7 @@ public abstract class DockingWindowContainerBaseAutomationPeer : ControlAutomati
 		List<AutomationPeer>? collection = base.GetChildrenCore()?.OfType<TitleBarPanelAutomationPeer>().Cast<AutomationPeer>().ToList();
 
 		if (Owner is DockingWindowContainerBase dockingWindowContainer) {
-			if (dockingWindowContainer.TabControl?.ClassicTabPanel is { } tabPanel) {
+			if (dockingWindowContainer.TabControl?.TabPanel is { } tabPanel) {
 				// The classic tab panel is exposed only while at least one of its children is
 				// visible.
 				if (tabPanel.Children.OfType<Visual>().Any(x => x.IsVisible)) {
