@@ -821,8 +821,8 @@ namespace FenlaVan.Core.Document
                 // constraints are checked against complete data.
                 foreach (DataRelation rel in ds.Relations)
                 {
-                    DataColumn parentCol = cloned.Tables[rel.ParentTable.TableName].Columns["GUID"];
-                    DataColumn foreignCol = cloned.Tables[rel.ChildTable.TableName].Columns["PGUID"];
+                    DataColumn parentCol = cloned.Tables[rel.ParentTable.TableName].Columns["ID"];
+                    DataColumn foreignCol = cloned.Tables[rel.ChildTable.TableName].Columns["PARENTID"];
 
                     DataRelation newRel = new DataRelation(rel.RelationName, parentCol, foreignCol);
                     cloned.Relations.Add(newRel);

@@ -18,6 +18,9 @@ namespace FenlaVan.Main
 
         public override void OnFrameworkInitializationCompleted()
         {
+            // The settings file is read and written encrypted with this key weight.
+            Big2WinConfigManager.Init("FenlaVan");
+
             // The stored settings are only consulted when a configuration file exists and no --url
             // option is given.
             Dictionary<string, string> Config = Big2WinConfigManager.Load();

@@ -87,6 +87,18 @@ namespace FenlaVan.Tests
         }
 
         [Fact]
+        public void DeepCloneKeepsTheTableRelation()
+        {
+            Big2Document clone = (Big2Document)MakeTxDocument().Clone(null, true);
+            DataSet data = clone.Body.Simple.Tx.Data;
+            Assert.Equal("T1", clone.Body.Simple.Tx.Control.TxId);
+            Assert.Equal(2, data.Tables["ORDER"].Rows.Count);
+            DataRelation rel = data.Relations["R1"];
+            Assert.Equal("PARENTID", rel.ChildColumns[0].ColumnName);
+            Assert.Equal("L1", data.Tables["ORDER"].Rows[0].GetChildRows(rel)[0]["ID"]);
+        }
+
+        [Fact]
         public void ApproveAndReserveSettingsRoundTrip()
         {
             Big2Document doc = new Big2Document();

@@ -151,8 +151,14 @@ namespace FenlaVan.Tests.Channel
                 Assert.Equal(0, main.ExitCode);
             }
 
-            string conf = File.ReadAllText(Path.Combine(workDir, "FenlaVan.Main", "FenlaVan.Conf"), Encoding.Unicode);
-            Assert.Equal("UrlString=" + Convert.ToBase64String(Encoding.Unicode.GetBytes(url)) + ";", conf);
+            // The file is written encrypted with the key weight of the program's start.
+            string confPath = Path.Combine(workDir, "FenlaVan.Main", "FenlaVan.Conf");
+            Assert.DoesNotContain(Convert.ToBase64String(Encoding.Unicode.GetBytes(url)), File.ReadAllText(confPath, Encoding.Unicode));
+            Directory.CreateDirectory(Path.GetDirectoryName(Big2WinEnvironment.ConfFilePath));
+            File.Copy(confPath, Big2WinEnvironment.ConfFilePath, true);
+            Big2WinConfigManager.Init("FenlaVan");
+            Assert.Equal(url, Big2WinConfigManager.Load()["UrlString"]);
+            File.Delete(Big2WinEnvironment.ConfFilePath);
             Directory.Delete(workDir, true);
         }
 
