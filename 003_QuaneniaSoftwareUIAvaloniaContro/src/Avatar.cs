@@ -1,5 +1,6 @@
 using Avalonia.Automation.Peers;
 using Avalonia.Controls;
+using QuaneniaSoftware.Properties.Fundamentals;
 using QuaneniaSoftware.UI.Avalonia.Controls.Automation.Peers;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls;
@@ -9,6 +10,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls;
 /// <see cref="Primitives.AvatarTextPresenter"/>.
 /// </summary>
 public class Avatar : Button {
+
+	/// <summary>
+	/// Initializes a new instance of the <see cref="Avatar"/> class.
+	/// </summary>
+	public Avatar() {
+		AssemblyInfo.Instance.ValidateLicense(this);
+	}
 
 	/// <summary>
 	/// Creates an <see cref="AvatarAutomationPeer"/> for this instance.

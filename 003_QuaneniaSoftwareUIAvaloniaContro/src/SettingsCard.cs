@@ -1,5 +1,6 @@
 using Avalonia.Automation.Peers;
 using Avalonia.Controls;
+using QuaneniaSoftware.Properties.Fundamentals;
 using QuaneniaSoftware.UI.Avalonia.Controls.Automation.Peers;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls;
@@ -8,6 +9,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls;
 /// Represents one setting: a card-shaped button that holds the setting's content and controls.
 /// </summary>
 public class SettingsCard : Button {
+
+	/// <summary>
+	/// Initializes a new instance of the <see cref="SettingsCard"/> class.
+	/// </summary>
+	public SettingsCard() {
+		AssemblyInfo.Instance.ValidateLicense(this);
+	}
 
 	/// <summary>
 	/// Creates a <see cref="SettingsCardAutomationPeer"/> for this instance.

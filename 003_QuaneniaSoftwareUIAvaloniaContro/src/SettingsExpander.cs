@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Automation.Peers;
 using Avalonia.Controls.Primitives;
 using Avalonia.Data;
+using QuaneniaSoftware.Properties.Fundamentals;
 using QuaneniaSoftware.UI.Avalonia.Controls.Automation.Peers;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls;
@@ -26,6 +27,13 @@ public class SettingsExpander : HeaderedItemsControl {
 	public bool IsExpanded {
 		get => GetValue(IsExpandedProperty);
 		set => SetValue(IsExpandedProperty, value);
+	}
+
+	/// <summary>
+	/// Initializes a new instance of the <see cref="SettingsExpander"/> class.
+	/// </summary>
+	public SettingsExpander() {
+		AssemblyInfo.Instance.ValidateLicense(this);
 	}
 
 	/// <summary>

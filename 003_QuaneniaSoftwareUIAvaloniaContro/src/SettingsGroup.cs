@@ -1,5 +1,6 @@
 using Avalonia.Automation.Peers;
 using Avalonia.Controls.Primitives;
+using QuaneniaSoftware.Properties.Fundamentals;
 using QuaneniaSoftware.UI.Avalonia.Controls.Automation.Peers;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls;
@@ -8,6 +9,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls;
 /// Represents a titled group of settings, such as <see cref="SettingsCard"/> and <see cref="SettingsExpander"/> items.
 /// </summary>
 public class SettingsGroup : HeaderedItemsControl {
+
+	/// <summary>
+	/// Initializes a new instance of the <see cref="SettingsGroup"/> class.
+	/// </summary>
+	public SettingsGroup() {
+		AssemblyInfo.Instance.ValidateLicense(this);
+	}
 
 	/// <summary>
 	/// Creates a <see cref="SettingsGroupAutomationPeer"/> for this instance.

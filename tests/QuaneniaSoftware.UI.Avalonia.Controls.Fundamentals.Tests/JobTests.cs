@@ -12,6 +12,9 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
+using Avalonia.Media.Imaging;
+using Avalonia.Platform;
+using System.Runtime.InteropServices;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
@@ -80,6 +83,19 @@ public class JobTests {
 		var overflow = group.GetVisualDescendants().OfType<Popup>().Single();
 		Assert.True(overflow.IsOpen);
 		Assert.Equal(new[] { "GH", "IJ", "KL" }, ((Panel)overflow.Child!.GetVisualDescendants().OfType<AvatarGroupOverflowPanel>().Single()).Children.Select(c => ((Avatar)c).Content));
+	}
+
+	[AvaloniaFact]
+	public void ImageAvatarIsDrawnRound() {
+		var bitmap = new WriteableBitmap(new PixelSize(40, 40), new Vector(96, 96), PixelFormat.Bgra8888, AlphaFormat.Premul);
+		using (var buffer = bitmap.Lock())
+			Marshal.Copy(Enumerable.Repeat(unchecked((int)0xFFFF0000), 40 * 40).ToArray(), 0, buffer.Address, 40 * 40);
+		var avatar = new Avatar { Content = bitmap, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top };
+		var window = Ui.Show(avatar, 100, 100);
+
+		Assert.Equal(Colors.Red, window.PixelAt(new Point(20, 20)));
+		// Outside the circle, inside a rounded square.
+		Assert.True(window.PixelAt(new Point(6, 6)).G > 128);
 	}
 
 	[AvaloniaFact]
