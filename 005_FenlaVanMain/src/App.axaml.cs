@@ -4,6 +4,7 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 using FenlaVan.Windows;
 using FenlaVan.Windows.Manager;
+using QuaneniaSoftware.UI.Avalonia.Controls;
 using System.Collections.Generic;
 using System.IO;
 
@@ -14,6 +15,8 @@ namespace FenlaVan.Main
         public override void Initialize()
         {
             AvaloniaXamlLoader.Load(this);
+            // The Bars kinds of menus and menu items for every menu the libraries make.
+            MenuFactory.Current = new BarsMenuFactory();
         }
 
         public override void OnFrameworkInitializationCompleted()

@@ -2,23 +2,28 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
-using Avalonia.Media;
 using FenlaVan.Core;
 using FenlaVan.Core.Document;
 using FenlaVan.Core.Job.Tx;
 using FenlaVan.Windows;
 using FenlaVan.Windows.Manager;
+using QuaneniaSoftware.UI.Avalonia.Controls;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
+using QuaneniaSoftware.UI.Avalonia.Input;
 
 namespace FenlaVan.Main
 {
     /// <summary>
-    /// The main window: it is Big2WinEnvironment.WinMain, logs in, shows each enabled job's menu tree and
-    /// the favourite transactions, sends the transaction chosen, and logs off when it closes.
+    /// The main window: it is Big2WinEnvironment.WinMain, logs in, shows each enabled job's menu tree as a
+    /// document and the favourite transactions in a tool window, sends the transaction chosen, and logs off
+    /// when it closes. Its commands are on the ribbon; the status is in the info bar.
     /// </summary>
-    public partial class WindowsMain : Window, IBig2WinMain, IBig2WinLogin
+    public partial class WindowsMain : RibbonWindow, IBig2WinMain, IBig2WinLogin
     {
         /// <summary>
         /// The transaction history's file in the user repository.
@@ -38,6 +43,10 @@ namespace FenlaVan.Main
             menuItemRun.Click += menuItemRun_Click;
             Big2WinJobTxManager.JobTxContextMenu = new ContextMenu();
             Big2WinJobTxManager.JobTxContextMenu.Items.Add(menuItemRun);
+
+            // The ribbon's Run, also in the quick access toolbar (a copy that keeps the command).
+            buttonRun.Command = new DelegateCommand<object>(parameter => RunActiveJobTx());
+            ribbon.AddToQuickAccessToolBar(buttonRun);
 
             // The saved address, id and password. On a first run (no environment yet) the address is typed.
             Dictionary<string, string> config = Big2WinConfigManager.Load();
@@ -63,7 +72,7 @@ namespace FenlaVan.Main
                 Uri url;
                 if (!Uri.TryCreate(urlString, UriKind.Absolute, out url))
                 {
-                    textBlockError.Text = "* Data Suite Site Invalid Url";
+                    ShowError("Data Suite Site Invalid Url");
                     return;
                 }
                 Big2WinEnvironment.Init(url.Host, url.Port.ToString(), url.AbsolutePath);
@@ -92,7 +101,7 @@ namespace FenlaVan.Main
             Big2Document rDoc = Big2WinEnvironment.MCI.Login(loginDoc);
             if (!Big2Utility.IsOK(rDoc))
             {
-                textBlockError.Text = "* Login refused (" + rDoc.Header.ResultCd + ")";
+                ShowError("Login refused (" + rDoc.Header.ResultCd + ")");
                 SetNotOK();
                 return;
             }
@@ -123,22 +132,22 @@ namespace FenlaVan.Main
         #region IBig2WinMain
         public void SetStatusMessage(string message)
         {
-            textBlockStatus.Text = message;
+            infoBarStatus.Message = message;
         }
 
         public void SetOK()
         {
-            SetState("OK", Brushes.Green);
+            SetState("OK", InfoBarSeverity.Success);
         }
 
         public void SetNotOK()
         {
-            SetState("Not OK", Brushes.Red);
+            SetState("Not OK", InfoBarSeverity.Error);
         }
 
         public void SetCancel()
         {
-            SetState("Cancel", Brushes.Gray);
+            SetState("Cancel", InfoBarSeverity.Warning);
         }
 
         public void Processing(string message)
@@ -149,12 +158,13 @@ namespace FenlaVan.Main
 
         public void Processing()
         {
-            SetState("Processing", Brushes.Blue);
+            SetState("Processing", InfoBarSeverity.Information);
+            progressBarStatus.IsVisible = true;
         }
 
         public void Processed()
         {
-            SetState("Processed", Brushes.Black);
+            SetState("Processed", InfoBarSeverity.Information);
         }
 
         /// <summary>
@@ -167,32 +177,51 @@ namespace FenlaVan.Main
         }
         #endregion
 
-        private void SetState(string state, IBrush brush)
+        private void SetState(string state, InfoBarSeverity severity)
         {
-            textBlockState.Text = state;
-            textBlockState.Foreground = brush;
+            infoBarStatus.Title = state;
+            infoBarStatus.Severity = severity;
+            progressBarStatus.IsVisible = false;
         }
 
         /// <summary>
-        /// One tab per enabled job with its menu tree, and the favourite transactions.
+        /// A refused or failed login is told in a message box.
+        /// </summary>
+        private void ShowError(string message)
+        {
+            MessageBox.Show(this, message, Title, MessageBoxButtons.OK, MessageBoxImage.Error);
+        }
+
+        /// <summary>
+        /// One document per enabled job with its menu tree, the first in front, and the favourite
+        /// transactions in their tool window.
         /// </summary>
         private void SetInit()
         {
             textBlockUser.Text = Big2WinEnvironment.UserId + " @ " + Big2WinEnvironment.DispSiteUrl;
-            tabControlJobs.Items.Clear();
+            foreach (DocumentWindow documentWindow in dockSite.DocumentWindows.ToArray())
+            {
+                dockSite.DocumentWindows.Remove(documentWindow);
+            }
             foreach (KeyValuePair<string, string> job in Big2WinJobTxManager.GetEnableJobs())
             {
                 TreeView treeView = new TreeView();
                 treeView.DoubleTapped += treeView_DoubleTapped;
                 Big2WinJobTxManager.RecursiveMakeMenuTree(treeView, job.Key);
-                TabItem tabItem = new TabItem();
-                tabItem.Header = job.Value;
-                tabItem.Content = treeView;
-                tabControlJobs.Items.Add(tabItem);
+                DocumentWindow documentWindow = new DocumentWindow();
+                documentWindow.Title = job.Value;
+                documentWindow.Content = treeView;
+                dockSite.DocumentWindows.Add(documentWindow);
             }
             SetHistory();
             panelLogin.IsVisible = false;
-            panelMain.IsVisible = true;
+            dockSite.IsVisible = true;
+            toolWindowFavourites.Open();
+            foreach (DocumentWindow documentWindow in dockSite.DocumentWindows)
+            {
+                documentWindow.Open();
+            }
+            if (dockSite.DocumentWindows.Count > 0) dockSite.DocumentWindows[0].Activate(true);
         }
 
         private void SetHistory()
@@ -236,16 +265,44 @@ namespace FenlaVan.Main
             if (item != null && item.Tag is Big2JobTx) RunJobTx((Big2JobTx)item.Tag);
         }
 
+        /// <summary>
+        /// The tree of the document in front (the active one).
+        /// </summary>
+        private void RunPrimaryDocumentJobTx()
+        {
+            if (dockSite.PrimaryDocument != null) RunSelectedJobTx((TreeView)dockSite.PrimaryDocument.Content);
+        }
+
+        private void RunHistory(Big2WinJobTxHistory history)
+        {
+            if (history != null) RunJobTx(Big2WinJobTxManager.GetJobTx(history.JobId, history.TxId));
+        }
+
+        /// <summary>
+        /// The ribbon's Run: the favourite chosen when the Favourites window is the active one, otherwise
+        /// the item chosen in the active menu tree.
+        /// </summary>
+        private void RunActiveJobTx()
+        {
+            if (dockSite.ActiveWindow == toolWindowFavourites)
+            {
+                RunHistory((listBoxToday.SelectedItem ?? listBoxYesterday.SelectedItem ?? listBoxWeek.SelectedItem) as Big2WinJobTxHistory);
+            }
+            else
+            {
+                RunPrimaryDocumentJobTx();
+            }
+        }
+
         private void buttonLogin_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                textBlockError.Text = "";
                 SetUserInfo(textBoxUrl.Text, textBoxUserId.Text, textBoxPasswd.Text, checkBoxSaveId.IsChecked == true, checkBoxSavePasswd.IsChecked == true);
             }
             catch (Exception ex)
             {
-                textBlockError.Text = "* " + ex.Message;
+                ShowError(ex.Message);
                 SetNotOK();
             }
         }
@@ -261,14 +318,24 @@ namespace FenlaVan.Main
         /// </summary>
         private void menuItemRun_Click(object sender, RoutedEventArgs e)
         {
-            TabItem tabItem = tabControlJobs.SelectedItem as TabItem;
-            if (tabItem != null) RunSelectedJobTx((TreeView)tabItem.Content);
+            RunPrimaryDocumentJobTx();
         }
 
         private void listBoxHistory_DoubleTapped(object sender, TappedEventArgs e)
         {
-            Big2WinJobTxHistory history = ((ListBox)sender).SelectedItem as Big2WinJobTxHistory;
-            if (history != null) RunJobTx(Big2WinJobTxManager.GetJobTx(history.JobId, history.TxId));
+            RunHistory(((ListBox)sender).SelectedItem as Big2WinJobTxHistory);
+        }
+
+        /// <summary>
+        /// One favourite is chosen at a time, across the three lists.
+        /// </summary>
+        private void listBoxHistory_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.AddedItems.Count == 0) return;
+            foreach (ListBox listBox in new ListBox[] { listBoxToday, listBoxYesterday, listBoxWeek })
+            {
+                if (listBox != sender) listBox.SelectedItem = null;
+            }
         }
 
         private void buttonDebug_Click(object sender, RoutedEventArgs e)

@@ -2,12 +2,16 @@ using System;
 using System.Data;
 using System.Text;
 using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Markup.Xaml.Styling;
+using Avalonia.Themes.Fluent;
 using FenlaVan.Core;
 using FenlaVan.Core.Document;
 using FenlaVan.Windows;
 using FenlaVan.Windows.Manager;
+using QuaneniaSoftware.UI.Avalonia.Themes;
 using Xunit;
 
 // The client keeps its session in statics, so the tests run one at a time.
@@ -16,11 +20,30 @@ using Xunit;
 
 namespace FenlaVan.Tests
 {
-    public class TestSetup
+    /// <summary>
+    /// The application of the tests: a desktop lifetime and the themes App.axaml adds, rendered by Skia.
+    /// </summary>
+    public class TestSetup : Application
     {
         public static AppBuilder BuildAvaloniaApp()
         {
-            return AppBuilder.Configure<Application>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+            return AppBuilder.Configure<TestSetup>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
+        }
+
+        public override void RegisterServices()
+        {
+            ApplicationLifetime = new ClassicDesktopStyleApplicationLifetime();
+            base.RegisterServices();
+        }
+
+        public override void Initialize()
+        {
+            Styles.Add(new FluentTheme());
+            Styles.Add(new ModernTheme());
+            foreach (string library in new[] { "Fundamentals", "Bars", "Docking" })
+            {
+                Styles.Add(new StyleInclude(new Uri("avares://FenlaVan.Tests/")) { Source = new Uri("avares://QuaneniaSoftware.UI.Avalonia.Controls." + library + "/src/Themes/Generic.axaml") });
+            }
         }
 
         private const string JobXml =
