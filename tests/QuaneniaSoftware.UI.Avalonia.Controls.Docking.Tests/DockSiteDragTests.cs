@@ -12,7 +12,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Tests;
 
 public class DockSiteDragTests {
 
-	/// <summary>Drags a floating window by its title bar over a target, then onto the target's guide of type <typeparamref name="TGuide"/>, and drops it.</summary>
+	/// <summary>
+	/// Drags a floating window by its title bar over a target, then onto the target's guide of type <typeparamref name="TGuide"/>, where the drop
+	/// preview lies within the target, and drops it.
+	/// </summary>
 	private static void DragOntoGuide<TGuide>(DockSiteHarness h, Control titleBar, Control target, string shot) where TGuide : DockGuideBase {
 		var start = h.BoundsOf(titleBar).TopLeft + new Vector(30, 8);
 		h.Window.MouseDown(start, MouseButton.Left);
@@ -27,6 +30,7 @@ public class DockSiteDragTests {
 		h.Pump();
 		h.Shot(shot);
 		Assert.True(guide.IsSelected);
+		Assert.All(h.Window.GetVisualDescendants().OfType<DockPreview>().Where(x => x.Opacity > 0), x => Assert.True(h.BoundsOf(target).Contains(h.BoundsOf(x))));
 		h.Window.MouseUp(point, MouseButton.Left);
 		h.Pump();
 	}
@@ -54,6 +58,7 @@ public class DockSiteDragTests {
 	[AvaloniaFact]
 	public void A_floating_document_dropped_on_an_inner_guide_splits_the_tabbed_mdi() {
 		var h = new DockSiteHarness();
+		h.Tool("Tool", Dock.Right).Open();
 		var a = h.Document("A");
 		var b = h.Document("B");
 		a.Open();
@@ -67,6 +72,7 @@ public class DockSiteDragTests {
 		Assert.Equal(DockingWindowState.Document, b.GetCurrentState());
 		Assert.NotSame(a.ParentContainer, b.ParentContainer);
 		Assert.True(h.BoundsOf(b.ParentContainer!).Left >= h.BoundsOf(a.ParentContainer!).Right);
+		Assert.True(h.BoundsOf(h.Site.PrimaryDockHost!.Workspace!).Contains(h.BoundsOf(b.ParentContainer!)));
 		h.Shot("split");
 	}
 }

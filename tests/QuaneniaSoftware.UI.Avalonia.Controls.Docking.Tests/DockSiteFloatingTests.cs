@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 using Xunit;
@@ -44,5 +45,38 @@ public class DockSiteFloatingTests {
 		h.Pump();
 		Assert.False(window.IsVisible);
 		Assert.Same(h.Window, TopLevel.GetTopLevel(doc));
+	}
+
+	[AvaloniaFact]
+	public void A_document_tab_torn_off_into_a_native_window_drags_it_with_the_pointer() {
+		var h = new DockSiteHarness(isHosted: false);
+		var a = h.Document("A");
+		var b = h.Document("B");
+		a.Open();
+		b.Open();
+		h.Pump();
+		var tab = h.Site.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().Single(x => x.DataContext == b);
+		var point = h.BoundsOf(tab).TopLeft + new Vector(10, 12);
+		h.Window.MouseDown(point, MouseButton.Left);
+		h.Pump();
+		h.Window.MouseMove(point += new Vector(0, 60), RawInputModifiers.LeftMouseButton);
+		h.Pump();
+		var window = Assert.IsAssignableFrom<ChromedWindow>(TopLevel.GetTopLevel(b));
+
+		// The input keeps arriving at the dock site's window, which keeps the pointer captured: the floating window keeps
+		// its place under the pointer.
+		IInputElement? captured = null;
+		h.Window.AddHandler(InputElement.PointerMovedEvent, (_, e) => captured = e.Pointer.Captured, handledEventsToo: true);
+		var grips = new List<PixelVector>();
+		for (var i = 0; i < 3; i++) {
+			h.Window.MouseMove(point += new Vector(10, 20), RawInputModifiers.LeftMouseButton);
+			h.Pump();
+			grips.Add(window.Position - h.Window.PointToScreen(point));
+		}
+		Assert.Same(h.Window, captured);
+		Assert.Single(grips.Distinct());
+		h.Window.MouseUp(point, MouseButton.Left);
+		h.Pump();
+		Assert.True(b.IsFloating);
 	}
 }

@@ -277,6 +277,8 @@ public abstract class DockingWindowContainerBase : TemplatedControl, DockNode, D
 		// The pointer keeps its place within the container while the floating window follows it
 		var offset = (Vector)pressedArgs.GetPosition(this) + e.DragOffset;
 		e.Cancel = true;
+		// The pointer stays captured by this window, where its input keeps arriving while the floating window is dragged
+		e.IsEnabled = false;
 		e.CompletionCallback = () => dockSite.DockingManager.DetachDockingWindow(window, offset, pressedArgs, e.Anchor);
 	}
 

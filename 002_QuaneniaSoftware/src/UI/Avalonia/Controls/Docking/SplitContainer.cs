@@ -116,7 +116,8 @@ public class SplitContainer : TemplatedControl, DockNode, DockablePanel {
 	}
 
 	/// <summary>
-	/// Returns the split container that holds a control, with the child of the split container that contains the control.
+	/// Returns the split container that holds a control, with the child of the split container that contains the control;
+	/// the search stays within the control's dock host, and within its tabbed MDI host for a document container.
 	/// </summary>
 	/// <param name="control">The control.</param>
 	/// <returns>The split container and its child; otherwise, <see langword="null"/> when no split container holds the control.</returns>
@@ -124,7 +125,7 @@ public class SplitContainer : TemplatedControl, DockNode, DockablePanel {
 		for (var child = control; child is not null; child = GetParentControl(child)) {
 			if (child.GetValue(ParentSplitContainerProperty) is { } splitContainer)
 				return Tuple.Create(splitContainer, child);
-			if (child is DockHost)
+			if ((child is DockHost) || (child is TabbedMdiHost))
 				break;
 		}
 		return null;
