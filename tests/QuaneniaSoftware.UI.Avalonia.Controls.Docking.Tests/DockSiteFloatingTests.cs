@@ -79,4 +79,31 @@ public class DockSiteFloatingTests {
 		h.Pump();
 		Assert.True(b.IsFloating);
 	}
+
+	[AvaloniaFact]
+	public void Escape_during_a_tab_tear_off_puts_the_document_back_in_its_tab_group() {
+		var h = new DockSiteHarness();
+		var a = h.Document("A");
+		var b = h.Document("B");
+		a.Open();
+		b.Open();
+		h.Pump();
+		var group = a.ParentContainer;
+		var point = h.BoundsOf(h.Site.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().Single(x => x.DataContext == b)).TopLeft + new Vector(10, 12);
+		h.Window.MouseDown(point, MouseButton.Left);
+		h.Pump();
+		for (var i = 1; i <= 3; i++) {
+			h.Window.MouseMove(point + new Vector(20 * i, 60 * i), RawInputModifiers.LeftMouseButton);
+			h.Pump();
+		}
+		Assert.True(b.IsFloating);
+
+		h.Window.KeyPress(Key.Escape, RawInputModifiers.LeftMouseButton, PhysicalKey.Escape, null);
+		h.Pump();
+		Assert.Same(group, b.ParentContainer);
+		Assert.Empty(h.Site.GetVisualDescendants().OfType<FloatingWindowControl>());
+		h.Window.MouseUp(point + new Vector(60, 180), MouseButton.Left);
+		h.Pump();
+		Assert.Same(group, b.ParentContainer);
+	}
 }

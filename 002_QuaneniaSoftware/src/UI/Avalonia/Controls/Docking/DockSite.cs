@@ -802,7 +802,8 @@ public class DockSite : TemplatedControl, DockNode {
 	internal void NotifyWindowDragMove(Point point) => this.dragController?.UpdateDragPosition(point);
 
 	/// <summary>
-	/// Ends the drag of a floating window control: the windows dock at the selected guide when the drag is committed.
+	/// Ends the drag of a floating window control: the windows dock at the selected guide when the drag is committed, and
+	/// a canceled drag sends them back.
 	/// </summary>
 	/// <param name="windowHost">The window host that was dragged.</param>
 	/// <param name="isCommitted">A value indicating whether the pointer was released; otherwise, the drag was canceled.</param>
@@ -816,16 +817,16 @@ public class DockSite : TemplatedControl, DockNode {
 		if (!(windowHost.DockHost?.HasDeferredContent() ?? false))
 			controller.TryDrop(isCommitted);
 		callback?.Invoke();
-		this.EndFloatingWindowDrag();
+		this.OnFloatingWindowDragStopped(windowHost, !isCommitted, null);
 	}
 
 	/// <summary>
-	/// Ends the drag of a native floating window that was not dropped: a canceled drag sends the windows back.
+	/// Ends the drag of a floating window that was not dropped: a canceled drag sends the windows back.
 	/// </summary>
 	/// <param name="windowHost">The window host that was dragged.</param>
 	/// <param name="isCanceled">A value indicating whether the drag was canceled.</param>
 	/// <param name="callback">An action to run once the drag has ended, if any.</param>
-	internal void OnFloatingWindowDragStopped(FloatingWindowController windowHost, bool isCanceled, Action? callback) {
+	internal void OnFloatingWindowDragStopped(DockHostAdapter windowHost, bool isCanceled, Action? callback) {
 		this.EndFloatingWindowDrag();
 		var dockHost = windowHost.DockHost;
 		if (isCanceled && (dockHost?.GetSourceDockHost() is { } sourceDockHost) && (sourceDockHost.DockSite == this)) {
