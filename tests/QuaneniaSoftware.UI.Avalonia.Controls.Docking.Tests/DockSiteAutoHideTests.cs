@@ -22,6 +22,8 @@ public class DockSiteAutoHideTests {
 		Assert.Null(TopLevel.GetTopLevel(tool));
 		var tab = h.Site.GetVisualDescendants().OfType<AutoHideTabItem>().Single();
 		Assert.True(tab.IsEffectivelyVisible && h.BoundsOf(tab).Left < 30);
+		// A container left behind for the way back takes no room: it does not show beside the grown workspace.
+		Assert.All(h.Site.GetVisualDescendants().OfType<ToolWindowContainer>(), x => Assert.Equal(default, x.Bounds.Size));
 		h.Shot("autohide");
 
 		h.Click(tab);

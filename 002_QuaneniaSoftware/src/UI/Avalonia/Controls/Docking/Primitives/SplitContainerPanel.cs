@@ -539,7 +539,11 @@ public class SplitContainerPanel : Panel, IOrientedElement
 		{
 			var child = children[index];
 			if (!IsValidChildContentElement(child))
+			{
+				// A panel left without content (one that keeps only breadcrumbs) takes no room
+				child?.Arrange(default);
 				continue;
+			}
 
 			var length = GetSlotLength(child);
 			Rect rect;
