@@ -10,6 +10,7 @@ using Avalonia.Layout;
 using Avalonia.Metadata;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.Internal;
+using QuaneniaSoftware.Properties.Docking;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 
@@ -119,6 +120,7 @@ public class DockSite : TemplatedControl, DockNode {
 	/// Initializes a new instance of the <see cref="DockSite"/> class.
 	/// </summary>
 	public DockSite() {
+		AssemblyInfo.Instance.ValidateLicense(this);
 		this.DockingManager = new DockingManager(this);
 		this.DockGuideManager = new DockGuideManager(this);
 		this.ToolWindows.CollectionChanged += this.OnWindowsCollectionChanged;
