@@ -423,8 +423,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 
 		private void OnTitleBarPointerPressed(object? sender, PointerPressedEventArgs e)
 		{
-			// Don't move a window if the event is already handled by a child
-			if (e.Handled)
+			// Don't move a window if the event is already handled by a child, or if the press is in a
+			// resize zone, which is left to OnPointerPressed
+			if (e.Handled || (HitTestResizeOperation(e.GetPosition(this)) != ResizeOperation.None))
 				return;
 
 			// Only single presses start a move. Double presses are left for the title bar's

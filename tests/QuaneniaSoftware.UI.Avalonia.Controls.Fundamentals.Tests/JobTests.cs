@@ -235,6 +235,12 @@ public class JobTests {
 		window.MouseMove(edge + new Point(40, 0));
 		window.MouseUp(edge + new Point(40, 0), MouseButton.Left);
 		Assert.Equal(240, control.Width);
+		// The top edge resizes inside the title bar too.
+		var topEdge = control.TranslatePoint(new Point(60, 3), window)!.Value;
+		window.MouseDown(topEdge, MouseButton.Left);
+		window.MouseMove(topEdge - new Point(0, 20));
+		window.MouseUp(topEdge - new Point(0, 20), MouseButton.Left);
+		Assert.Equal((140, top), (control.Height, control.Top));
 		window.Render("windowcontrol");
 
 		control.ToggleWindowState();
@@ -246,7 +252,7 @@ public class JobTests {
 		control.ToggleWindowState();
 		Dispatcher.UIThread.RunJobs();
 		Assert.Equal(WindowState.Normal, control.WindowState);
-		Assert.Equal(new Rect(left + 30, top + 20, 240, 120), control.LayoutBounds);
+		Assert.Equal(new Rect(left + 30, top, 240, 140), control.LayoutBounds);
 	}
 
 	[AvaloniaFact]
