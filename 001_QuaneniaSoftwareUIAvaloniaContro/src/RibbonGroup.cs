@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Avalonia;
 using Avalonia.Automation.Peers;
 using Avalonia.Controls;
@@ -21,6 +22,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 [TemplatePart("PART_PopupContentHost", typeof(Decorator))]
 public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem {
 	private Decorator? contentHost;
+	private Dictionary<IVariantSizeItem, VariantSize>? ownItemSizes;
 	private Decorator? popupContentHost;
 
 	/// <summary>
@@ -176,10 +178,11 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem {
 	int IVariantSizeItem.GetVariantStepCount(VariantSize variantSize) => 1;
 
 	/// <summary>
-	/// A group is either shown in full or collapsed.
+	/// A group is shown in full or collapsed; in the classic layout it can also show its controls at the medium or small size.
 	/// </summary>
 	bool IVariantSizeItem.IsVariantSizeSupported(IVariantSizeItemContainer container, VariantSize variantSize)
-		=> (variantSize == VariantSize.Large) || (variantSize == VariantSize.Collapsed);
+		=> (variantSize == VariantSize.Large) || (variantSize == VariantSize.Collapsed)
+			|| ((this.LayoutMode != RibbonLayoutMode.Simplified) && (variantSize is VariantSize.Medium or VariantSize.Small));
 
 	/// <summary>
 	/// Measures the group. As a sub-container, the group reports only what it adds around its controls, since they are
@@ -226,6 +229,7 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem {
 	}
 
 	private void OnVariantStateChanged() {
+		this.UpdateItemSizes();
 		this.UpdatePseudoClasses();
 		this.CoerceValue(IsVisibleProperty);
 		// A measure cached before the change would hide the new size from the tab's next sizing pass
@@ -243,6 +247,20 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem {
 			source.Child = null;
 			target.Child = content;
 		}
+	}
+
+	/// <summary>
+	/// In the classic layout, a group at the medium or small size shows its larger controls at that size, and gives them
+	/// back their own sizes once it is shown in full or collapsed again.
+	/// </summary>
+	private void UpdateItemSizes() {
+		var isShrunk = (this.LayoutMode != RibbonLayoutMode.Simplified) && (this.VariantSize is VariantSize.Medium or VariantSize.Small);
+		if (isShrunk)
+			this.ownItemSizes ??= this.GetContainedVariantSizeItems().OfType<Control>().Cast<IVariantSizeItem>().ToDictionary(x => x, x => x.VariantSize);
+		foreach (var (item, size) in this.ownItemSizes ?? [])
+			item.VariantSize = (isShrunk && (size > this.VariantSize)) ? this.VariantSize : size;
+		if (!isShrunk)
+			this.ownItemSizes = null;
 	}
 
 	private void UpdatePseudoClasses() {

@@ -531,14 +531,17 @@ internal class VariantSizeItemContainerHelper {
 				}
 			}
 
-			// Growing can go one step too far. Stepping back once brings the content back within
-			// bounds, and the extent that overflowed is recorded again.
-			if (this.Container.GetSizeExtent(result) > this.Container.GetSizeExtent(availableSize)) {
+			// Growing can go too far, by more than one step where a smaller variant is not narrower (a
+			// medium button beside its neighbours is wider than a large one). Stepping back until the
+			// content is within bounds again records the extent that overflowed.
+			while (this.Container.GetSizeExtent(result) > this.Container.GetSizeExtent(availableSize)) {
 				using (logger?.BeginScope()) {
 					if (this.MoveToNextSmallerGroupVariant()) {
 						this.availableSizeExtentForFirstTabMeasurePass = this.Container.GetSizeExtent(result);
 						result = this.BasicMeasure(availableSize);
 					}
+					else
+						break;
 				}
 			}
 		}

@@ -44,7 +44,7 @@ public class RibbonTests {
 	/// </summary>
 	internal static RibbonWindow Show(Ribbon ribbon, double width = 700) {
 		DockPanel.SetDock(ribbon, Dock.Top);
-		var window = new RibbonWindow { Width = width, Height = 400, Content = new DockPanel { Children = { ribbon, new Border { Background = Brushes.White } } } };
+		var window = new RibbonWindow { Title = "Report", Width = width, Height = 400, Content = new DockPanel { Children = { ribbon, new Border { Background = Brushes.White } } } };
 		window.Show();
 		Layout(window);
 		return window;
@@ -86,6 +86,13 @@ public class RibbonTests {
 		Layout(window);
 		Assert.Equal(["Home", "Insert", "Layout"], HeaderLabels(window));
 
+		// The label of the contextual tab's group stands above the tab, and the title bar shows the window's title
+		var layout = Find<RibbonTabHeader>(window, x => x.Label == "Layout");
+		var groupLabel = Find<TextBlock>(window, x => (x.Text == "Table Tools") && x.IsEffectivelyVisible).TranslatePoint(default, layout)!.Value;
+		Assert.InRange(groupLabel.X, 0, layout.Bounds.Width);
+		Assert.True(groupLabel.Y < Find<TextBlock>(layout, x => x.Text == "Layout").TranslatePoint(default, layout)!.Value.Y);
+		Assert.True(Find<TextBlock>(Find<RibbonTitleBar>(window), x => x.Text == "Report").IsEffectivelyVisible);
+
 		// The tabs, the groups, the footer and both toolbars are drawn
 		Assert.All(new Visual[] {
 			Find<RibbonTabHeader>(window, x => x.Label == "Home"),
@@ -93,7 +100,7 @@ public class RibbonTests {
 			Find<RibbonFooterControl>(window),
 			Find<BarButton>(window, x => x.Label == "Share"),
 			Find<RibbonQuickAccessToolBar>(window),
-			Find<RibbonContextualTabGroup>(window),
+			layout,
 		}, x => Assert.True(window.Renders(x, "ribbon"), x.ToString()));
 
 		// A click on a header selects its tab, which shows its own groups
@@ -109,29 +116,41 @@ public class RibbonTests {
 	}
 
 	[AvaloniaFact]
-	public void GroupsCollapseRightToLeftAsTheWindowNarrowsAndOpenInAPopup() {
+	public void GroupsShrinkTheirControlsThenCollapseRightToLeftAsTheWindowNarrowsAndOpenInAPopup() {
 		var window = Show(NewRibbon(), 700);
 		var clipboard = Find<RibbonGroup>(window, x => x.Label == "Clipboard");
 		var font = Find<RibbonGroup>(window, x => x.Label == "Font");
+		var paste = Find<BarButton>(window, x => x.Label == "Paste");
+		var bold = Find<BarButton>(window, x => x.Label == "Bold");
 		Assert.Equal([VariantSize.Large, VariantSize.Large], [clipboard.VariantSize, font.VariantSize]);
 
+		// The groups show their controls at the medium, then the small size, before they collapse
+		window.Width = 200;
+		Layout(window);
+		Assert.Equal([VariantSize.Medium, VariantSize.Medium, VariantSize.Medium, VariantSize.Medium], [clipboard.VariantSize, font.VariantSize, paste.VariantSize, bold.VariantSize]);
 		window.Width = 180;
 		Layout(window);
-		Assert.Equal([VariantSize.Large, VariantSize.Collapsed], [clipboard.VariantSize, font.VariantSize]);
+		Assert.Equal([VariantSize.Small, VariantSize.Small, VariantSize.Collapsed], [clipboard.VariantSize, paste.VariantSize, font.VariantSize]);
 		var collapsedButton = Find<RibbonGroupCollapsedButton>(font);
 		Assert.True(collapsedButton.IsEffectivelyVisible);
-		Assert.False(Find<BarButton>(window, x => x.Label == "Bold").IsEffectivelyVisible);
+		Assert.False(bold.IsEffectivelyVisible);
 
-		// The collapsed group's button shows its controls in a popup
+		// The collapsed group's button shows its controls, at their own size, in a popup
 		Click(window, collapsedButton);
 		Assert.True(font.IsPopupOpen);
-		Assert.True(Find<BarButton>(window, x => x.Label == "Bold").IsEffectivelyVisible);
+		Assert.True(bold.IsEffectivelyVisible);
+		Assert.Equal(VariantSize.Large, bold.VariantSize);
 		font.IsPopupOpen = false;
+
+		// Narrower still, the tab headers keep their least width and scroll
+		window.Width = 100;
+		Layout(window);
+		Assert.True(Find<ScrollableOverflowPresenter>(Find<RibbonTabHeaderItemsControl>(window)).IsOverflowed);
 
 		window.Width = 700;
 		Layout(window);
-		Assert.Equal([VariantSize.Large, VariantSize.Large], [clipboard.VariantSize, font.VariantSize]);
-		Assert.True(Find<BarButton>(window, x => x.Label == "Bold").IsEffectivelyVisible);
+		Assert.Equal([VariantSize.Large, VariantSize.Large, VariantSize.Large], [clipboard.VariantSize, font.VariantSize, paste.VariantSize]);
+		Assert.True(bold.IsEffectivelyVisible);
 	}
 
 	[AvaloniaFact]
