@@ -108,6 +108,14 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 			// behavior by overriding the virtual methods.
 			KeyTipService.KeyTipInvokedEvent.AddClassHandler<RecentDocumentItem>((s, e) => { s.OnKeyTipInvoked(e); });
 			KeyTipService.KeyTipOpeningEvent.AddClassHandler<RecentDocumentItem>((s, e) => { s.OnKeyTipOpening(e); });
+			// The pin button of the template runs its command, but its click stops there instead of
+			// going on to the item as if the document were opened.
+			ClickEvent.AddClassHandler<RecentDocumentItem>((s, e) => {
+				if ((e.Source is Button { Command: { } command } button) && (button.TemplatedParent == s)) {
+					e.Handled = true;
+					command.Execute(button.CommandParameter);
+				}
+			});
 		}
 
 		/// <summary>

@@ -212,6 +212,16 @@ public class RibbonTests {
 			items.Select(RecentDocumentControl.GetGroupHeader));
 		Assert.True(Find<RecentDocumentItem>(window).IsEffectivelyVisible);
 
+		// The pin button pins a document without opening it
+		var notes = items[1];
+		var opened = 0;
+		notes.Click += (_, _) => opened++;
+		Click(window, Find<Button>(notes));
+		Assert.True(notes.IsPinned);
+		Assert.Equal(0, opened);
+		Click(window, notes);
+		Assert.Equal(1, opened);
+
 		window.KeyPress(Key.Escape, RawInputModifiers.None);
 		Layout(window);
 		Assert.False(ribbon.IsBackstageOpen);
