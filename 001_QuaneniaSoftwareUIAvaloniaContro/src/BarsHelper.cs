@@ -149,6 +149,10 @@ internal static class BarsHelper {
 			// See if within the items presenter of a ribbon
 			} else if (ascendantElement is ItemsPresenter { TemplatedParent: Ribbon ribbon })
 				return ribbon;
+
+			// See if within the overflow panel of a standalone toolbar
+			else if (ascendantElement is StandaloneToolBarOverflowPanel { TemplatedParent: StandaloneToolBar toolBar })
+				return toolBar;
 		}
 
 		return null;

@@ -32,8 +32,10 @@ public class StandaloneToolBarTests {
 		Assert.IsType<StandaloneToolBarPanel>(((Control)toolBar.Items[0]!).GetVisualParent());
 		window.Click(overflowButton);
 		Assert.True(window.Renders(last, "toolbar-overflow"));
+		// Using an item of the menu closes it, so that it does not stay over the bar
 		window.Click(last);
 		Assert.Equal([6], executed);
+		Assert.False(overflowButton.Flyout!.IsOpen);
 
 		toolBar.Width = double.NaN;
 		Dispatcher.UIThread.RunJobs();
