@@ -645,11 +645,21 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 
 			switch (key) {
 				case Key.Tab:
+					this.ReleaseKeyTipMode(false);
+					break;
+
 				case Key.Left:
 				case Key.Up:
 				case Key.Right:
 				case Key.Down:
+					// An arrow key takes focus from outside into the ribbon (its backstage closed), at
+					// its selected tab, from where the next arrow keys move through the ribbon.
+					var ribbon = this.loadedKeyTipScopes.LastOrDefault()?.ChildObjects.OfType<Ribbon>().FirstOrDefault();
 					this.ReleaseKeyTipMode(false);
+					if (ribbon is { IsBackstageOpen: false, IsKeyboardFocusWithin: false }) {
+						ribbon.FocusTabHeader(true);
+						e.Handled = true;
+					}
 					break;
 
 				case Key.Enter:

@@ -208,6 +208,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 
 				retValue = KeyboardNavigationHelper.GetNext(element, direction, root);
 
+				// Down from the tab-row toolbar goes to the groups of the selected tab, not past them to
+				// what lies in line below
+				if ((direction == NavigationDirection.Down) && (this.TabRowToolBar?.IsVisualAncestorOf(candidate) == true) && (SelectedTabItem is { } selectedTabItem))
+					retValue = KeyboardNavigationHelper.GetNext(element, direction, selectedTabItem) ?? retValue;
+
 				// When focus moves into the tab headers from outside of them, the selected tab item receives focus
 				if (retValue is Visual nextVisual &&
 					tabHeaderItemsControl.IsVisualAncestorOf(nextVisual) &&

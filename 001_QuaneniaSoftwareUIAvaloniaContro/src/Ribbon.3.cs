@@ -26,7 +26,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// Brings the selected tab header into view and optionally focuses it.
 		/// </summary>
 		/// <param name="focusContent">true to also focus the tab header.</param>
-		private void FocusTabHeader(bool focusContent = false) {
+		internal void FocusTabHeader(bool focusContent = false) {
 			// Nothing happens until the tab header items control exists, so a call made before the
 			// template is applied is a no-op.
 			if (this.tabHeaderItemsControl != null) {

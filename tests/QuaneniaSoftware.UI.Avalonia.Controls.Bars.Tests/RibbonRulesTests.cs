@@ -198,6 +198,32 @@ public class RibbonRulesTests {
 	}
 
 	[AvaloniaFact]
+	public void ArrowKeysAfterF10TakeFocusIntoTheRibbonAndDownFromTheTabRowToItsGroups() {
+		var ribbon = NewRibbon();
+		ribbon.TabRowToolBarContent = new RibbonTabRowToolBar { Items = { new BarButton { Label = "Share" } } };
+		var window = Show(ribbon);
+		var document = new TextBox();
+		((Border)((DockPanel)window.Content!).Children[1]).Child = document;
+		document.Focus();
+		IInputElement? Focused() => window.FocusManager!.GetFocusedElement();
+		void Press(Key key) {
+			window.KeyPress(key, RawInputModifiers.None);
+			window.KeyRelease(key, RawInputModifiers.None);
+			Layout(window);
+		}
+
+		Press(Key.F10);
+		Press(Key.Down);
+		Assert.Same(Find<RibbonTabHeader>(window, x => x.Label == "Home"), Focused());
+		Press(Key.Down);
+		Assert.IsType<RibbonGroupPanel>(((Visual)Focused()!).GetVisualParent());
+
+		Find<BarButton>(window, x => x.Label == "Share").Focus();
+		Press(Key.Down);
+		Assert.IsType<RibbonGroupPanel>(((Visual)Focused()!).GetVisualParent());
+	}
+
+	[AvaloniaFact]
 	public void BackstageThatCannotCloseStaysOpen() {
 		var ribbon = NewRibbon();
 		var window = Show(ribbon);
