@@ -449,9 +449,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		internal double GetResolvedGalleryMinWidth() {
 			var hostMinWidth = this.GetPopupContentHostMinWidth();
 			var surroundingWidth = this.SurroundingMenuItemMaxWidth.GetValueOrDefault();
-			// The gallery is at least as wide as the wider of the popup host's minimum and the
-			// surrounding menu items. Example: a host minimum of 120 and items of 180 give 180.
-			return Math.Max(hostMinWidth, surroundingWidth);
+			var parentGalleryWidth = (ItemsControl.ItemsControlFromItemContainer(this) as BarPopupButtonBase)?.ParentGalleryMinWidth ?? 0;
+			// The gallery is at least as wide as the widest of the popup host's minimum, the
+			// surrounding menu items and the ribbon gallery whose More button shows it. Example: a
+			// host minimum of 120 and items of 180 give 180.
+			return Math.Max(Math.Max(hostMinWidth, surroundingWidth), parentGalleryWidth);
 		}
 
 		/// <summary>

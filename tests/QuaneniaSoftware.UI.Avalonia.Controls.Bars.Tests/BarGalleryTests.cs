@@ -73,6 +73,14 @@ public class BarGalleryTests {
 		gallery.ScrollDownCommand.Execute(null);
 		Assert.True(gallery.ScrollUpCommand.CanExecute(null));
 
+		// The More button shows all the items in a menu as wide as the gallery, in rows as the gallery has them
+		var moreButton = gallery.Part<RibbonGalleryMoreButton>("PART_MoreButton");
+		window.Click(moreButton);
+		var moreGallery = Assert.IsType<BarMenuGallery>(moreButton.ContainerFromIndex(0));
+		Assert.InRange(moreGallery.Bounds.Width, gallery.Bounds.Width - 30, gallery.Bounds.Width);
+		Assert.Equal(moreGallery.ContainerFromItem("S1")!.Bounds.Y, moreGallery.ContainerFromItem("S2")!.Bounds.Y);
+		moreButton.Close();
+
 		gallery.VariantSize = VariantSize.Small;
 		Dispatcher.UIThread.RunJobs();
 		var collapsedButton = gallery.Part<RibbonGalleryCollapsedButton>("PART_CollapsedButton");
