@@ -505,9 +505,9 @@ internal class VariantSizeItemContainerHelper {
 					if (!this.MoveToNextSmallerGroupVariant()) {
 						break;
 					}
-					// The overflowing extent is remembered, so a later call does not try to grow
-					// again unless the available extent is at least that value.
-					this.availableSizeExtentForFirstTabMeasurePass = this.Container.GetSizeExtent(result);
+					// The least overflowing extent is remembered, so a later call does not try to
+					// grow again unless the available extent is at least that value.
+					this.availableSizeExtentForFirstTabMeasurePass = Math.Min(this.availableSizeExtentForFirstTabMeasurePass ?? double.MaxValue, this.Container.GetSizeExtent(result));
 					result = this.BasicMeasure(availableSize);
 				}
 			}
@@ -520,24 +520,17 @@ internal class VariantSizeItemContainerHelper {
 			(!this.availableSizeExtentForFirstTabMeasurePass.HasValue ||
 			this.availableSizeExtentForFirstTabMeasurePass.Value <= this.Container.GetSizeExtent(availableSize))
 		) {
-			// Check all larger states while not exceeding size
-			while (this.Container.GetSizeExtent(result) < this.Container.GetSizeExtent(availableSize)) {
-				using (logger?.BeginScope()) {
-					if (!this.MoveToNextLargerGroupVariant()) {
-						break;
-					}
-					this.availableSizeExtentForFirstTabMeasurePass = null;
-					result = this.BasicMeasure(availableSize);
-				}
-			}
-
-			// Growing can go too far, by more than one step where a smaller variant is not narrower (a
-			// medium button beside its neighbours is wider than a large one). Stepping back until the
-			// content is within bounds again records the extent that overflowed.
+			// Larger states are tried from full size down, since a smaller variant is not always narrower
+			// (a medium button beside its neighbours is wider than a large one), so stepping up one at a
+			// time could stop short. Stepping back until the content is within bounds again records the
+			// least extent that overflowed.
+			this.VariantIndex = -1;
+			this.availableSizeExtentForFirstTabMeasurePass = null;
+			result = this.BasicMeasure(availableSize);
 			while (this.Container.GetSizeExtent(result) > this.Container.GetSizeExtent(availableSize)) {
 				using (logger?.BeginScope()) {
 					if (this.MoveToNextSmallerGroupVariant()) {
-						this.availableSizeExtentForFirstTabMeasurePass = this.Container.GetSizeExtent(result);
+						this.availableSizeExtentForFirstTabMeasurePass = Math.Min(this.availableSizeExtentForFirstTabMeasurePass ?? double.MaxValue, this.Container.GetSizeExtent(result));
 						result = this.BasicMeasure(availableSize);
 					}
 					else

@@ -4,6 +4,7 @@ using Avalonia.Controls.Presenters;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Media;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using Xunit;
@@ -195,6 +196,25 @@ public class RibbonRulesTests {
 		var groupOverflow = Find<RibbonGroupOverflowButton>(font);
 		groupOverflow.Open();
 		Assert.Contains(groupOverflow.Items.OfType<BarMenuItem>(), x => x.Label == "Italic");
+	}
+
+	[AvaloniaFact]
+	public void WideningAfterNarrowingGivesBackTheLargestLayoutThatFits() {
+		// With icons, medium buttons side by side are wider than large ones, so a smaller variant is not always narrower
+		var ribbon = NewRibbon();
+		var icon = new DrawingImage(new GeometryDrawing { Brush = Brushes.Teal, Geometry = new RectangleGeometry(new Rect(0, 0, 16, 16)) });
+		var groups = ((RibbonTabItem)ribbon.Items[0]!).Items.Cast<RibbonGroup>().ToArray();
+		foreach (var button in groups.SelectMany(x => x.Items.Cast<BarButton>()))
+			button.SmallIcon = icon;
+		var window = Show(ribbon, 240);
+		Assert.All(groups, x => Assert.Equal(VariantSize.Large, x.VariantSize));
+
+		window.Width = 180;
+		Layout(window);
+		Assert.All(groups, x => Assert.Equal(VariantSize.Small, x.VariantSize));
+		window.Width = 240;
+		Layout(window);
+		Assert.All(groups, x => Assert.Equal(VariantSize.Large, x.VariantSize));
 	}
 
 	[AvaloniaFact]
