@@ -4,6 +4,7 @@ using Avalonia.Controls.Presenters;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Media;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using Xunit;
@@ -195,6 +196,51 @@ public class RibbonRulesTests {
 		var groupOverflow = Find<RibbonGroupOverflowButton>(font);
 		groupOverflow.Open();
 		Assert.Contains(groupOverflow.Items.OfType<BarMenuItem>(), x => x.Label == "Italic");
+	}
+
+	[AvaloniaFact]
+	public void WideningAfterNarrowingGivesBackTheLargestLayoutThatFits() {
+		// With icons, medium buttons side by side are wider than large ones, so a smaller variant is not always narrower
+		var ribbon = NewRibbon();
+		var icon = new DrawingImage(new GeometryDrawing { Brush = Brushes.Teal, Geometry = new RectangleGeometry(new Rect(0, 0, 16, 16)) });
+		var groups = ((RibbonTabItem)ribbon.Items[0]!).Items.Cast<RibbonGroup>().ToArray();
+		foreach (var button in groups.SelectMany(x => x.Items.Cast<BarButton>()))
+			button.SmallIcon = icon;
+		var window = Show(ribbon, 240);
+		Assert.All(groups, x => Assert.Equal(VariantSize.Large, x.VariantSize));
+
+		window.Width = 180;
+		Layout(window);
+		Assert.All(groups, x => Assert.Equal(VariantSize.Small, x.VariantSize));
+		window.Width = 240;
+		Layout(window);
+		Assert.All(groups, x => Assert.Equal(VariantSize.Large, x.VariantSize));
+	}
+
+	[AvaloniaFact]
+	public void ArrowKeysAfterF10TakeFocusIntoTheRibbonAndDownFromTheTabRowToItsGroups() {
+		var ribbon = NewRibbon();
+		ribbon.TabRowToolBarContent = new RibbonTabRowToolBar { Items = { new BarButton { Label = "Share" } } };
+		var window = Show(ribbon);
+		var document = new TextBox();
+		((Border)((DockPanel)window.Content!).Children[1]).Child = document;
+		document.Focus();
+		IInputElement? Focused() => window.FocusManager!.GetFocusedElement();
+		void Press(Key key) {
+			window.KeyPress(key, RawInputModifiers.None);
+			window.KeyRelease(key, RawInputModifiers.None);
+			Layout(window);
+		}
+
+		Press(Key.F10);
+		Press(Key.Down);
+		Assert.Same(Find<RibbonTabHeader>(window, x => x.Label == "Home"), Focused());
+		Press(Key.Down);
+		Assert.IsType<RibbonGroupPanel>(((Visual)Focused()!).GetVisualParent());
+
+		Find<BarButton>(window, x => x.Label == "Share").Focus();
+		Press(Key.Down);
+		Assert.IsType<RibbonGroupPanel>(((Visual)Focused()!).GetVisualParent());
 	}
 
 	[AvaloniaFact]
