@@ -273,6 +273,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 		public WindowControl()
 		{
 			AssemblyInfo.Instance.ValidateLicense(this);
+
+			// A press in a resize zone is taken in the tunnel phase, before the content can take it
+			AddHandler(PointerPressedEvent, OnPreviewPointerPressed, RoutingStrategies.Tunnel);
 		}
 
 		/// <summary>
@@ -1305,20 +1308,23 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 		/// </param>
 		protected override void OnPointerPressed(PointerPressedEventArgs e)
 		{
-			// A press in a resize zone starts a resize. A press anywhere else only activates the
-			// window.
-			var pt = e.GetPosition(this);
-
-			var operation = HitTestResizeOperation(pt);
-			if (operation != ResizeOperation.None)
-				StartDragResize(e, operation);
-			else if (!IsActive)
+			// A press in a resize zone has started a resize in OnPreviewPointerPressed. A press
+			// anywhere else only activates the window.
+			if (!IsActive)
 				Activate();
 
 			// The press is always marked handled, so it does not bubble to the panel or to
 			// siblings below the window.
 			e.Handled = true;
 			base.OnPointerPressed(e);
+		}
+
+		private void OnPreviewPointerPressed(object? sender, PointerPressedEventArgs e)
+		{
+			// A press in a resize zone starts a resize, whatever the content under it
+			var operation = HitTestResizeOperation(e.GetPosition(this));
+			if (operation != ResizeOperation.None)
+				StartDragResize(e, operation);
 		}
 
 		/// <summary>Provides class handling for the <see cref="InputElement.PointerReleasedEvent"/> routed event that occurs when a pointer button is released.</summary>

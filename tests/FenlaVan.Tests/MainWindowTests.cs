@@ -86,6 +86,8 @@ namespace FenlaVan.Tests
             window.FindControl<ListBox>("listBoxToday").SelectedIndex = Array.IndexOf(History(window, "listBoxToday"), "STOCK.K100");
             window.FindControl<ListBox>("listBoxWeek").SelectedIndex = Array.IndexOf(History(window, "listBoxWeek"), "SALES.S100");
             Ribbon ribbon = window.FindControl<Ribbon>("ribbon");
+            // Nothing fills an application button, so the ribbon shows none.
+            Assert.DoesNotContain(ribbon.GetVisualDescendants().OfType<RibbonApplicationButton>(), button => button.IsEffectivelyVisible);
             Click(window, (BarButton)Assert.Single(((RibbonQuickAccessToolBar)ribbon.QuickAccessToolBarContent).Items));
             Assert.Equal("Order entry : OK", status.Message);
 

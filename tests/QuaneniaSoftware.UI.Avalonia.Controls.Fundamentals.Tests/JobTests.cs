@@ -90,12 +90,17 @@ public class JobTests {
 		var bitmap = new WriteableBitmap(new PixelSize(40, 40), new Vector(96, 96), PixelFormat.Bgra8888, AlphaFormat.Premul);
 		using (var buffer = bitmap.Lock())
 			Marshal.Copy(Enumerable.Repeat(unchecked((int)0xFFFF0000), 40 * 40).ToArray(), 0, buffer.Address, 40 * 40);
-		var avatar = new Avatar { Content = bitmap, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top };
-		var window = Ui.Show(avatar, 100, 100);
+		var vector = new DrawingImage(new GeometryDrawing { Brush = Brushes.Blue, Geometry = new RectangleGeometry(new Rect(0, 0, 40, 40)) });
+		var panel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top };
+		panel.Children.Add(new Avatar { Content = bitmap });
+		panel.Children.Add(new Avatar { Content = vector });
+		var window = Ui.Show(panel, 100, 100);
 
 		Assert.Equal(Colors.Red, window.PixelAt(new Point(20, 20)));
-		// Outside the circle, inside a rounded square.
+		Assert.Equal(Colors.Blue, window.PixelAt(new Point(60, 20)));
+		// Outside the circles, inside rounded squares.
 		Assert.True(window.PixelAt(new Point(6, 6)).G > 128);
+		Assert.True(window.PixelAt(new Point(46, 6)).G > 128);
 	}
 
 	[AvaloniaFact]
@@ -214,7 +219,9 @@ public class JobTests {
 	[AvaloniaFact]
 	public void WindowControlMovesResizesMaximizesAndRestores() {
 		var window = Ui.Show(new TextBlock { Text = "Desktop" }, 600, 400);
-		var host = new WindowControlOverlayHost { Content = new TextBlock { Text = "Tool", Margin = new Thickness(20) } };
+		// The content takes presses, as an editor does.
+		var text = new TextBox { Text = "Tool" };
+		var host = new WindowControlOverlayHost { Content = text };
 		WindowOverlayManager.Show(window, host);
 		Dispatcher.UIThread.RunJobs();
 		var control = host.Part<WindowControl>("PART_WindowControl");
@@ -235,6 +242,8 @@ public class JobTests {
 		window.MouseMove(edge + new Point(40, 0));
 		window.MouseUp(edge + new Point(40, 0), MouseButton.Left);
 		Assert.Equal(240, control.Width);
+		window.Click(text);
+		Assert.True(text.IsFocused);
 		// The top edge resizes inside the title bar too.
 		var topEdge = control.TranslatePoint(new Point(60, 3), window)!.Value;
 		window.MouseDown(topEdge, MouseButton.Left);
