@@ -81,6 +81,30 @@ public class DockSiteFloatingTests {
 	}
 
 	[AvaloniaFact]
+	public void The_tab_of_a_document_alone_in_a_native_window_tears_it_off_into_a_window_in_its_place() {
+		var h = new DockSiteHarness(isHosted: false);
+		var doc = h.Document("Doc");
+		doc.Open();
+		doc.Float();
+		h.Pump();
+		var source = Assert.IsAssignableFrom<ChromedWindow>(TopLevel.GetTopLevel(doc));
+		var place = source.PointToScreen(doc.ParentContainer!.TranslatePoint(default, source)!.Value);
+		var tab = source.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().Single();
+		var point = tab.TranslatePoint(new Point(10, 12), source)!.Value;
+		source.MouseDown(point, MouseButton.Left);
+		h.Pump();
+		source.MouseMove(point + new Vector(0, 20), RawInputModifiers.LeftMouseButton);
+		h.Pump();
+
+		// The window that the document leaves closes; the new one stays under the pointer, where the container was
+		var window = Assert.IsAssignableFrom<ChromedWindow>(TopLevel.GetTopLevel(doc));
+		Assert.NotSame(source, window);
+		Assert.Equal(place, window.Position);
+		window.KeyPress(Key.Escape, RawInputModifiers.LeftMouseButton, PhysicalKey.Escape, null);
+		h.Pump();
+	}
+
+	[AvaloniaFact]
 	public void Escape_during_a_tab_tear_off_puts_the_document_back_in_its_tab_group() {
 		var h = new DockSiteHarness();
 		var a = h.Document("A");

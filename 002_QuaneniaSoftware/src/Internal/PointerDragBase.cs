@@ -43,13 +43,11 @@ internal abstract class PointerDragBase : DisposableObjectBase, IDragSession
 	
 	protected PixelPoint? GetPointerScreenPosition(PointerEventArgs e)
 	{
-		// Falls back to the host window when the event source is not a visual, and returns null if
-		// neither is attached to a top level.
-		if (TopLevel.GetTopLevel(e.Source as Visual ?? HostWindow) is {} tl)
+		// The position is taken relative to the window that is dragged, whichever window holds the
+		// pointer capture or gets the input, and is null once the window is collected.
+		if (HostWindow is {} tl)
 		{
-			// A null relative-to gives the position relative to the top level, which is what
-			// PointToScreen expects.
-			var p = e.GetPosition(null);
+			var p = e.GetPosition(tl);
 			return tl.PointToScreen(p);
 		}
 		

@@ -634,13 +634,10 @@ public class DockSite : TemplatedControl, DockNode {
 		if (sourceContainer is not null) {
 			if (sourceContainer.Bounds.Width > 0)
 				dockHost.SetFloatingSize(sourceContainer.Bounds.Size);
-			var origin = sourceContainer.TranslatePoint(default, this);
-			if (origin.HasValue) {
-				if (isHosted)
-					dockHost.SetFloatingLocation(origin.Value);
-				else if (TopLevel.GetTopLevel(this) is { } topLevel && (sourceContainer.TranslatePoint(default, topLevel) is { } topLevelOrigin))
-					dockHost.SetFloatingLocation(topLevel.PointToScreen(topLevelOrigin).ToPoint(1));
-			}
+			if (isHosted && (sourceContainer.TranslatePoint(default, this) is { } origin))
+				dockHost.SetFloatingLocation(origin);
+			else if (!isHosted && TopLevel.GetTopLevel(sourceContainer) is { } topLevel && (sourceContainer.TranslatePoint(default, topLevel) is { } topLevelOrigin))
+				dockHost.SetFloatingLocation(topLevel.PointToScreen(topLevelOrigin).ToPoint(1));
 		}
 		else if (offset != default) {
 			var location = new Point(offset.X - 20, offset.Y - 10);
