@@ -53,9 +53,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers
                         }
                     }
 
-                    // Children are pushed in order and popped last first, so siblings are yielded
-                    // in reverse visual order.
-                    foreach (Visual child in current.GetVisualChildren())
+                    // Children are pushed in reverse and popped last first, so siblings are yielded
+                    // in visual order.
+                    foreach (Visual child in current.GetVisualChildren().Reverse())
                     {
                         if (child != null)
                             visualStack.Push(child);
