@@ -134,6 +134,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		public static readonly StyledProperty<bool> UseMenuItemIndentProperty = AvaloniaProperty.Register<BarMenuGallery, bool>(
 			nameof(UseMenuItemIndent));
 
+		/// <summary>
+		/// Records the content template that the item template selector applied to a container.
+		/// </summary>
+		private static readonly AttachedProperty<IDataTemplate?> SelectorContentTemplateProperty = AvaloniaProperty.RegisterAttached<BarMenuGallery, Control, IDataTemplate?>(
+			"SelectorContentTemplate");
+
 		private BarMenuGalleryFilterButton filterButton = null!;
 		private bool isFilterButtonVisible;
 		private IEnumerable itemsSource = null!;
@@ -761,7 +767,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 
 		/// <summary>
 		/// Applies the content template chosen by the gallery's <see cref="ItemTemplateSelector"/> to a container,
-		/// unless the container already has a content template set.
+		/// unless the container has a content template set other than by the selector.
 		/// </summary>
 		/// <param name="gallery">The owning gallery, if any.</param>
 		/// <param name="container">The item container.</param>
@@ -775,12 +781,20 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 				return;
 
 			// A template set explicitly on the container takes precedence over the selector.
-			if (contentControl.IsSet(ContentControl.ContentTemplateProperty))
+			var selectorTemplate = contentControl.GetValue(SelectorContentTemplateProperty);
+			if (contentControl.IsSet(ContentControl.ContentTemplateProperty)
+				&& (selectorTemplate is null || !ReferenceEquals(contentControl.ContentTemplate, selectorTemplate)))
 				return;
 
 			var template = gallery?.ItemTemplateSelector?.SelectTemplate(item, container);
-			if (template is not null)
+			if (template is not null) {
 				contentControl.SetCurrentValue(ContentControl.ContentTemplateProperty, template);
+				contentControl.SetValue(SelectorContentTemplateProperty, template);
+			}
+			else if (selectorTemplate is not null) {
+				contentControl.ClearValue(ContentControl.ContentTemplateProperty);
+				contentControl.ClearValue(SelectorContentTemplateProperty);
+			}
 		}
 
 		/// <summary>

@@ -9,6 +9,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
+using QuaneniaSoftware.UI.Avalonia.Controls.Templates;
 using QuaneniaSoftware.UI.Avalonia.Data;
 using QuaneniaSoftware.UI.Avalonia.Input;
 using Xunit;
@@ -61,6 +62,23 @@ public class BarGalleryTests {
 		Assert.Equal(size.Width + 60, gallery.Bounds.Width, 0);
 		Assert.Equal(size.Height + 40, gallery.Bounds.Height, 0);
 		Assert.True(window.Renders(gallery, "menu-gallery-resized"));
+	}
+
+	[AvaloniaFact]
+	public void MenuGalleryTemplatesItsItemsAgainWhenItsTemplateSelectorChanges() {
+		var gallery = new BarMenuGallery { ItemsSource = new[] { "Red", "Blue" }, ItemTemplateSelector = new PrefixSelector("A ") };
+		BarTestHelper.Show(new StackPanel { Children = { gallery } });
+		IEnumerable<string?> Shown() => gallery.GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(t => t.Text);
+		Assert.Equal(["A Red", "A Blue"], Shown());
+
+		gallery.ItemTemplateSelector = new PrefixSelector("B ");
+		Assert.Equal(["B Red", "B Blue"], Shown());
+		gallery.ItemTemplateSelector = null;
+		Assert.Equal(["Red", "Blue"], Shown());
+	}
+
+	private sealed class PrefixSelector(string prefix) : IDataTemplateSelector {
+		public IDataTemplate SelectTemplate(object? item, Control container) => new FuncDataTemplate<string>((s, _) => new TextBlock { Text = prefix + s });
 	}
 
 	[AvaloniaFact]
