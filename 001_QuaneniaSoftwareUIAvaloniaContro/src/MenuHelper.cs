@@ -98,8 +98,10 @@ internal abstract class MenuHelper {
 			// Elements outside of a control template
 			if (obj.TemplatedParent is null) {
 				// Headers get special support
-				if (obj.GetVisualParent() is ContentPresenter contentPresenter)
+				if (obj.GetVisualParent() is ContentPresenter contentPresenter) {
 					obj = contentPresenter.Parent as global::Avalonia.Visual;
+					continue;
+				}
 				else {
 					// Gallery Item
 					if (obj.FindAncestorOfType<BarGalleryItem>(false) is BarGalleryItem galleryItem)
