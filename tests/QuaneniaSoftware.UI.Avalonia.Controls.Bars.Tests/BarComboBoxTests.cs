@@ -68,6 +68,18 @@ public class BarComboBoxTests {
 	}
 
 	[AvaloniaFact]
+	public void ArrowKeysInTheTextBoxMoveThroughTheGalleryBeforeTheMenuItemsBelowIt() {
+		var combo = new BarComboBox { IsEditable = true, ItemsSource = Fruits, BelowMenuItems = new List<object> { new BarMenuItem("More") } };
+		var window = BarTestHelper.Show(new StackPanel { Children = { combo } });
+		window.Click(combo.Part<EmbeddedTextBox>("PART_TextBox"));
+		window.Click(combo.Part<Control>("PART_DropDownButton"));
+		window.KeyPress(Key.Down, RawInputModifiers.None, PhysicalKey.None, null);
+		Assert.Equal("Apple", combo.Text);
+		window.KeyPress(Key.Down, RawInputModifiers.None, PhysicalKey.None, null);
+		Assert.Equal("Apricot", combo.Text);
+	}
+
+	[AvaloniaFact]
 	public void BarTextBoxRunsItsCommandOnEnterAndRevertsOnEscape() {
 		var executed = new List<object?>();
 		var textBox = new BarTextBox { Text = "10", Command = new DelegateCommand<object?>(executed.Add), CommandParameter = "size" };

@@ -780,7 +780,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
 			}
 
 			// Try to move focus to an external element
-			if (canFocusExternal)
+			if (canFocusExternal && lastItem == null)
 			{
 				var topLevel = TopLevel.GetTopLevel(this);
 				if (topLevel != null)
