@@ -166,18 +166,17 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 				menuGallery.BindToProperty(BarMenuGallery.MaxColumnCountProperty, this, MaxMenuColumnCountProperty, BindingMode.OneWay);
 				menuGallery.BindToProperty(BarMenuGallery.MinColumnCountProperty, this, MinMenuColumnCountProperty, BindingMode.OneWay);
 				menuGallery.BindToProperty(BarMenuGallery.ResizeModeProperty, this, MenuResizeModeProperty, BindingMode.OneWay);
-				// Host to gallery only, even though the host property defaults to two-way binding.
-				// A filter category chosen inside the menu gallery is not written back to this
-				// host.
-				menuGallery.BindToProperty(BarMenuGallery.SelectedFilterCategoryProperty, this, SelectedFilterCategoryProperty, BindingMode.OneWay);
+				// Two-way, matching the host property's default binding mode, so a filter category
+				// chosen inside the menu gallery is written back to this host.
+				menuGallery.BindToProperty(BarMenuGallery.SelectedFilterCategoryProperty, this, SelectedFilterCategoryProperty, BindingMode.TwoWay);
 				menuGallery.BindToProperty(BarGalleryBase.UseAccentedItemBorderProperty, this, BarGalleryBase.UseAccentedItemBorderProperty, BindingMode.OneWay);
 				menuGallery.BindToProperty(BarMenuGallery.UseMenuItemAppearanceProperty, this, UseMenuItemAppearanceProperty, BindingMode.OneWay);
 				menuGallery.BindToProperty(BarMenuGallery.UseMenuItemIndentProperty, this, UseMenuItemIndentProperty, BindingMode.OneWay);
 				// The gallery shows the host's own ItemsSource, so both present the same items.
 				menuGallery.BindToProperty(ItemsControl.ItemsSourceProperty, this, ItemsControl.ItemsSourceProperty, BindingMode.OneWay);
-				// SelectedItem is the only two-way binding, so a pick made in the menu gallery
-				// flows back to the host. All other settings flow one way only, from host to
-				// gallery.
+				// SelectedItem is bound two-way, so a pick made in the menu gallery flows back to
+				// the host. All other settings except the filter category flow one way only, from
+				// host to gallery.
 				menuGallery.BindToProperty(SelectingItemsControl.SelectedItemProperty, this, SelectingItemsControl.SelectedItemProperty, BindingMode.TwoWay);
 				return menuGallery;
 			}
