@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
@@ -62,6 +63,24 @@ public class BarGalleryTests {
 		Assert.Equal(size.Width + 60, gallery.Bounds.Width, 0);
 		Assert.Equal(size.Height + 40, gallery.Bounds.Height, 0);
 		Assert.True(window.Renders(gallery, "menu-gallery-resized"));
+	}
+
+	[AvaloniaFact]
+	public void MenuGalleryResizedJustUnderAColumnBoundaryCanScrollToItsLastRow() {
+		var gallery = new BarMenuGallery {
+			ItemsSource = Enumerable.Range(1, 6).ToList(), ResizeMode = ControlResizeMode.Both,
+			ItemTemplate = new FuncDataTemplate<int>((_, _) => new Border { Width = 30, Height = 20 }),
+		};
+		var button = new BarPopupButton { Label = "Styles", HorizontalAlignment = HorizontalAlignment.Left, Items = { gallery } };
+		BarTestHelper.Show(new StackPanel { Children = { button } });
+		button.Open();
+		Dispatcher.UIThread.RunJobs();
+
+		// Cells are 36 wide with a spacing and padding of 2; 93 and the 20 of the grip leave 113, under the 116 of three columns.
+		((IDragResizableControl)gallery).ApplyDragResizeDelta(93 - gallery.Bounds.Width, 60 - gallery.Bounds.Height);
+		Dispatcher.UIThread.RunJobs();
+		var scrollViewer = gallery.GetVisualDescendants().OfType<ScrollViewer>().First();
+		Assert.True(scrollViewer.Extent.Height >= gallery.ContainerFromIndex(5)!.Bounds.Bottom);
 	}
 
 	[AvaloniaFact]

@@ -177,7 +177,8 @@ public class BarMenuGalleryPanel : Panel, IRenderingControl {
 			columns = Math.Min(columns, desiredColumns);
 		}
 		else {
-			columns = Math.Min(columns, (int)((availableSize.Width + itemSpacing) / (itemMinWidth + itemSpacing)));
+			var padding = this.GetLayoutSlotPadding(itemSpacing);
+			columns = Math.Min(columns, (int)((availableSize.Width - padding.Left - padding.Right + itemSpacing) / (itemMinWidth + itemSpacing)));
 		}
 
 		// The final result is clamped to the range from MinColumnCount to MaxColumnCount, so it is
