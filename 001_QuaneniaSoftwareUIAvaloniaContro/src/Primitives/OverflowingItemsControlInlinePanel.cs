@@ -90,18 +90,19 @@ public class OverflowingItemsControlInlinePanel : Panel, IOrientedElement
         foreach (var item in Children)
             if (item.IsVisible)
             {
-                // Get item spacing
-                var itemSpacing = (currentItemIndex++ > 0) ? ItemSpacing : 0.0;
-
                 // Get the extent desired size based upon the overflow visibility mode
-                var extentDesiredSize = (GetOverflowVisibilityMode(item) switch { 
+                var isItemShown = GetOverflowVisibilityMode(item) switch { 
                     OverflowVisibilityMode.VisibleWhenOverflowed => isOverflowed, 
                     OverflowVisibilityMode.CollapsedWhenOverflowed => !isOverflowed,
                     OverflowVisibilityMode.NeverVisible => false,
                     _ => true, 
-                })
+                };
+                var extentDesiredSize = isItemShown
                     ? this.GetSizeExtent(item.DesiredSize)
                     : 0.0;
+
+                // Get item spacing
+                var itemSpacing = (isItemShown && currentItemIndex++ > 0) ? ItemSpacing : 0.0;
 
                 // Arrange the item
                 item.Arrange(
