@@ -293,7 +293,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
 						width += child.DesiredSize.Width;
 
 					// Update running height
-					height = Math.Max(height, child.DesiredSize.Height);
+					if (child != spacer)
+						height = Math.Max(height, child.DesiredSize.Height);
 
 					spacing = bottomSpacing;
 				}
@@ -305,6 +306,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
 				// no less than zero.
 				spacer.Measure(new Size(Math.Max(0d, availableSize.Width - width), availableSize.Height));
 				width += spacer.DesiredSize.Width;
+				height = Math.Max(height, spacer.DesiredSize.Height);
 			}
 			
 			// Provide a spacing suggestion to the owner
