@@ -218,6 +218,16 @@ public class RibbonRulesTests {
 	}
 
 	[AvaloniaFact]
+	public void AnEmptyControlGroupTakesNoRoomInItsGroup() {
+		var ribbon = NewRibbon();
+		var font = (RibbonGroup)((RibbonTabItem)ribbon.Items[0]!).Items[1]!;
+		font.Items.Insert(0, new RibbonControlGroup());
+		var window = Show(ribbon);
+		Assert.Equal(0, Find<BarButton>(window, x => x.Label == "Bold").Bounds.X);
+		Assert.Equal(Find<RibbonGroupPanel>(font).Bounds.Width, Find<BarButton>(window, x => x.Label == "Italic").Bounds.Right);
+	}
+
+	[AvaloniaFact]
 	public void ArrowKeysAfterF10TakeFocusIntoTheRibbonAndDownFromTheTabRowToItsGroups() {
 		var ribbon = NewRibbon();
 		ribbon.TabRowToolBarContent = new RibbonTabRowToolBar { Items = { new BarButton { Label = "Share" } } };

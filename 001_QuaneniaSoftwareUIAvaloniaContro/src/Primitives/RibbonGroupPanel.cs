@@ -73,7 +73,7 @@ public class RibbonGroupPanel : AnimatedPanelBase, IRenderingControl {
 			BarsHelper.GetSpacerExtentAroundChild(child, out var leadingExtent, out var trailingExtent);
 
 			// Add spacing before all but the first child
-			if ((arrangedCount++ > 0) && (child.DesiredSize.Width > 0)) {
+			if ((child.DesiredSize.Width > 0) && (arrangedCount++ > 0)) {
 				if (isVertical && (GetSeparatorState(controls, index) == SeparatorState.WithSeparator)) {
 					// A separator needs at least 6 units on each side. The 1-unit line sits after
 					// the first gap, so with spacing 6 the line starts at offset+6 and offset
@@ -98,7 +98,8 @@ public class RibbonGroupPanel : AnimatedPanelBase, IRenderingControl {
 			this.ArrangeChildWithAnimation(child, childRect, false);
 
 			horizontalOffset += child.DesiredSize.Width;
-			previousTrailingExtent = trailingExtent;
+			if (child.DesiredSize.Width > 0)
+				previousTrailingExtent = trailingExtent;
 		}
 
 		// Ensure we always have an integer that rounds up
