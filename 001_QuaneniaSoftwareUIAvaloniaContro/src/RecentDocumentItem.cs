@@ -43,7 +43,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 				coerce: (obj, b) => {
 					// Derive a name from Location only while no name has been given, so an
 					// explicit DocumentName always wins over the file name.
-					if (obj is RecentDocumentItem item && item.DocumentName == null) {
+					if (obj is RecentDocumentItem item && b == null) {
 						try {
 							Uri location = item.Location;
 							return (location == null) ? b : (location.IsAbsoluteUri) ? Path.GetFileName(location.LocalPath) : location.ToString();

@@ -271,6 +271,16 @@ public class RibbonRulesTests {
 	}
 
 	[AvaloniaFact]
+	public void RecentDocumentIsNamedAfterItsCurrentFileUnlessGivenAName() {
+		var item = new RecentDocumentItem { Location = new Uri("file:///home/kim/Budget.xlsx") };
+		item.Location = new Uri("file:///home/kim/Budget 2.xlsx");
+		Assert.Equal("Budget 2.xlsx", item.DocumentName);
+		item.DocumentName = "Budget";
+		item.Location = new Uri("file:///home/kim/Budget 3.xlsx");
+		Assert.Equal("Budget", item.DocumentName);
+	}
+
+	[AvaloniaFact]
 	public void SerializerOptionsLimitWhatIsWrittenAndRead() {
 		var ribbon = NewRibbon();
 		var window = Show(ribbon);
