@@ -256,9 +256,9 @@ internal class VariantSizeItemContainerHelper {
 
 							}
 						} else {
-							// Within this branch child is null, so child.GetType() would throw
-							// instead of logging.
-							logger?.LogWarning("{0} defines unsupported child {1} and will be ignored.", variantSet.GetType().Name, child.GetType().Name);
+							// Within this branch child is null, so no type name is available and
+							// the warning names it as null.
+							logger?.LogWarning("{0} defines unsupported child {1} and will be ignored.", variantSet.GetType().Name, "null");
 						}
 					}
 
