@@ -58,7 +58,11 @@ internal class FadeAnimator {
 		if (delay.HasValue) {
 			// A newer call cancels this token, and Task.Delay then ends with a
 			// TaskCanceledException.
-			await Task.Delay(delay.Value, cancellationToken);
+			try {
+				await Task.Delay(delay.Value, cancellationToken);
+			} catch (TaskCanceledException) {
+				return;
+			}
 			// Covers a cancel that lands just as the delay completes.
 			if (cancellationToken.IsCancellationRequested)
 				return;
