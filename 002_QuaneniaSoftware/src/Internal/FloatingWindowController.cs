@@ -439,6 +439,7 @@ namespace QuaneniaSoftware.Internal
 		private class SnappingChromedWindow : ChromedWindow, ISnapTarget
 		{
 			private const uint WM_SIZING = 0x0214;
+			private const uint WM_EXITSIZEMOVE = 0x0232;
 
 			private PixelVector? centerPointInDockHostDragRegion;
 			private double currentMagnetismGapDistance;
@@ -692,7 +693,13 @@ namespace QuaneniaSoftware.Internal
 					}
 				}
 				else
+				{
+					// The snap targets of a native resize are released when the sizing loop ends.
+					if (msg == WM_EXITSIZEMOVE)
+						clearDragRegionItems();
+
 					result = base.WndProc(hWnd, msg, wParam, lParam, ref handled);
+				}
 
 				return result;
 			}
