@@ -125,6 +125,28 @@ public class AdvancedTabRulesTests {
 	}
 
 	[AvaloniaFact]
+	public void DragLeavesABoundArrayAsItIs() {
+		var array = new[] { "One", "Two", "Three" };
+		var tabs = new AdvancedTabControl { ItemsSource = array, CanTabsDrag = true };
+		var (window, _) = Show(tabs, 600);
+		var start = Center(tabs.ContainerFromIndex(2)!, window);
+		window.MouseDown(start, MouseButton.Left);
+		for (var x = 10; x <= 300; x += 10)
+			window.MouseMove(start - new Point(x, 0));
+		window.MouseUp(start - new Point(300, 0), MouseButton.Left);
+		Render(window);
+		Assert.Equal(new[] { "One", "Two", "Three" }, array);
+	}
+
+	[AvaloniaFact]
+	public void ATabThatIsItsOwnItemInheritsTheDataContext() {
+		var tabs = Create(("A", TabLayoutKind.Normal));
+		tabs.DataContext = "Model";
+		Show(tabs);
+		Assert.Equal("Model", Tab(tabs, "A").DataContext);
+	}
+
+	[AvaloniaFact]
 	public void TemplateSettingsFollowTheStripPlacementAndTheSelectedFirstTab() {
 		var (window, tabs) = Show(Create(("A", TabLayoutKind.Normal), ("B", TabLayoutKind.Normal)));
 		tabs.BorderThickness = new Thickness(1, 2, 3, 4);

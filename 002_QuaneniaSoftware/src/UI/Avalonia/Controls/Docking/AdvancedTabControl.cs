@@ -1757,9 +1757,10 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
       int index)
     {
         base.PrepareContainerForItemOverride(element, item, index);
-        // DataContext is the item so container templates bind to it. It is reset to null when the
-        // container is cleared.
-        element.DataContext = item;
+        // DataContext is the item so container templates bind to it, unless the item is the
+        // container itself. It is reset to null when the container is cleared.
+        if (!object.ReferenceEquals(element, item))
+            element.DataContext = item;
         if (!(element is AdvancedTabItem container))
             return;
         // A tab item used directly as an item is left unconfigured when OKg reports true.
@@ -1959,6 +1960,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
         private bool isDragging;
         private bool hasLeftTabPanel;
         private Visual? relativeTo;
+        private InputElement? captureTarget;
         private readonly AdvancedTabControl tabControl;
         private readonly AdvancedTabPanel tabPanel;
 
@@ -1976,10 +1978,10 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
                 if (!this.tabControl.CanTabsDrag)
                     return false;
                 // With no ItemsSource the Items collection is edited directly. A bound source must
-                // be an IList to allow reordering.
+                // be a resizable, writable IList to allow reordering.
                 if (this.tabControl.ItemsSource == null)
                     return true;
-                return this.tabControl.ItemsSource is IList;
+                return this.tabControl.ItemsSource is IList sourceList && !sourceList.IsFixedSize && !sourceList.IsReadOnly;
             }
         }
 
@@ -1998,6 +2000,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
             }
             this.pointer = e.Pointer;
             this.pointer.Capture(target);
+            this.captureTarget = target;
             target.PointerCaptureLost += new EventHandler<PointerCaptureLostEventArgs>(this.OnPointerCaptureLost);
             target.PointerMoved += new EventHandler<PointerEventArgs>(this.OnPointerMoved);
             target.PointerReleased += new EventHandler<PointerReleasedEventArgs>(this.OnPointerReleased);
@@ -2254,8 +2257,9 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
             this.startScreenPosition = null;
             if (this.pointer == null)
                 return;
-            // Handlers are detached from whatever element currently holds capture.
-            IInputElement? captured = this.pointer.Captured;
+            // Handlers are detached from the element they were attached to.
+            IInputElement? captured = this.captureTarget;
+            this.captureTarget = null;
             if (captured != null)
             {
                 if (captured is InputElement inputElement)
