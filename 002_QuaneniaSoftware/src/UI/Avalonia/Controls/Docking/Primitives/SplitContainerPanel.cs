@@ -194,8 +194,8 @@ public class SplitContainerPanel : Panel, IOrientedElement
 	private void OnSlotElementsCollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
 	{
 		// On a reset, OldItems does not list what was removed, so Children is rebuilt from
-		// SlotElements. This also drops the splitters, and the loop below only adds as many as are
-		// missing from workspaceSplitters.
+		// SlotElements. This also drops the splitters, so the existing ones are added back after
+		// the slot elements, and the loop below only adds as many as are missing from workspaceSplitters.
 		if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
 		{
 			// Remove all children
@@ -207,6 +207,8 @@ public class SplitContainerPanel : Panel, IOrientedElement
 				if (child is null) continue;
 				this.Children.Add(child);
 			}
+			foreach (var splitter in this.workspaceSplitters)
+				this.Children.Add(splitter);
 		}
 		else
 		{
