@@ -74,4 +74,20 @@ public class DockSiteMdiTests {
 		Assert.True(control.Bounds.Height < 50);
 		h.Shot("stdmdi-min");
 	}
+
+	[AvaloniaFact]
+	public void A_standard_mdi_window_opened_maximized_fills_the_host_as_it_resizes() {
+		var h = new DockSiteHarness(new StandardMdiHost());
+		var a = h.Document("A");
+		a.StandardMdiWindowState = WindowState.Maximized;
+		a.Open();
+		h.Pump();
+		var control = h.Site.GetVisualDescendants().OfType<StandardMdiWindowControl>().Single();
+		var host = h.Site.GetVisualDescendants().OfType<StandardMdiHost>().Single();
+		Assert.Equal(h.BoundsOf(host), h.BoundsOf(control));
+
+		h.Window.Width = 700;
+		h.Pump();
+		Assert.Equal(h.BoundsOf(host), h.BoundsOf(control));
+	}
 }

@@ -62,6 +62,15 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives
 
 			foreach (var child in this.Children.OfType<StandardMdiWindowControl>())
 			{
+				if (child.WindowState == WindowState.Maximized)
+				{
+					// A maximized window fills the panel. Its Width and Height would otherwise keep the
+					// size it had when it was maximized, so they follow the panel too.
+					child.LayoutBounds = new Rect(finalSize);
+					child.Arrange(new Rect(finalSize));
+					continue;
+				}
+
 				// The result is never smaller than finalSize, and it grows to cover windows that
 				// extend past the right or bottom edge.
 				width = Math.Max(width, child.Left + child.DesiredSize.Width);
