@@ -150,7 +150,7 @@ public class Badge : ContentControl {
 		// Other property changes on the root content are ignored; only its visibility affects
 		// whether the badge is shown.
 		if ((e.Property == IsVisibleProperty)) {
-			CoerceValue(IsVisibleProperty);
+			IsAdornedElementVisible = e.GetNewValue<bool>();
 		}
 	}
 
