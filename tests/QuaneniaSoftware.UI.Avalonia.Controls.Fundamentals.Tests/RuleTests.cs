@@ -220,6 +220,16 @@ public class RuleTests {
 		Assert.Equal(isWrapped, action.Bounds.Y > message.Bounds.Y);
 	}
 
+	[AvaloniaFact]
+	public void InfoBarArrangedNarrowerThanItMeasuredGivesItsLastPartNoWidth() {
+		var bar = new InfoBar { Title = "Update", Message = "A new version is ready to install." };
+		Ui.Show(bar, 700);
+		bar.Measure(Size.Infinity);
+		bar.Arrange(new Rect(0, 0, 100, bar.DesiredSize.Height));
+		Assert.False(bar.IsWrapped);
+		Assert.Equal(0, bar.Part<TextBlock>("PART_MessageElement").Bounds.Width);
+	}
+
 	[AvaloniaTheory]
 	[InlineData(AvatarGroupOverflowKind.Popup, 2, 2, true)]
 	[InlineData(AvatarGroupOverflowKind.Inline, 2, 2, true)]

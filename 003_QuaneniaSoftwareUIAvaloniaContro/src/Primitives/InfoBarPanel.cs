@@ -317,7 +317,7 @@ public class InfoBarPanel : Panel {
 			// The last row part stretches to the close button, or to the panel edge when there is
 			// no close button, and gets no trailing gap. With no close button and a width of 400
 			// starting at x 150, it gets 250.
-			var w = isLast ? rightTotalX - currentX : childDesiredSize.Width;
+			var w = isLast ? Math.Max(0, rightTotalX - currentX) : childDesiredSize.Width;
 			child.Arrange(new Rect(currentX, posY, w, childDesiredSize.Height));
 			currentX += w + (isLast ? 0.0 : this.HorizontalSpacing);
 		}
