@@ -833,9 +833,9 @@ namespace FenlaVan.Windows
         {
             // Null and empty ids are both rejected.
             if (effectiveUserId == null || effectiveUserId.Length < 1) throw (new FenlaVan.Core.Big2Exception("Sys-EmptyEffectiveUserId"));
-            // Calling this twice overwrites OriginUserId with the first effective id, so the real
-            // id is lost; reset in between.
-            OriginUserId = UserId;
+            // Only the first call keeps the real id in OriginUserId, so a later reset restores
+            // it.
+            if (OriginUserId == null) OriginUserId = UserId;
             UserId = effectiveUserId;
         }
         /// <summary>
