@@ -106,18 +106,22 @@ namespace FenlaVan.Windows.Manager
                         parameters.Add("ObjId", jobId);
                         parameters.Add("EncodeYn", "Y");
                         buff = Big2WinEnvironment.MCI.DownloadDirect("CoImage", true, parameters);
-                        // Unlike the job image, this download is saved and loaded without a null
-                        // check, so a failed download fails here or in the MemoryStream below.
-                        Big2WinUserRepositoryManager.Save(fileName, buff);
+                        // As with the job image, an empty or null download is not saved, and a
+                        // missing overlay is skipped below.
+                        if (buff != null && buff.Length > 0)
+                            Big2WinUserRepositoryManager.Save(fileName, buff);
                     }
 
-                    Big2Job coJob = new Big2Job(jobId);
-                    coJob.DispLang = Big2WinEnvironment.LangKindCd;
-                    using (MemoryStream ms = new MemoryStream(buff))
+                    if (buff != null)
                     {
-                        coJob.Load(ms);
+                        Big2Job coJob = new Big2Job(jobId);
+                        coJob.DispLang = Big2WinEnvironment.LangKindCd;
+                        using (MemoryStream ms = new MemoryStream(buff))
+                        {
+                            coJob.Load(ms);
+                        }
+                        _CoJobTxes.Add(jobId, coJob);
                     }
-                    _CoJobTxes.Add(jobId, coJob);
                 }
             }
         }

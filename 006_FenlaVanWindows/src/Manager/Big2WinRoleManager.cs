@@ -31,8 +31,12 @@ namespace FenlaVan.Windows.Manager
                     Dictionary<string, string> keyValues = new Dictionary<string, string>();
                     keyValues.Add("RoleId", roleId);
                     content = Big2WinEnvironment.MCI.DownloadDirect("Role", true, keyValues);
-                    Big2WinUserRepositoryManager.Save(fileName, content);
+                    // As with the job image, an empty or null download is not saved, and the role
+                    // is skipped below.
+                    if (content != null && content.Length > 0)
+                        Big2WinUserRepositoryManager.Save(fileName, content);
                 }
+                if (content == null) continue;
 
                 Big2JobRole jobRole = new Big2JobRole(roleId);
                 using (MemoryStream stm = new MemoryStream(content))
