@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
@@ -9,6 +10,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
+using QuaneniaSoftware.UI.Avalonia.Controls.Templates;
 using QuaneniaSoftware.UI.Avalonia.Data;
 using QuaneniaSoftware.UI.Avalonia.Input;
 using Xunit;
@@ -61,6 +63,41 @@ public class BarGalleryTests {
 		Assert.Equal(size.Width + 60, gallery.Bounds.Width, 0);
 		Assert.Equal(size.Height + 40, gallery.Bounds.Height, 0);
 		Assert.True(window.Renders(gallery, "menu-gallery-resized"));
+	}
+
+	[AvaloniaFact]
+	public void MenuGalleryResizedJustUnderAColumnBoundaryCanScrollToItsLastRow() {
+		var gallery = new BarMenuGallery {
+			ItemsSource = Enumerable.Range(1, 6).ToList(), ResizeMode = ControlResizeMode.Both,
+			ItemTemplate = new FuncDataTemplate<int>((_, _) => new Border { Width = 30, Height = 20 }),
+		};
+		var button = new BarPopupButton { Label = "Styles", HorizontalAlignment = HorizontalAlignment.Left, Items = { gallery } };
+		BarTestHelper.Show(new StackPanel { Children = { button } });
+		button.Open();
+		Dispatcher.UIThread.RunJobs();
+
+		// Cells are 36 wide with a spacing and padding of 2; 93 and the 20 of the grip leave 113, under the 116 of three columns.
+		((IDragResizableControl)gallery).ApplyDragResizeDelta(93 - gallery.Bounds.Width, 60 - gallery.Bounds.Height);
+		Dispatcher.UIThread.RunJobs();
+		var scrollViewer = gallery.GetVisualDescendants().OfType<ScrollViewer>().First();
+		Assert.True(scrollViewer.Extent.Height >= gallery.ContainerFromIndex(5)!.Bounds.Bottom);
+	}
+
+	[AvaloniaFact]
+	public void MenuGalleryTemplatesItsItemsAgainWhenItsTemplateSelectorChanges() {
+		var gallery = new BarMenuGallery { ItemsSource = new[] { "Red", "Blue" }, ItemTemplateSelector = new PrefixSelector("A ") };
+		BarTestHelper.Show(new StackPanel { Children = { gallery } });
+		IEnumerable<string?> Shown() => gallery.GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(t => t.Text);
+		Assert.Equal(["A Red", "A Blue"], Shown());
+
+		gallery.ItemTemplateSelector = new PrefixSelector("B ");
+		Assert.Equal(["B Red", "B Blue"], Shown());
+		gallery.ItemTemplateSelector = null;
+		Assert.Equal(["Red", "Blue"], Shown());
+	}
+
+	private sealed class PrefixSelector(string prefix) : IDataTemplateSelector {
+		public IDataTemplate SelectTemplate(object? item, Control container) => new FuncDataTemplate<string>((s, _) => new TextBlock { Text = prefix + s });
 	}
 
 	[AvaloniaFact]
