@@ -1382,7 +1382,7 @@ public class AdvancedTabControl : TabControl
         ContentPresenter? contentPresenter = this.TabControlContentPresenter;
         if (contentPresenter == null)
             return;
-        InputElement? focusElement = this.SelectedTab?.HKT() as InputElement;
+        InputElement? focusElement = this.SelectedTab?.GetFocusElement() as InputElement;
         // Focus falls back to the content presenter when the tab has no focusable element inside
         // the presenter or focusing it fails.
         if (focusElement == null || !contentPresenter.IsVisualAncestorOf(focusElement) || !focusElement.Focus(NavigationMethod.Unspecified, KeyModifiers.None))
@@ -1445,13 +1445,13 @@ public class AdvancedTabControl : TabControl
     {
         // Goes through every index, and GetTabItemAt skips indexes without an AdvancedTabItem.
         for (int index = this.Items.Count - 1; index >= 0; index--)
-            this.GetTabItemAt(index)?.mg8();
+            this.GetTabItemAt(index)?.RefreshCloseButton();
     }
 
     private void RefreshTabIcons()
     {
         for (int index = this.Items.Count - 1; index >= 0; index--)
-            this.GetTabItemAt(index)?.Lgo();
+            this.GetTabItemAt(index)?.RefreshIcon();
     }
 
     private void Presenter_ScrollOffsetChanged(object? sender, RoutedEventArgs e) => this.UpdateSquareCorners();
@@ -1460,7 +1460,7 @@ public class AdvancedTabControl : TabControl
     {
         object? selectedItem = this.SelectedItem;
         if (selectedItem != null && this.ContainerFromItem(selectedItem) is AdvancedTabItem tabItem)
-            tabItem.ogL();
+            tabItem.RefreshActiveState();
         this.UpdatePseudoClasses();
     }
 
@@ -1573,9 +1573,9 @@ protected override void ClearContainerForItemOverride(Control element)
 {
     if (element is AdvancedTabItem key)
     {
-        // When OKg reports true the values are kept, matching the early return in
+        // When IsReordering reports true the values are kept, matching the early return in
         // PrepareContainerForItemOverride.
-        if (key.OKg())
+        if (key.IsReordering())
             return;
         ((AvaloniaObject)key).ClearValue<CornerRadius>(TemplatedControl.CornerRadiusProperty);
         ((AvaloniaObject)key).ClearValue<object>(AdvancedTabItem.ContextContentProperty);
@@ -1763,12 +1763,12 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
             element.DataContext = item;
         if (!(element is AdvancedTabItem container))
             return;
-        // A tab item used directly as an item is left unconfigured when OKg reports true.
+        // A tab item used directly as an item is left unconfigured when IsReordering reports true.
         // ClearContainerForItemOverride skips the same case.
-        if (object.ReferenceEquals(container, item) && container.OKg())
+        if (object.ReferenceEquals(container, item) && container.IsReordering())
             return;
-        container.mg8();
-        container.Lgo();
+        container.RefreshCloseButton();
+        container.RefreshIcon();
         if (this.IsAnimationEnabled)
             container.IsLoadAnimationEnabled = true;
         container.BindToProperty(AdvancedTabItem.AreEmbeddedButtonsAlwaysVisibleProperty, this, AdvancedTabControl.AreTabEmbeddedButtonsAlwaysVisibleProperty, BindingMode.OneWay);
@@ -1894,7 +1894,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
                             flag1 = point.X - this.CornerRadius.BottomLeft <= 0.0;
                             break;
                     }
-                    flag1 = flag1 && advancedTabItem1.wgE();
+                    flag1 = flag1 && advancedTabItem1.CanSquareTabControlCorner();
                 }
                 // The far corner is checked only when there is no new-tab button and the overflow
                 // behavior is Menu or Shrink. Other settings put buttons or scrolling at the far
@@ -1929,7 +1929,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
                                         flag2 = point2.X + this.CornerRadius.BottomRight >= point1.X;
                                         break;
                                 }
-                                flag2 = flag2 && advancedTabItem2.wgE();
+                                flag2 = flag2 && advancedTabItem2.CanSquareTabControlCorner();
                             }
                             break;
                     }
@@ -2055,9 +2055,9 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
                 int newIndex = previousItem != null ? this.tabControl.Items.IndexOf(previousItem) + 1 : 0;
                 if (oldIndex == -1 || newIndex == -1 || oldIndex == newIndex)
                     return;
-                // jKK is set to true around the remove and insert and to false afterwards. It must
-                // stay paired across the move.
-                tabItem.jKK(true);
+                // The tab is marked as reordering around the remove and insert and unmarked afterwards.
+                // The two calls must stay paired across the move.
+                tabItem.SetIsReordering(true);
                 tabItem.IsLoadAnimationEnabled = false;
                 newIndex += newIndex > oldIndex ? -1 : 0;
                 this.tabControl.Items.RemoveAt(oldIndex);
@@ -2066,7 +2066,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
                     newContainer.DragSortOrder = tabItem.DragSortOrder;
                 this.tabControl.SelectedItem = item;
                 this.tabControl.FocusSelectedTab();
-                tabItem.jKK(false);
+                tabItem.SetIsReordering(false);
             }
         }
 
@@ -2323,7 +2323,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
 
         public static TabDragController2? BeginDrag(AdvancedTabItem tabItem, PointerPressedEventArgs e)
         {
-            AdvancedTabControl? tabControl = tabItem.kKx();
+            AdvancedTabControl? tabControl = tabItem.GetTabControl();
             if (tabControl == null)
                 return null;
             // Only one drag controller may be live per control, so any earlier one is released

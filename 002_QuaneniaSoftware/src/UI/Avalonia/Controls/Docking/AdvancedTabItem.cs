@@ -160,7 +160,7 @@ public class AdvancedTabItem : TabItem {
 	/// Selects the tab and moves the focus into its content.
 	/// </summary>
 	public void Activate() {
-		var owner = this.kKx();
+		var owner = this.GetTabControl();
 		if (owner is null)
 			return;
 
@@ -177,7 +177,7 @@ public class AdvancedTabItem : TabItem {
 	/// </summary>
 	/// <returns><see langword="true"/> if the tab closed; otherwise, <see langword="false"/>.</returns>
 	public bool Close() {
-		var owner = this.kKx();
+		var owner = this.GetTabControl();
 		if ((owner is null) || !this.CanClose || owner.RaiseTabClosing(this))
 			return false;
 
@@ -193,46 +193,46 @@ public class AdvancedTabItem : TabItem {
 	/// Returns the element that takes the focus when the tab is activated: its content.
 	/// </summary>
 	/// <returns>The element.</returns>
-	internal object? HKT() => this.Content;
+	internal object? GetFocusElement() => this.Content;
 
 	/// <summary>
 	/// Returns the tab control of the tab.
 	/// </summary>
 	/// <returns>The tab control.</returns>
-	internal AdvancedTabControl? kKx() => ItemsControl.ItemsControlFromItemContainer(this) as AdvancedTabControl;
+	internal AdvancedTabControl? GetTabControl() => ItemsControl.ItemsControlFromItemContainer(this) as AdvancedTabControl;
 
 	/// <summary>
 	/// Sets whether the tab is being moved among the items of its tab control, during which its values are kept.
 	/// </summary>
 	/// <param name="value">A value indicating whether the tab is being moved.</param>
-	internal void jKK(bool value) => this.isReordering = value;
+	internal void SetIsReordering(bool value) => this.isReordering = value;
 
 	/// <summary>
 	/// Returns whether the tab keeps its values when its tab control clears and prepares it, which it does while it is moved.
 	/// </summary>
 	/// <returns><see langword="true"/> if it does; otherwise, <see langword="false"/>.</returns>
-	internal bool OKg() => this.isReordering;
+	internal bool IsReordering() => this.isReordering;
 
 	/// <summary>
 	/// Refreshes whether the close button shows.
 	/// </summary>
-	internal void mg8() => this.PseudoClasses.Set(":closable", this.CanClose && (this.kKx()?.HasTabCloseButtons ?? false));
+	internal void RefreshCloseButton() => this.PseudoClasses.Set(":closable", this.CanClose && (this.GetTabControl()?.HasTabCloseButtons ?? false));
 
 	/// <summary>
 	/// Refreshes whether the icon shows.
 	/// </summary>
-	internal void Lgo() => this.PseudoClasses.Set(":icon", (this.Icon is not null) && (this.kKx()?.HasTabIcons ?? false));
+	internal void RefreshIcon() => this.PseudoClasses.Set(":icon", (this.Icon is not null) && (this.GetTabControl()?.HasTabIcons ?? false));
 
 	/// <summary>
 	/// Refreshes whether the tab shows as the selected tab of an active tab control.
 	/// </summary>
-	internal void ogL() => this.PseudoClasses.Set(":active", this.IsSelected && (this.kKx()?.IsActive ?? false));
+	internal void RefreshActiveState() => this.PseudoClasses.Set(":active", this.IsSelected && (this.GetTabControl()?.IsActive ?? false));
 
 	/// <summary>
 	/// Returns whether the tab can make the corner of its tab control square, which the selected tab does.
 	/// </summary>
 	/// <returns><see langword="true"/> if it can; otherwise, <see langword="false"/>.</returns>
-	internal bool wgE() => this.IsSelected;
+	internal bool CanSquareTabControlCorner() => this.IsSelected;
 
 	/// <summary>
 	/// Pins a normal tab, or unpins a pinned one.
@@ -300,9 +300,9 @@ public class AdvancedTabItem : TabItem {
 		base.OnAttachedToVisualTree(e);
 
 		// The tab control that prepared the tab is known only once the tab is in its panel
-		this.mg8();
-		this.Lgo();
-		this.ogL();
+		this.RefreshCloseButton();
+		this.RefreshIcon();
+		this.RefreshActiveState();
 	}
 
 	/// <inheritdoc/>
@@ -318,7 +318,7 @@ public class AdvancedTabItem : TabItem {
 
 	/// <inheritdoc/>
 	protected override void OnPointerPressed(PointerPressedEventArgs e) {
-		var owner = this.kKx();
+		var owner = this.GetTabControl();
 		var properties = e.GetCurrentPoint(this).Properties;
 		if ((owner is not null) && properties.IsMiddleButtonPressed && owner.CanTabsCloseOnMiddleClick) {
 			// A middle click closes the tab
@@ -338,7 +338,7 @@ public class AdvancedTabItem : TabItem {
 		base.OnPointerReleased(e);
 
 		// A right click opens the context menu of the tab
-		if (!e.Handled && (e.InitialPressMouseButton == MouseButton.Right) && (this.kKx() is { } owner)) {
+		if (!e.Handled && (e.InitialPressMouseButton == MouseButton.Right) && (this.GetTabControl() is { } owner)) {
 			e.Handled = true;
 			owner.ShowTabContextMenu(this, e.GetPosition(this));
 		}
@@ -349,14 +349,14 @@ public class AdvancedTabItem : TabItem {
 		base.OnPropertyChanged(change);
 
 		if (change.Property == IsSelectedProperty) {
-			this.ogL();
-			this.kKx()?.RefreshHighlightBrush();
+			this.RefreshActiveState();
+			this.GetTabControl()?.RefreshHighlightBrush();
 		}
 		else if (change.Property == CanCloseProperty) {
-			this.mg8();
+			this.RefreshCloseButton();
 		}
 		else if (change.Property == IconProperty) {
-			this.Lgo();
+			this.RefreshIcon();
 		}
 		else if (change.Property == LayoutKindProperty) {
 			this.PseudoClasses.Set(":pinned", this.LayoutKind == TabLayoutKind.Pinned);
@@ -368,7 +368,7 @@ public class AdvancedTabItem : TabItem {
 		}
 		else if ((change.Property == BorderBrushProperty) || (change.Property == TintColorProperty)) {
 			if (this.IsSelected)
-				this.kKx()?.RefreshHighlightBrush();
+				this.GetTabControl()?.RefreshHighlightBrush();
 		}
 	}
 
