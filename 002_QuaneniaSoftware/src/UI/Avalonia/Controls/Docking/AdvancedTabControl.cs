@@ -2156,7 +2156,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
             // The offset is the pointer position minus where the pointer sat inside the tab at
             // press. The tab's edge therefore follows the pointer without jumping.
             this.dragOffset = orientation == Orientation.Horizontal ? position.X - this.pointerOffset.X : position.Y - this.pointerOffset.Y;
-            Tuple<double, double> extentRange = this.tabPanel.QBh(draggedTab.LayoutKind);
+            Tuple<double, double> extentRange = this.tabPanel.GetKindRange(draggedTab.LayoutKind);
             double draggedExtent = orientation != Orientation.Horizontal ? draggedTab.Bounds.Height : draggedTab.Bounds.Width;
             // Keeps the dragged tab inside the range its layout kind occupies. Example: a range of
             // (0, 300) with a tab 80 wide clamps the offset to 0..220.

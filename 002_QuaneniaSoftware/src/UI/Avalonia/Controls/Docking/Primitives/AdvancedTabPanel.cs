@@ -49,7 +49,7 @@ public class AdvancedTabPanel : AnimatedPanelBase, IOrientedElement {
 	/// </summary>
 	/// <param name="kind">The kind.</param>
 	/// <returns>The start and end of the tabs of the kind.</returns>
-	internal Tuple<double, double> QBh(TabLayoutKind kind)
+	internal Tuple<double, double> GetKindRange(TabLayoutKind kind)
 		=> this.ranges.TryGetValue(kind, out var range) ? range : Tuple.Create(0d, this.GetSizeExtent(this.Bounds.Size));
 
 	/// <summary>
