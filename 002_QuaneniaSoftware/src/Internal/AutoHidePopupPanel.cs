@@ -201,7 +201,7 @@ namespace QuaneniaSoftware.Internal
         private void UpdateSizeAndAlignment()
         {
             DockSite? dockSite = DockSite;
-            ToolWindowContainer? toolWindowContainer = splitter.xye();
+            ToolWindowContainer? toolWindowContainer = splitter.GetContainer();
             // Leaves Width, Height and alignment unchanged when any of these is missing.
             if ((dockSite == null) || (toolWindowContainer?.SelectedWindow == null) || (GetDockHost().QTW() == null))
                 return;
@@ -227,7 +227,7 @@ namespace QuaneniaSoftware.Internal
 
             if (dockSite.KUH())
             {
-                switch (splitter.qyJ())
+                switch (splitter.GetDock())
                 {
                     case Dock.Left:
                         HorizontalAlignment = HorizontalAlignment.Left;
@@ -298,7 +298,7 @@ namespace QuaneniaSoftware.Internal
         {
             get
             {
-                Dock dock = splitter.qyJ();
+                Dock dock = splitter.GetDock();
                 while (dock != Dock.Left && dock != Dock.Right)
                 {
                     return Orientation.Vertical;
@@ -309,17 +309,17 @@ namespace QuaneniaSoftware.Internal
         }
         public Dock GetDock()
         {
-            return splitter.qyJ();
+            return splitter.GetDock();
         }
         public void SetDock(Dock value)
         {
             // Setting the same dock is a no-op, so no layout update runs.
-            if (splitter.qyJ() == value)
+            if (splitter.GetDock() == value)
                 return;
 
-            splitter.Xyu(value);
+            splitter.SetDock(value);
 
-            // Must follow Xyu, since Orientation reads the splitter's dock.
+            // Must follow splitter.SetDock, since Orientation reads the splitter's dock.
             splitter.Orientation = Orientation;
 
             UpdateSizeAndAlignment();
@@ -334,29 +334,29 @@ namespace QuaneniaSoftware.Internal
         protected override Size ArrangeOverride(Size availableSize)
         {
             double value = GetSplitterSize();
-            ToolWindowContainer? toolWindowContainer = splitter.xye();
-            switch (splitter.qyJ())
+            ToolWindowContainer? toolWindowContainer = splitter.GetContainer();
+            switch (splitter.GetDock())
             {
                 case Dock.Left:
                     toolWindowContainer?.Arrange(new Rect(0, 0, Math.Max(0, availableSize.Width - value), availableSize.Height));
                     splitter.Arrange(new Rect(availableSize.Width - value, 0, value, availableSize.Height));
-                    splitter.yIF(Math.Max(0, availableSize.Width - value));
+                    splitter.SetPositionInContentArea(Math.Max(0, availableSize.Width - value));
                     break;
                 case Dock.Right:
                     splitter.Arrange(new Rect(0, 0, value, availableSize.Height));
                     // For Right and Bottom the value passed is the QTW size minus this panel's
                     // size, or 0 without a QTW.
-                    splitter.yIF(Math.Max(0, (GetDockHost().QTW()?.Bounds.Width ?? 0) - availableSize.Width));
+                    splitter.SetPositionInContentArea(Math.Max(0, (GetDockHost().QTW()?.Bounds.Width ?? 0) - availableSize.Width));
                     toolWindowContainer?.Arrange(new Rect(value, 0, Math.Max(0, availableSize.Width - value), availableSize.Height));
                     break;
                 case Dock.Top:
                     toolWindowContainer?.Arrange(new Rect(0, 0, availableSize.Width, Math.Max(0, availableSize.Height - value)));
                     splitter.Arrange(new Rect(0, availableSize.Height - value, availableSize.Width, value));
-                    splitter.yIF(Math.Max(0, availableSize.Height - value));
+                    splitter.SetPositionInContentArea(Math.Max(0, availableSize.Height - value));
                     break;
                 default:
                     splitter.Arrange(new Rect(0, 0, availableSize.Width, value));
-                    splitter.yIF(Math.Max(0, (GetDockHost().QTW()?.Bounds.Height ?? 0) - availableSize.Height));
+                    splitter.SetPositionInContentArea(Math.Max(0, (GetDockHost().QTW()?.Bounds.Height ?? 0) - availableSize.Height));
                     toolWindowContainer?.Arrange(new Rect(0, value, availableSize.Width, Math.Max(0, availableSize.Height - value)));
                     break;
             }
@@ -372,7 +372,7 @@ namespace QuaneniaSoftware.Internal
 
             double num = value;
             double num2 = 0;
-            ToolWindowContainer? toolWindowContainer = splitter.xye();
+            ToolWindowContainer? toolWindowContainer = splitter.GetContainer();
             if (toolWindowContainer != null)
             {
                 // With unbounded extent the container is measured unconstrained; otherwise the
@@ -404,24 +404,24 @@ namespace QuaneniaSoftware.Internal
         /// </summary>
         public ToolWindowContainer? ToolWindow
         {
-            get => splitter.xye();
+            get => splitter.GetContainer();
             set
             {
-                if (splitter.xye() == value)
+                if (splitter.GetContainer() == value)
                     return;
 
-                if (splitter.xye() != null)
+                if (splitter.GetContainer() != null)
                 {
                     // The previous container is removed from Children before the new one is set.
-                    Children.Remove(splitter.xye());
+                    Children.Remove(splitter.GetContainer());
                 }
 
-                splitter.eyO(value);
-                if (splitter.xye() == null)
+                splitter.SetContainer(value);
+                if (splitter.GetContainer() == null)
                     return;
 
                 // Index 0 keeps the tool window before the splitter in Children.
-                Children.Insert(0, splitter.xye());
+                Children.Insert(0, splitter.GetContainer());
 
                 UpdateSizeAndAlignment();
             }

@@ -15,13 +15,13 @@ public class AutoHideContainerSplitter : SplitterBase {
 	/// Returns the tool window container that the splitter resizes.
 	/// </summary>
 	/// <returns>The container.</returns>
-	internal ToolWindowContainer? xye() => this.container;
+	internal ToolWindowContainer? GetContainer() => this.container;
 
 	/// <summary>
 	/// Sets the tool window container that the splitter resizes.
 	/// </summary>
 	/// <param name="value">The container.</param>
-	internal void eyO(ToolWindowContainer? value) {
+	internal void SetContainer(ToolWindowContainer? value) {
 		this.container = value;
 		this.UpdateElements();
 	}
@@ -30,13 +30,13 @@ public class AutoHideContainerSplitter : SplitterBase {
 	/// Returns the side of the dock host where the popup is.
 	/// </summary>
 	/// <returns>The side.</returns>
-	internal Dock qyJ() => this.dock;
+	internal Dock GetDock() => this.dock;
 
 	/// <summary>
 	/// Sets the side of the dock host where the popup is.
 	/// </summary>
 	/// <param name="value">The side.</param>
-	internal void Xyu(Dock value) {
+	internal void SetDock(Dock value) {
 		this.dock = value;
 		this.UpdateElements();
 	}
@@ -45,7 +45,7 @@ public class AutoHideContainerSplitter : SplitterBase {
 	/// Sets the position of the splitter in the content area of the dock host, which the popup computes as it arranges.
 	/// </summary>
 	/// <param name="value">The position.</param>
-	internal void yIF(double value) => this.SetPosition(value);
+	internal void SetPositionInContentArea(double value) => this.SetPosition(value);
 
 	/// <summary>
 	/// Creates the drag of the splitter, which resizes the container live.
