@@ -30,13 +30,13 @@ internal class AutoHidePopupController
     {
         StopCloseTimer();
         // Closes straight away when the popup is open and nothing is pending. Otherwise it keeps
-        // the popup when it already shows the pending window, or when ET5 reports true.
+        // the popup when it already shows the pending window, or while it has the focus or the pointer.
         if (dockHost.IsAutoHidePopupOpen && !isSuspended && pendingToolWindow == null)
         {
             dockHost.CloseAutoHidePopup(false, false);
             return;
         }
-        if (dockHost.AutoHidePopupToolWindow == pendingToolWindow || dockHost.ET5())
+        if (dockHost.AutoHidePopupToolWindow == pendingToolWindow || dockHost.IsAutoHidePopupFocusedOrPointerOver())
         {
             return;
         }
@@ -122,7 +122,7 @@ internal class AutoHidePopupController
 		{
 			if (dockHost.DockSite != null)
 			{
-				if (!dockHost.ET5())
+				if (!dockHost.IsAutoHidePopupFocusedOrPointerOver())
 				{
 					StartCloseTimer();
 				}
@@ -161,7 +161,7 @@ internal class AutoHidePopupController
 		{
 			return;
 		}
-		if (dockHost.DockSite == null || dockHost.ET5())
+		if (dockHost.DockSite == null || dockHost.IsAutoHidePopupFocusedOrPointerOver())
 		{
 			return;
 		}

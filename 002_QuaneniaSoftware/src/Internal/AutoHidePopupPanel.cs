@@ -125,7 +125,7 @@ namespace QuaneniaSoftware.Internal
             if (dockHost == null)
                 return;
 
-            dockHost.tTJ.Suspend();
+            dockHost.autoHidePopupController.Suspend();
         }
         private void NotifyPointerLeft()
         {
@@ -133,7 +133,7 @@ namespace QuaneniaSoftware.Internal
             if (dockHost == null)
                 return;
 
-            dockHost.tTJ.Resume();
+            dockHost.autoHidePopupController.Resume();
         }
         private void OnDragOver()
         {
@@ -155,7 +155,7 @@ namespace QuaneniaSoftware.Internal
                 return;
             if (dockSite.KUH())
                 return;
-            if (!dockHost.ScS(e))
+            if (!dockHost.IsAutoHidePopupCloseKey(e))
                 return;
 
             dockSite.ProcessDockHostKeyDown(dockHost, e);
@@ -203,7 +203,7 @@ namespace QuaneniaSoftware.Internal
             DockSite? dockSite = DockSite;
             ToolWindowContainer? toolWindowContainer = splitter.GetContainer();
             // Leaves Width, Height and alignment unchanged when any of these is missing.
-            if ((dockSite == null) || (toolWindowContainer?.SelectedWindow == null) || (GetDockHost().QTW() == null))
+            if ((dockSite == null) || (toolWindowContainer?.SelectedWindow == null) || (GetDockHost().GetContentArea() == null))
                 return;
 
             double num = GetSplitterSize();
@@ -213,16 +213,16 @@ namespace QuaneniaSoftware.Internal
             double val2 = Math.Max((double)this.GetSizeExtent(toolWindowContainer.SelectedWindow.ContainerMinSizeResolved), Math.Min(val, (double)this.GetSizeExtent(toolWindowContainer.ActualMaxSize)));
             if (Orientation == Orientation.Horizontal)
             {
-                // Extent plus splitter, held 15 below the QTW width but never under the splitter
-                // size, e.g. 200 + 5 with a 180 wide QTW gives 165. The cross size is NaN so the
+                // Extent plus splitter, held 15 below the content area width but never under the splitter
+                // size, e.g. 200 + 5 with a 180 wide content area gives 165. The cross size is NaN so the
                 // alignment below decides it.
-                Width = Math.Max(num, Math.Min(val2 + num, GetDockHost().QTW().Bounds.Width - 15));
+                Width = Math.Max(num, Math.Min(val2 + num, GetDockHost().GetContentArea().Bounds.Width - 15));
                 Height = double.NaN;
             }
             else
             {
                 Width = double.NaN;
-                Height = Math.Max(num, Math.Min(val2 + num, GetDockHost().QTW().Bounds.Height - 15));
+                Height = Math.Max(num, Math.Min(val2 + num, GetDockHost().GetContentArea().Bounds.Height - 15));
             }
 
             if (dockSite.KUH())
@@ -344,9 +344,9 @@ namespace QuaneniaSoftware.Internal
                     break;
                 case Dock.Right:
                     splitter.Arrange(new Rect(0, 0, value, availableSize.Height));
-                    // For Right and Bottom the value passed is the QTW size minus this panel's
-                    // size, or 0 without a QTW.
-                    splitter.SetPositionInContentArea(Math.Max(0, (GetDockHost().QTW()?.Bounds.Width ?? 0) - availableSize.Width));
+                    // For Right and Bottom the value passed is the content area size minus this panel's
+                    // size, or 0 without a content area.
+                    splitter.SetPositionInContentArea(Math.Max(0, (GetDockHost().GetContentArea()?.Bounds.Width ?? 0) - availableSize.Width));
                     toolWindowContainer?.Arrange(new Rect(value, 0, Math.Max(0, availableSize.Width - value), availableSize.Height));
                     break;
                 case Dock.Top:
@@ -356,7 +356,7 @@ namespace QuaneniaSoftware.Internal
                     break;
                 default:
                     splitter.Arrange(new Rect(0, 0, availableSize.Width, value));
-                    splitter.SetPositionInContentArea(Math.Max(0, (GetDockHost().QTW()?.Bounds.Height ?? 0) - availableSize.Height));
+                    splitter.SetPositionInContentArea(Math.Max(0, (GetDockHost().GetContentArea()?.Bounds.Height ?? 0) - availableSize.Height));
                     toolWindowContainer?.Arrange(new Rect(0, value, availableSize.Width, Math.Max(0, availableSize.Height - value)));
                     break;
             }

@@ -86,7 +86,7 @@ namespace QuaneniaSoftware.Internal
       this._isAttachEnabled = isAttachEnabled;
       this._isNodeInnerDockingEnabled = isNodeInnerDockingEnabled;
 
-      this._sourceDockTarget = this._source.CJ2() as DockTarget;
+      this._sourceDockTarget = this._source.GetDraggedContent() as DockTarget;
 
       // Initialize controls
       this._templateRoot = new Canvas();
@@ -397,7 +397,7 @@ namespace QuaneniaSoftware.Internal
     private bool TryRefreshRootQuadrant(Dock dock)
     {
       var targetDockHost = this.GetTargetHost();
-      if (targetDockHost?.QTW() == null)
+      if (targetDockHost?.GetContentArea() == null)
         return false;
 
       var windowRect = DockGuideOverlay.GetOuterPreviewBounds(this.GetTargetHost(), dock, this._maximumDropPreviewSize);
@@ -541,16 +541,16 @@ namespace QuaneniaSoftware.Internal
       double width = 200;
       double height = 200;
 
-      if (dockHost?.QTW() != null)
+      if (dockHost?.GetContentArea() != null)
       {
-        var renderTransform = dockHost.QTW().TransformToVisual(dockHost);
+        var renderTransform = dockHost.GetContentArea().TransformToVisual(dockHost);
         var origin = renderTransform.HasValue ? renderTransform.Value.Transform(new global::Avalonia.Point()) : new global::Avalonia.Point();
-        var hostRect = new global::Avalonia.Rect(origin, dockHost.QTW().Bounds.Size);
+        var hostRect = new global::Avalonia.Rect(origin, dockHost.GetContentArea().Bounds.Size);
 
         if ((dock == Dock.Left) || (dock == Dock.Right))
         {
           // Outer side previews take at most half the host and at most the maximum size. The 200 x
-          // 200 defaults apply only when the host or QTW() is null.
+          // 200 defaults apply only when the host or its content area is null.
           width = Math.Max(0, Math.Min(hostRect.Width / 2, maximumSize.Width));
           height = hostRect.Height;
         }

@@ -18,7 +18,7 @@ using global::Avalonia.Controls;
 internal abstract class DockHostAdapter : IWindowHost
 {
   protected internal readonly Logger logger;
-  private DockHost? field;
+  private DockHost? dockHost;
 
   /// <summary>
   /// Initializes a new instance of the <see cref="DockHostAdapter"/> class.
@@ -70,37 +70,36 @@ internal abstract class DockHostAdapter : IWindowHost
   /// </value>
   public DockHost? DockHost
   {
-    get => this.field;
+    get => this.dockHost;
     protected set
     {
       // Reassigning the same host does nothing, so handlers are never attached twice to one host.
-      if (this.field != value)
+      if (this.dockHost != value)
       {
         // Handlers are detached from the old host before the field changes, so a replaced host no
         // longer calls into this adapter.
-        if (this.field != null)
+        if (this.dockHost != null)
         {
-          // The obscurely named members pair up with the ones below; each removal must match the
-          // handler added in the block after the assignment.
-          this.field.fJV(this.OnDockHostChanged);
-          this.field.XJb(this.OnDockSiteChanged);
-          this.field.lJ0 -= this.OnDockEventRaised;
-          this.field.jJp(this.OnLayoutUpdated);
-          this.field.uJG(this.OnSizeChanged);
-          this.field.YJf(this.OnActiveStateChanged);
+          // Each removal must match the handler added in the block after the assignment.
+          this.dockHost.RemoveDockHostChangedHandler(this.OnDockHostChanged);
+          this.dockHost.RemoveDockSiteChangedHandler(this.OnDockSiteChanged);
+          this.dockHost.DragRequested -= this.OnDockEventRaised;
+          this.dockHost.RemoveLayoutUpdatedHandler(this.OnLayoutUpdated);
+          this.dockHost.RemoveSizeChangedHandler(this.OnSizeChanged);
+          this.dockHost.RemoveActiveStateChangedHandler(this.OnActiveStateChanged);
         }
 
         // Setting null detaches only; nothing is attached until a non-null host is assigned.
-        this.field = value;
+        this.dockHost = value;
 
-        if (this.field != null)
+        if (this.dockHost != null)
         {
-          this.field.BJE(this.OnDockHostChanged);
-          this.field.kJH(this.OnDockSiteChanged);
-          this.field.lJ0 += this.OnDockEventRaised;
-          this.field.MJj(this.OnLayoutUpdated);
-          this.field.lJd(this.OnSizeChanged);
-          this.field.YJN(this.OnActiveStateChanged);
+          this.dockHost.AddDockHostChangedHandler(this.OnDockHostChanged);
+          this.dockHost.AddDockSiteChangedHandler(this.OnDockSiteChanged);
+          this.dockHost.DragRequested += this.OnDockEventRaised;
+          this.dockHost.AddLayoutUpdatedHandler(this.OnLayoutUpdated);
+          this.dockHost.AddSizeChangedHandler(this.OnSizeChanged);
+          this.dockHost.AddActiveStateChangedHandler(this.OnActiveStateChanged);
         }
       }
     }

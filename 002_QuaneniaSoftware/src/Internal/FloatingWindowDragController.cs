@@ -109,9 +109,9 @@ internal abstract class FloatingWindowDragController {
 
 	private bool TryGetPreviewBounds(DockGuideTarget target, Dock dock, out Rect bounds) {
 		var targetHost = target.GetTarget() as DockHost;
-		// Hosts that answer QTW use outer preview bounds and the rest use inner bounds relative to
+		// Hosts with a content area use outer preview bounds and the rest use inner bounds relative to
 		// the target control.
-		if (targetHost?.QTW() != null) {
+		if (targetHost?.GetContentArea() != null) {
 			bounds = DockGuideOverlay.GetOuterPreviewBounds(targetHost, dock, this.GetDockedSize());
 			return true;
 		}
@@ -285,7 +285,7 @@ internal abstract class FloatingWindowDragController {
 				return;
 			}
 
-			if (IsWorkspaceLayout(dockHost.LayoutKind) && !this.canDragToWorkspaceHosts && !dockHost.QJe()) {
+			if (IsWorkspaceLayout(dockHost.LayoutKind) && !this.canDragToWorkspaceHosts && !dockHost.HasToolWindows()) {
 				this.SetTargetDockHost(null);
 				return;
 			}

@@ -61,7 +61,7 @@ public class DockHost : TemplatedControl, DockNode, DockTarget {
 	/// <summary>
 	/// The controller that opens and closes the auto-hide popup on timers.
 	/// </summary>
-	internal readonly AutoHidePopupController tTJ;
+	internal readonly AutoHidePopupController autoHidePopupController;
 
 	private readonly ToolWindowContainerCollection autoHideLeftContainers = new ToolWindowContainerCollection();
 	private readonly ToolWindowContainerCollection autoHideTopContainers = new ToolWindowContainerCollection();
@@ -89,13 +89,13 @@ public class DockHost : TemplatedControl, DockNode, DockTarget {
 	/// <summary>
 	/// Raised when a drag of the host is requested.
 	/// </summary>
-	internal event EventHandler<PointerPressRoutedEventArgs>? lJ0;
+	internal event EventHandler<PointerPressRoutedEventArgs>? DragRequested;
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="DockHost"/> class.
 	/// </summary>
 	public DockHost() {
-		this.tTJ = new AutoHidePopupController(this);
+		this.autoHidePopupController = new AutoHidePopupController(this);
 		this.Focusable = true;
 		foreach (var containers in new[] { this.autoHideLeftContainers, this.autoHideTopContainers, this.autoHideRightContainers, this.autoHideBottomContainers })
 			containers.CollectionChanged += this.OnAutoHideContainersChanged;
@@ -512,14 +512,14 @@ public class DockHost : TemplatedControl, DockNode, DockTarget {
 	/// <param name="screenPosition">The screen position of the press, if known.</param>
 	internal void BeginDrag(Vector offset, PointerPressedEventArgs e, PixelPoint? screenPosition) {
 		this._mouseDownHost = this;
-		this.lJ0?.Invoke(this, new PointerPressRoutedEventArgs(offset, e, screenPosition));
+		this.DragRequested?.Invoke(this, new PointerPressRoutedEventArgs(offset, e, screenPosition));
 	}
 
 	/// <summary>
 	/// Returns the root of the content that a drag of the host moves.
 	/// </summary>
 	/// <returns>The root node.</returns>
-	internal DockNode? CJ2() => this.GetDeferredContent() ?? this.Child as DockNode;
+	internal DockNode? GetDraggedContent() => this.GetDeferredContent() ?? this.Child as DockNode;
 
 	/// <summary>
 	/// Returns the deferred content, which stays at its source until a deferred drag ends.
@@ -537,7 +537,7 @@ public class DockHost : TemplatedControl, DockNode, DockTarget {
 	/// Returns whether tool windows can be dragged to this workspace host, which they can when it already holds tool windows.
 	/// </summary>
 	/// <returns><see langword="true"/> if they can; otherwise, <see langword="false"/>.</returns>
-	internal bool QJe() => NodeSearch.FindNodes<ToolWindow>(this).Any();
+	internal bool HasToolWindows() => NodeSearch.FindNodes<ToolWindow>(this).Any();
 
 	/// <summary>
 	/// Sets the deferred content.
@@ -582,34 +582,34 @@ public class DockHost : TemplatedControl, DockNode, DockTarget {
 	#region Adapter notifications
 
 	/// <summary>Adds a handler that is called when the closability of the host changes.</summary>
-	internal void BJE(EventHandler handler) => this.dockHostChanged += handler;
+	internal void AddDockHostChangedHandler(EventHandler handler) => this.dockHostChanged += handler;
 
-	/// <summary>Removes a handler added with <see cref="BJE"/>.</summary>
-	internal void fJV(EventHandler handler) => this.dockHostChanged -= handler;
+	/// <summary>Removes a handler added with <see cref="AddDockHostChangedHandler"/>.</summary>
+	internal void RemoveDockHostChangedHandler(EventHandler handler) => this.dockHostChanged -= handler;
 
 	/// <summary>Adds a handler that is called when the host leaves its dock site.</summary>
-	internal void kJH(EventHandler handler) => this.dockSiteChanged += handler;
+	internal void AddDockSiteChangedHandler(EventHandler handler) => this.dockSiteChanged += handler;
 
-	/// <summary>Removes a handler added with <see cref="kJH"/>.</summary>
-	internal void XJb(EventHandler handler) => this.dockSiteChanged -= handler;
+	/// <summary>Removes a handler added with <see cref="AddDockSiteChangedHandler"/>.</summary>
+	internal void RemoveDockSiteChangedHandler(EventHandler handler) => this.dockSiteChanged -= handler;
 
 	/// <summary>Adds a handler that is called when the layout of the host changes.</summary>
-	internal void MJj(EventHandler handler) => this.layoutUpdated += handler;
+	internal void AddLayoutUpdatedHandler(EventHandler handler) => this.layoutUpdated += handler;
 
-	/// <summary>Removes a handler added with <see cref="MJj"/>.</summary>
-	internal void jJp(EventHandler handler) => this.layoutUpdated -= handler;
+	/// <summary>Removes a handler added with <see cref="AddLayoutUpdatedHandler"/>.</summary>
+	internal void RemoveLayoutUpdatedHandler(EventHandler handler) => this.layoutUpdated -= handler;
 
 	/// <summary>Adds a handler that is called when the state of the floating window is set.</summary>
-	internal void lJd(EventHandler handler) => this.sizeChanged += handler;
+	internal void AddSizeChangedHandler(EventHandler handler) => this.sizeChanged += handler;
 
-	/// <summary>Removes a handler added with <see cref="lJd"/>.</summary>
-	internal void uJG(EventHandler handler) => this.sizeChanged -= handler;
+	/// <summary>Removes a handler added with <see cref="AddSizeChangedHandler"/>.</summary>
+	internal void RemoveSizeChangedHandler(EventHandler handler) => this.sizeChanged -= handler;
 
 	/// <summary>Adds a handler that is called when the content, and so the size limits, of the host change.</summary>
-	internal void YJN(EventHandler handler) => this.activeStateChanged += handler;
+	internal void AddActiveStateChangedHandler(EventHandler handler) => this.activeStateChanged += handler;
 
-	/// <summary>Removes a handler added with <see cref="YJN"/>.</summary>
-	internal void YJf(EventHandler handler) => this.activeStateChanged -= handler;
+	/// <summary>Removes a handler added with <see cref="AddActiveStateChangedHandler"/>.</summary>
+	internal void RemoveActiveStateChangedHandler(EventHandler handler) => this.activeStateChanged -= handler;
 
 	#endregion
 
@@ -648,20 +648,20 @@ public class DockHost : TemplatedControl, DockNode, DockTarget {
 	/// Returns the area that holds the child and the auto-hide popup.
 	/// </summary>
 	/// <returns>The content area.</returns>
-	internal Control? QTW() => this.contentArea;
+	internal Control? GetContentArea() => this.contentArea;
 
 	/// <summary>
 	/// Returns whether the auto-hide popup stays open, which it does while it holds the focus or the pointer.
 	/// </summary>
 	/// <returns><see langword="true"/> if it does; otherwise, <see langword="false"/>.</returns>
-	internal bool ET5() => (this.autoHidePopup is { } popup) && (popup.IsKeyboardFocusWithin || popup.IsPointerOver);
+	internal bool IsAutoHidePopupFocusedOrPointerOver() => (this.autoHidePopup is { } popup) && (popup.IsKeyboardFocusWithin || popup.IsPointerOver);
 
 	/// <summary>
 	/// Returns whether the auto-hide popup handles the specified key, which closes it.
 	/// </summary>
 	/// <param name="e">The key event.</param>
 	/// <returns><see langword="true"/> if it does; otherwise, <see langword="false"/>.</returns>
-	internal bool ScS(KeyEventArgs e) => this.IsAutoHidePopupOpen && (e.Key == Key.Escape);
+	internal bool IsAutoHidePopupCloseKey(KeyEventArgs e) => this.IsAutoHidePopupOpen && (e.Key == Key.Escape);
 
 	/// <summary>
 	/// Shows a tool window of an auto-hidden container in the auto-hide popup.

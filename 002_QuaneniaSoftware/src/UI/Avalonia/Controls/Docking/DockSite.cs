@@ -186,7 +186,7 @@ public class DockSite : TemplatedControl, DockNode {
 
 			// A tool window that leaves the auto-hide popup lets the popup close
 			if ((oldWindow is ToolWindow oldToolWindow) && oldToolWindow.IsAutoHidePopupOpen)
-				oldToolWindow.DockHost?.tTJ.HandleToolWindowDeactivated(oldToolWindow, false);
+				oldToolWindow.DockHost?.autoHidePopupController.HandleToolWindowDeactivated(oldToolWindow, false);
 			if ((value is not null) && value.IsCurrentlyOpen && (value.GetCurrentState() == DockingWindowState.Document))
 				this.PrimaryDocument = value;
 

@@ -69,15 +69,15 @@ public class AutoHideTabItem : TemplatedControl {
 	protected override void OnPointerEntered(PointerEventArgs e) {
 		base.OnPointerEntered(e);
 		if ((this.ToolWindow is { } toolWindow) && (toolWindow.DockHost is { } dockHost))
-			dockHost.tTJ.ScheduleAutoHide(toolWindow, false);
+			dockHost.autoHidePopupController.ScheduleAutoHide(toolWindow, false);
 	}
 
 	/// <inheritdoc/>
 	protected override void OnPointerExited(PointerEventArgs e) {
 		base.OnPointerExited(e);
 		if ((this.ToolWindow is { } toolWindow) && (toolWindow.DockHost is { } dockHost)) {
-			dockHost.tTJ.ScheduleAutoHide(null!, false);
-			dockHost.tTJ.Resume();
+			dockHost.autoHidePopupController.ScheduleAutoHide(null!, false);
+			dockHost.autoHidePopupController.Resume();
 		}
 	}
 
