@@ -86,7 +86,7 @@ namespace QuaneniaSoftware.Internal
         }
         private bool CanAnimate(DockSite dockSite, bool conserveLayoutIfApplicable)
         {
-            if (!dockSite.KUH())
+            if (!dockSite.IsModernTheme())
                 return false;
             // In the browser, animation is only allowed when conserveLayoutIfApplicable is false.
             if (OperatingSystem.IsBrowser())
@@ -153,7 +153,7 @@ namespace QuaneniaSoftware.Internal
                 return;
             if (!(GetDockHost() is DockHost dockHost))
                 return;
-            if (dockSite.KUH())
+            if (dockSite.IsModernTheme())
                 return;
             if (!dockHost.IsAutoHidePopupCloseKey(e))
                 return;
@@ -225,7 +225,7 @@ namespace QuaneniaSoftware.Internal
                 Height = Math.Max(num, Math.Min(val2 + num, GetDockHost().GetContentArea().Bounds.Height - 15));
             }
 
-            if (dockSite.KUH())
+            if (dockSite.IsModernTheme())
             {
                 switch (splitter.GetDock())
                 {

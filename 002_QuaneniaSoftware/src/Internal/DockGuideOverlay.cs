@@ -133,7 +133,7 @@ namespace QuaneniaSoftware.Internal
               // The dock site may narrow the set of allowed outer guides for this source and
               // target.
               if ((draggedDockHost != null) && (dockSite != null))
-                outer = dockSite.bPu(draggedDockHost, target, outer);
+                outer = dockSite.GetAllowedDockGuides(draggedDockHost, target, outer);
 
               if (outer.HasFlag(DockGuideKinds.OuterLeft))
               {
@@ -481,7 +481,7 @@ namespace QuaneniaSoftware.Internal
 
         var dockSite = target.DockSite;
         if ((this._source != null) && (dockSite != null))
-          dockGuideKinds = dockSite.bPu(this._source, target, dockGuideKinds);
+          dockGuideKinds = dockSite.GetAllowedDockGuides(this._source, target, dockGuideKinds);
       }
 
       var hasOuter = dockGuideKinds.HasFlag(DockGuideKinds.Outer);
@@ -773,7 +773,7 @@ namespace QuaneniaSoftware.Internal
           var dockGuideKinds = DockGuideKinds.Center;
           var dockSite = ((DockTarget)tabGroupTarget).DockSite;
           if ((this._source != null) && (dockSite != null))
-            dockGuideKinds = dockSite.bPu(this._source, tabGroupTarget, dockGuideKinds);
+            dockGuideKinds = dockSite.GetAllowedDockGuides(this._source, tabGroupTarget, dockGuideKinds);
 
           if (dockGuideKinds.HasFlag(DockGuideKinds.Center) && (tabGroupTarget is Control tabGroupControl))
           {

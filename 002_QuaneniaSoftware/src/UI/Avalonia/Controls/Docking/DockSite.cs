@@ -759,7 +759,7 @@ public class DockSite : TemplatedControl, DockNode {
 	/// <param name="target">The target.</param>
 	/// <param name="kinds">The guides that the target offers.</param>
 	/// <returns>The allowed guides.</returns>
-	internal DockGuideKinds bPu(DockHost source, DockTarget target, DockGuideKinds kinds) {
+	internal DockGuideKinds GetAllowedDockGuides(DockHost source, DockTarget target, DockGuideKinds kinds) {
 		var hasDocuments = source.GetDraggedWindows().Any(x => x is not ToolWindow);
 		if (hasDocuments && !((target is IPanelNode) || (target is IWindowNode)))
 			return DockGuideKinds.None;
@@ -892,7 +892,7 @@ public class DockSite : TemplatedControl, DockNode {
 	/// Returns whether the auto-hide popup slides in at the edge of its dock host, which it does in the modern theme.
 	/// </summary>
 	/// <returns><see langword="true"/> if it does; otherwise, <see langword="false"/>.</returns>
-	internal bool KUH() => !this.IsClassicTheme();
+	internal bool IsModernTheme() => !this.IsClassicTheme();
 
 	/// <summary>
 	/// Processes a key that the auto-hide popup of a dock host received: Escape closes the popup.
