@@ -605,7 +605,7 @@ namespace QuaneniaSoftware.Internal
         var isInSplit = (splitContainer != null) && (splitContainer.Orientation == orientation);
         // The fallback tuple uses index -1, so the neighbor-centering branch below is skipped when
         // the element is not in a matching split.
-        var splitInfo = isInSplit ? splitContainer!.WvP(element) : Tuple.Create<int, int, DockablePanel, DockablePanel>(-1, 0, null!, null!);
+        var splitInfo = isInSplit ? splitContainer!.GetDockedChildInfo(element) : Tuple.Create<int, int, DockablePanel, DockablePanel>(-1, 0, null!, null!);
         var index = splitInfo.Item1;
         var count = splitInfo.Item2;
         var isPreviousWorkspace = splitInfo.Item3?.ContainsWorkspace ?? false;

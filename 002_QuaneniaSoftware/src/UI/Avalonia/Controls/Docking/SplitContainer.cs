@@ -182,7 +182,7 @@ public class SplitContainer : TemplatedControl, DockNode, DockablePanel {
 	/// </summary>
 	/// <param name="element">The control, or a control inside one of the children.</param>
 	/// <returns>The index of the child that holds the control, the number of laid out children, and the laid out children before and after it.</returns>
-	internal Tuple<int, int, DockablePanel, DockablePanel> WvP(Control element) {
+	internal Tuple<int, int, DockablePanel, DockablePanel> GetDockedChildInfo(Control element) {
 		var info = FindParentSplitContainer(element);
 		var child = ((info is not null) && (info.Item1 == this)) ? info.Item2 : element;
 		var docked = this.Children.Where(x => (x is DockablePanel panel) && (panel.ContainsDockingWindows || panel.ContainsWorkspace)).ToList();
