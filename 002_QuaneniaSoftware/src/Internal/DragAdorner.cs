@@ -53,7 +53,7 @@ internal class DragAdorner : Decorator {
 	/// <summary>
 	/// Updates the position and size of the adorner after the adorned control or the child changed.
 	/// </summary>
-	public void oBl() {
+	public void Invalidate() {
 		this.InvalidateMeasure();
 		this.GetVisualParentLayer()?.InvalidateArrange();
 	}

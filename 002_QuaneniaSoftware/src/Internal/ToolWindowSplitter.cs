@@ -80,7 +80,7 @@ internal class ToolWindowSplitter : SplitterDragBase
 		if (container.Parent is Visual visual)
 		{
 			DragAdorner adorner = visual.FindAncestorOfType<DragAdorner>(false);
-			adorner?.oBl();
+			adorner?.Invalidate();
 		}
 	}
 
