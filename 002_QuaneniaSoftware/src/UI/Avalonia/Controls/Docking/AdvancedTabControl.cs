@@ -1852,7 +1852,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
     {
         // The converter holds the placement at bind time, so UpdateForTabStripPlacement binds
         // again when the placement changes.
-        oU converter = new oU() { TabStripPlacement = this.TabStripPlacement };
+        TabStripPlacementThicknessConverter converter = new TabStripPlacementThicknessConverter() { TabStripPlacement = this.TabStripPlacement };
         this.TemplateSettings.BindToProperty(AdvancedTabControl.AdvancedTabControlTemplateSettings.RotatedBorderThicknessProperty, (object)this, TemplatedControl.BorderThicknessProperty, BindingMode.OneWay, converter, null);
         this.TemplateSettings.BindToProperty(AdvancedTabControl.AdvancedTabControlTemplateSettings.RotatedCornerRadiusProperty, this, TemplatedControl.CornerRadiusProperty, BindingMode.OneWay);
         this.TemplateSettings.BindToProperty(AdvancedTabControl.AdvancedTabControlTemplateSettings.RotatedHighlightThicknessProperty, (object)this, AdvancedTabControl.HighlightThicknessProperty, BindingMode.OneWay, converter, null);

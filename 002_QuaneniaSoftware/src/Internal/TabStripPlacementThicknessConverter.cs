@@ -13,7 +13,7 @@ namespace QuaneniaSoftware.Internal;
 /// At the bottom the top and bottom sides swap; at the left the thickness is transposed, its top side going to the left;
 /// at the right its top side goes to the right.
 /// </remarks>
-internal sealed class oU : IValueConverter {
+internal sealed class TabStripPlacementThicknessConverter : IValueConverter {
 
 	/// <summary>
 	/// Gets or sets the placement of the tab strip.
