@@ -13,7 +13,7 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 
 namespace QuaneniaSoftware.Internal
 {
-	internal class FloatingWindowController : FloatingWindowHost2
+	internal class FloatingWindowController : NativeFloatingWindowHost
 	{
 		private PixelPoint? currentDragWindowPosition;
 		private FloatingWindowDragController? dragController;

@@ -249,7 +249,7 @@ public class DockHost : TemplatedControl, DockNode, DockTarget {
 	/// Returns whether the host is shown in a native window.
 	/// </summary>
 	/// <returns><see langword="true"/> if it is; otherwise, <see langword="false"/>.</returns>
-	internal bool IsHostedInWindow() => this.windowHost is FloatingWindowHost2;
+	internal bool IsHostedInWindow() => this.windowHost is NativeFloatingWindowHost;
 
 	/// <summary>
 	/// Returns whether the update of the host is suppressed, which it is while it holds deferred content.

@@ -786,7 +786,7 @@ public class DockSite : TemplatedControl, DockNode {
 	/// </summary>
 	/// <param name="windowHost">The window host.</param>
 	/// <returns>The controller.</returns>
-	internal FloatingWindowDragController CreateDragController(FloatingWindowHost2 windowHost) => new NativeWindowDragController(this, windowHost);
+	internal FloatingWindowDragController CreateDragController(NativeFloatingWindowHost windowHost) => new NativeWindowDragController(this, windowHost);
 
 	/// <summary>
 	/// Returns whether drags are deferred: a preview follows the pointer and the windows move when the drag ends.
@@ -847,7 +847,7 @@ public class DockSite : TemplatedControl, DockNode {
 	/// <param name="windowHost">The window host that was dragged.</param>
 	/// <param name="isCanceled">A value indicating whether the drag was canceled.</param>
 	/// <param name="callback">An action to run once the drop is done, if any.</param>
-	internal void RefreshFloatingHost(FloatingWindowHost2 windowHost, bool isCanceled, Action? callback) {
+	internal void RefreshFloatingHost(NativeFloatingWindowHost windowHost, bool isCanceled, Action? callback) {
 		var controller = this.dragController;
 		if ((controller is not null) && (controller.SourceDockHost == windowHost.DockHost))
 			controller.TryDrop(!isCanceled);

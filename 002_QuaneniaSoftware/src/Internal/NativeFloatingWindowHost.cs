@@ -16,7 +16,7 @@ using Avalonia.Platform;
 /// <summary>
 /// Provides an adapter between a floating <see cref="ChromedWindow"/> and a <see cref="DockHost"/>.
 /// </summary>
-internal abstract class FloatingWindowHost2 : DockHostAdapter, IDockHostAware, IWindowHost
+internal abstract class NativeFloatingWindowHost : DockHostAdapter, IDockHostAware, IWindowHost
 {
 	private bool isClosingViaWindow;
 	private ChromedWindow window;
@@ -27,7 +27,7 @@ internal abstract class FloatingWindowHost2 : DockHostAdapter, IDockHostAware, I
 	/// Creates the window.
 	/// </summary>
 	[System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Usage", "CA2214:DoNotCallOverridableMethodsInConstructors")]
-	protected FloatingWindowHost2(DockHost dockHost) : base(dockHost)
+	protected NativeFloatingWindowHost(DockHost dockHost) : base(dockHost)
 	{
 		// CreateWindow is abstract and runs inside the constructor, so an override must not depend
 		// on its own subclass fields, which are not set yet.
