@@ -774,7 +774,7 @@ public class DockSite : TemplatedControl, DockNode {
 	internal FloatingWindowDragController CreateFloatingWindowDragController(IWindowHost windowHost) {
 		this.EndFloatingWindowDrag();
 		var controller = (windowHost is DockGuideSource guideSource)
-			? new DockGuideOverlay2(this, guideSource)
+			? new HostedWindowDragController(this, guideSource)
 			: (FloatingWindowDragController)new NativeWindowDragController(this, windowHost);
 		this.dragController = controller;
 		controller.EndDrag();

@@ -11,14 +11,14 @@ using Avalonia.VisualTree;
 
 namespace QuaneniaSoftware.Internal;
 
-internal class DockGuideOverlay2 : FloatingWindowDragController {
+internal class HostedWindowDragController : FloatingWindowDragController {
 	private Dictionary<DockHost, Tuple<DockSite, FloatingWindowControl?>>? _allHosts;
 	private TopLevel? _topLevel;
 	private DockSite? _dockSite;
 	private readonly FloatingWindowControl? _floatingWindowControlToExclude;
 	private readonly Point _originalOffset;
 
-	public DockGuideOverlay2(DockSite dockSite, DockGuideSource hostToExclude) : base(dockSite, hostToExclude) {
+	public HostedWindowDragController(DockSite dockSite, DockGuideSource hostToExclude) : base(dockSite, hostToExclude) {
 		_floatingWindowControlToExclude = hostToExclude?.GetFloatingWindow();
 		if (_floatingWindowControlToExclude != null) {
 			// Saved so Escape can put the window back where the drag began.
