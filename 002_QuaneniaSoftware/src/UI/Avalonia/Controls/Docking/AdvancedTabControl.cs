@@ -61,7 +61,7 @@ public class AdvancedTabControl : TabControl
     private DelegateCommand<object>? requestNewTabCommand;
     private DelegateCommand<object>? selectItemCommand;
     private QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives.AdvancedTabPanel? tabPanel;
-    private TabDragController2? tabDragController;
+    private TabDragTracker? tabDragController;
     private Panel? buttonsPanel;
     private NewTabButton? newTabButton;
 
@@ -175,7 +175,7 @@ public class AdvancedTabControl : TabControl
 
     #region Private Properties
 
-    internal TabDragController2? TabDragController => this.tabDragController;
+    internal TabDragTracker? TabDragController => this.tabDragController;
 
     private ContentPresenter? TabControlContentPresenter { get; set; }
 
@@ -1437,7 +1437,7 @@ public class AdvancedTabControl : TabControl
         menu.ShowAt(tabItem);
     }
 
-    internal static void BeginTabDrag(AdvancedTabItem tabItem, PointerPressedEventArgs e) => TabDragController2.BeginDrag(tabItem, e);
+    internal static void BeginTabDrag(AdvancedTabItem tabItem, PointerPressedEventArgs e) => TabDragTracker.BeginDrag(tabItem, e);
 
     internal void RefreshHighlightBrush() => this.CoerceValue(AdvancedTabControl.HighlightBrushProperty);
 
@@ -1948,7 +1948,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
     /// <summary>
     /// Tracks a pointer drag of a tab item within the tab panel.
     /// </summary>
-    internal class TabDragController2
+    internal class TabDragTracker
     {
         private IPointer? pointer;
         private PointerPressedEventArgs? pointerPressedEventArgs;
@@ -1964,7 +1964,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
         private readonly AdvancedTabControl tabControl;
         private readonly AdvancedTabPanel tabPanel;
 
-        private TabDragController2(AdvancedTabControl tabControl, AdvancedTabPanel tabPanel, AdvancedTabItem draggedTabItem)
+        private TabDragTracker(AdvancedTabControl tabControl, AdvancedTabPanel tabPanel, AdvancedTabItem draggedTabItem)
         {
             this.tabControl = tabControl ?? throw new ArgumentNullException(nameof(tabControl));
             this.tabPanel = tabPanel ?? throw new ArgumentNullException(nameof(tabPanel));
@@ -2321,7 +2321,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
 
         public bool IsDetached() => this.isDragging;
 
-        public static TabDragController2? BeginDrag(AdvancedTabItem tabItem, PointerPressedEventArgs e)
+        public static TabDragTracker? BeginDrag(AdvancedTabItem tabItem, PointerPressedEventArgs e)
         {
             AdvancedTabControl? tabControl = tabItem.GetTabControl();
             if (tabControl == null)
@@ -2332,7 +2332,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
             AdvancedTabPanel? panel = tabControl.TabPanel;
             if (panel == null)
                 return null;
-            TabDragController2 controller = new TabDragController2(tabControl, panel, tabItem);
+            TabDragTracker controller = new TabDragTracker(tabControl, panel, tabItem);
             // The start point is measured relative to the visual root, so later panel rearranges
             // do not skew the threshold.
             controller.relativeTo = panel.GetVisualRoot() as Visual ?? panel;
