@@ -17,7 +17,7 @@ namespace QuaneniaSoftware.Internal {
 			: base(dockHost) {
 			// The host is set as the content of the floating window, so the window shows it as
 			// soon as it is constructed.
-			GetFloatingWindow2().Content = dockHost;
+			GetFloatingWindowControl().Content = dockHost;
 		}
 		
 		/// <summary>
@@ -28,7 +28,7 @@ namespace QuaneniaSoftware.Internal {
 			if (dockHost is null)
 				return;
 
-			var floatingWindowControl = GetFloatingWindow2();
+			var floatingWindowControl = GetFloatingWindowControl();
 			if (floatingWindowControl is null)
 				return;
 
@@ -49,7 +49,7 @@ namespace QuaneniaSoftware.Internal {
 			if (dockHost is null)
 				return;
 
-			var floatingWindowControl = GetFloatingWindow2();
+			var floatingWindowControl = GetFloatingWindowControl();
 			if (floatingWindowControl is null)
 				return;
 			

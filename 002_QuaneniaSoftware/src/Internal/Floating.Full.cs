@@ -19,8 +19,8 @@ namespace QuaneniaSoftware.Internal {
 			: base(dockHost) {
 			// The content is set after the base constructor, which has already applied the chrome
 			// and the clamped size.
-			GetFloatingWindow2().Content = new FloatPreview();
-			GetFloatingWindow2().Opacity = 0.4;
+			GetFloatingWindowControl().Content = new FloatPreview();
+			GetFloatingWindowControl().Opacity = 0.4;
 		}
 		#endregion
 
@@ -28,7 +28,7 @@ namespace QuaneniaSoftware.Internal {
 		/// Hides the preview while a drop target is available.
 		/// </summary>
 		protected override void OnDragEnded() {
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			if (floatingWindow is null) return;
 
 			var dragSource = GetDragSource();
@@ -65,7 +65,7 @@ namespace QuaneniaSoftware.Internal {
 		/// Removes the chrome of the floating window.
 		/// </summary>
 		protected override void ApplyChromeSettings() {
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			if (floatingWindow is null) return;
 
 			// Chrome is reapplied on every layout update, so these values override any change made

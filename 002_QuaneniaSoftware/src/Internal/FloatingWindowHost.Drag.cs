@@ -14,7 +14,7 @@ internal abstract partial class FloatingWindowHost {
 	/// <param name="e">An instance of <see cref="PointerEventArgs"/> containing event data.</param>
 	private void DockSite_MouseMove(object? sender, PointerEventArgs e) {
 		var dockSite = DockSite;
-		var floatingWindow = GetFloatingWindow2();
+		var floatingWindow = GetFloatingWindowControl();
 		if ((dockSite is null) || (floatingWindow is null))
 			return;
 

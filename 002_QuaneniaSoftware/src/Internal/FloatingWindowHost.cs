@@ -36,13 +36,13 @@ namespace QuaneniaSoftware.Internal {
 			: base(dockHost) {
 
 			SetFloatingWindow(new FloatingWindowControl(this));
-			GetFloatingWindow2().Width = dockHost.GetFloatingWindowDesiredSize().Width.ClampToRange(GetFloatingWindow2().MinWidth, GetFloatingWindow2().MaxWidth);
-			GetFloatingWindow2().Height = dockHost.GetFloatingWindowDesiredSize().Height.ClampToRange(GetFloatingWindow2().MinHeight, GetFloatingWindow2().MaxHeight);
+			GetFloatingWindowControl().Width = dockHost.GetFloatingWindowDesiredSize().Width.ClampToRange(GetFloatingWindowControl().MinWidth, GetFloatingWindowControl().MaxWidth);
+			GetFloatingWindowControl().Height = dockHost.GetFloatingWindowDesiredSize().Height.ClampToRange(GetFloatingWindowControl().MinHeight, GetFloatingWindowControl().MaxHeight);
 
 			var floatingLocation = dockHost.GetFloatingWindowLocation();
 			if (floatingLocation != null) {
-				GetFloatingWindow2().Left = floatingLocation.Value.X;
-				GetFloatingWindow2().Top = floatingLocation.Value.Y;
+				GetFloatingWindowControl().Left = floatingLocation.Value.X;
+				GetFloatingWindowControl().Top = floatingLocation.Value.Y;
 			}
 
 			ApplyChromeSettings();
@@ -59,7 +59,7 @@ namespace QuaneniaSoftware.Internal {
 			var dockSite = DockSite;
 			if (dockSite is null) return;
 
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			if (floatingWindow is null) return;
 
 			dockSite.PointerCaptureLost += DockSite_FloatingWindow_CaptureChanged;
@@ -101,7 +101,7 @@ namespace QuaneniaSoftware.Internal {
 		/// <param name="sender">The event sender.</param>
 		/// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
 		private void FloatingWindow_LocationChanged(object sender, RoutedEventArgs e) {
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			if ((floatingWindow is not null) && (floatingWindow.WindowState == WindowState.Normal))
 				SaveFloatingWindowLocation();
 
@@ -116,7 +116,7 @@ namespace QuaneniaSoftware.Internal {
 		private void FloatingWindow_SizeChanged(object sender, RoutedEventArgs e) {
 			var dockHost = DockHost;
 			if (dockHost is null) return;
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			if (floatingWindow is null) return; 
 			if (floatingWindow.WindowState == WindowState.Normal) {
 				dockHost.SaveFloatingWindowDesiredSize(floatingWindow.Bounds.Size);
@@ -131,7 +131,7 @@ namespace QuaneniaSoftware.Internal {
 		private void FloatingWindow_StateChanged(object sender, RoutedEventArgs e) {
 			var dockHost = DockHost;
 			if (dockHost is null) return;
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			if (floatingWindow is null) return;
 			dockHost.SaveFloatingWindowState(floatingWindow.WindowState);
 		}
@@ -172,7 +172,7 @@ namespace QuaneniaSoftware.Internal {
 
 		private void UpdateFloatingWindowPosition()
         {
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			if (floatingWindow is null) return;
             Canvas.SetLeft(floatingWindow, floatingWindow.Left);
             Canvas.SetTop(floatingWindow, floatingWindow.Top);
@@ -183,7 +183,7 @@ namespace QuaneniaSoftware.Internal {
 		/// Gets the floating window.
 		/// </summary>
 		/// <returns>The floating window.</returns>
-		internal FloatingWindowControl GetFloatingWindow2() {
+		internal FloatingWindowControl GetFloatingWindowControl() {
 			return floatingWindow;
 		}
 
@@ -229,7 +229,7 @@ namespace QuaneniaSoftware.Internal {
 			if (dockHost is null) return;
 			var dockSite = DockSite;
 			if (dockSite is null) return;
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			if (floatingWindow is null) return;
 
 			if (floatingWindow.WindowState != WindowState.Normal)
@@ -277,7 +277,7 @@ namespace QuaneniaSoftware.Internal {
 		/// </summary>
 		/// <returns>The location of the floating window.</returns>
 		public Point GetFloatingPosition() {
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			return floatingWindow is null ? default : new Point(floatingWindow.Left, floatingWindow.Top);
 		}
 
@@ -286,7 +286,7 @@ namespace QuaneniaSoftware.Internal {
 		/// </summary>
 		/// <param name="value">The location.</param>
 		public void SetFloatingPosition(Point value) {
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			if (floatingWindow is null) return;
 			floatingWindow.Left = value.X;
 			floatingWindow.Top = value.Y;
@@ -296,7 +296,7 @@ namespace QuaneniaSoftware.Internal {
 		/// Releases the floating window from the dock site.
 		/// </summary>
 		protected override void OnDockSiteChanged() {
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			if (floatingWindow is null) return;
 
 			var dockSite = DockSite;
@@ -318,7 +318,7 @@ namespace QuaneniaSoftware.Internal {
 		/// </summary>
 		/// <param name="e">The <see cref="PointerPressRoutedEventArgs"/> instance containing the event data.</param>
 		protected override void OnDockEventRaised(PointerPressRoutedEventArgs e) {
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			if (floatingWindow is null) return;
 
 			if (!floatingWindow.IsActive)
@@ -350,7 +350,7 @@ namespace QuaneniaSoftware.Internal {
 		protected override void OnSizeChanged() {
 			var dockHost = DockHost;
 			if (dockHost is null) return;
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			if (floatingWindow is null) return;
 
 			if (floatingWindow.WindowState != dockHost.GetFloatingWindowState())
@@ -371,7 +371,7 @@ namespace QuaneniaSoftware.Internal {
 			var dockHost = DockHost;
 			if (dockHost is null)
 				return;
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
             if (floatingWindow is null)
                 return;
 
@@ -411,7 +411,7 @@ namespace QuaneniaSoftware.Internal {
 		public override void SetDockState(bool snapToScreenBounds, bool updateLayout, bool forceComputedSize) {
 			var dockSite = DockSite;
 			if (dockSite is null) return;
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			if (floatingWindow is null) return;
 
 			if (!forceComputedSize) {
@@ -442,7 +442,7 @@ namespace QuaneniaSoftware.Internal {
 		protected override void Detach() {
 			var dockSite = DockSite;
 			if (dockSite is null) return;
-			var floatingWindow = GetFloatingWindow2();
+			var floatingWindow = GetFloatingWindowControl();
 			if (floatingWindow is null) return;
 
 			var dockSiteScreenBounds = new Rect(new Point(), dockSite.Bounds.Size);
@@ -457,7 +457,7 @@ namespace QuaneniaSoftware.Internal {
 		/// </summary>
 		/// <returns>The floating window.</returns>
 		public override FloatingWindowControl GetFloatingWindow() {
-			return GetFloatingWindow2();
+			return GetFloatingWindowControl();
 		}
 	}
 	#endregion
