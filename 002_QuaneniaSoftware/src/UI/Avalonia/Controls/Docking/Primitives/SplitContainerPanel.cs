@@ -575,9 +575,9 @@ public class SplitContainerPanel : Panel, IOrientedElement
 			var orientation = Orientation;
 
 			if (orientation == Orientation.Horizontal)
-				rect = new Rect(splitter.GetPosition2(), 0, splitterSize, ascent);
+				rect = new Rect(splitter.GetPosition(), 0, splitterSize, ascent);
 			else
-				rect = new Rect(0, splitter.GetPosition2(), ascent, splitterSize);
+				rect = new Rect(0, splitter.GetPosition(), ascent, splitterSize);
 
 			splitter.Arrange(rect);
 		}

@@ -83,8 +83,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives
 			// A horizontal splitter's position lies on the X axis and a vertical one's on the Y
 			// axis. The size always comes from the current Bounds.
 			if (Orientation != Orientation.Horizontal)
-				return new Rect(new Point(0, this.GetPosition2()), Bounds.Size);
-			return new Rect(new Point(this.GetPosition2(), 0), Bounds.Size);
+				return new Rect(new Point(0, this.GetPosition()), Bounds.Size);
+			return new Rect(new Point(this.GetPosition(), 0), Bounds.Size);
 		}
 
 		/// <summary>
@@ -104,7 +104,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives
 		/// <returns>The coordinate.</returns>
 		internal double GetLocationExtent(Point point) => this.GetOrientedValue(point.X, point.Y);
 
-		internal double GetPosition2()
+		internal double GetPosition()
 		{
 			return this.position;
 		}
