@@ -470,7 +470,7 @@ public class ChromedWindow : Window
 			if (!_isDragging)
 				_moveTracker.RecordSample(e, out isSampleComplete);
 
-			startPoint = _moveTracker.GetCurrentPoint2();
+			startPoint = _moveTracker.GetStartPoint();
 		}
 
 		// The sampler reports completion only on the fifth distinct position it has recorded, and
@@ -888,7 +888,7 @@ public class ChromedWindow : Window
 
 		public int GetSampleCount() => _sampleCount;
 
-		public PixelPoint? GetCurrentPoint2() => _firstSample?.Point;
+		public PixelPoint? GetStartPoint() => _firstSample?.Point;
 
 		public void RecordSample(PixelPointEventArgs e, out bool isComplete)
 		{
