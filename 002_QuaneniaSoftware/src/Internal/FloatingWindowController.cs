@@ -32,7 +32,7 @@ namespace QuaneniaSoftware.Internal
 			{
 				window.WindowState = dockHost.GetActualWindowState();
 				window.Content = dockHost;
-				OnDockHostChanged2();
+				UpdateWindowChrome();
 			}
 		}
 
@@ -179,7 +179,7 @@ namespace QuaneniaSoftware.Internal
 		}
 
 		/// <inheritdoc />
-		protected override void OnLayoutUpdated() => OnDockHostChanged2();
+		protected override void OnLayoutUpdated() => UpdateWindowChrome();
 
 		/// <inheritdoc />
 		protected override void OnWindowReplaced(Window? oldWindow, Window? newWindow)
@@ -306,7 +306,7 @@ namespace QuaneniaSoftware.Internal
 		}
 
 		/// <inheritdoc />
-		protected override void OnDockHostChanged2()
+		protected override void UpdateWindowChrome()
 		{
 			var window = GetChromedWindow();
 			if (window is null)

@@ -643,9 +643,9 @@ internal abstract class NativeFloatingWindowHost : DockHostAdapter, IDockHostAwa
 	}
 
 	/// <summary>
-	/// Called when the dock host changes.
+	/// Updates the title bar and the buttons of the window from the dock host.
 	/// </summary>
-	protected virtual void OnDockHostChanged2()
+	protected virtual void UpdateWindowChrome()
 	{
 	}
 
