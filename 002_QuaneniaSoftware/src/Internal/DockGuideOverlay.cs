@@ -64,7 +64,7 @@ namespace QuaneniaSoftware.Internal
 
     private DockPreview _dropPreviewLayer;
 
-    private DockPreview _dropPreviewLayer2;
+    private DockPreview _spareDropPreviewLayer;
 
     private readonly DockHost _target;
 
@@ -92,9 +92,9 @@ namespace QuaneniaSoftware.Internal
       this._templateRoot = new Canvas();
       this.Children.Add(this._templateRoot);
       this._dropPreviewLayer = new DockPreview { IsHitTestVisible = false, Opacity = 0, RenderTransform = new global::Avalonia.Media.ScaleTransform(), RenderTransformOrigin = new RelativePoint(new global::Avalonia.Point(0.5, 0.5), RelativeUnit.Relative) };
-      this._dropPreviewLayer2 = new DockPreview { IsHitTestVisible = false, Opacity = 0, RenderTransform = new global::Avalonia.Media.ScaleTransform(), RenderTransformOrigin = new RelativePoint(new global::Avalonia.Point(0.5, 0.5), RelativeUnit.Relative) };
+      this._spareDropPreviewLayer = new DockPreview { IsHitTestVisible = false, Opacity = 0, RenderTransform = new global::Avalonia.Media.ScaleTransform(), RenderTransformOrigin = new RelativePoint(new global::Avalonia.Point(0.5, 0.5), RelativeUnit.Relative) };
       this._templateRoot.Children.Add(this._dropPreviewLayer);
-      this._templateRoot.Children.Add(this._dropPreviewLayer2);
+      this._templateRoot.Children.Add(this._spareDropPreviewLayer);
 
       this._dockGuideCross = new DockGuideCross { Opacity = 0, RenderTransform = new global::Avalonia.Media.ScaleTransform(), RenderTransformOrigin = new RelativePoint(new global::Avalonia.Point(0.5, 0.5), RelativeUnit.Relative) };
       this._templateRoot.Children.Add(this._dockGuideCross);
@@ -335,7 +335,7 @@ namespace QuaneniaSoftware.Internal
     /// <param name="clip">The <see cref="Geometry"/> for clipping.</param>
     private void ShowDropPreviewLayer(double x, double y, Geometry? clip)
     {
-      if ((this._dropPreviewLayer == null) || (this._dropPreviewLayer2 == null))
+      if ((this._dropPreviewLayer == null) || (this._spareDropPreviewLayer == null))
         return;
 
       // Hide the visible preview layer and swap in the other one
@@ -344,10 +344,9 @@ namespace QuaneniaSoftware.Internal
         // When hiding (clip is null), the outgoing layer shrinks toward 0.4 instead of 0, so a
         // full hide looks different from a swap between two previews.
         this.DockGuideAnimate(this._dropPreviewLayer, true, DockGuideAnimationStyle.ScaleXY, clip != null ? 0 : 0.4, 0);
-        var temp = this._dropPreviewLayer;
-        var temp2 = this._dropPreviewLayer2;
-        this._dropPreviewLayer2 = temp;
-        this._dropPreviewLayer = temp2;
+        var previousLayer = this._dropPreviewLayer;
+        this._dropPreviewLayer = this._spareDropPreviewLayer;
+        this._spareDropPreviewLayer = previousLayer;
       }
 
       // Move new preview layer into position
