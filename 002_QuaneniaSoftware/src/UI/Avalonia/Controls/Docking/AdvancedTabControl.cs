@@ -812,12 +812,12 @@ public class AdvancedTabControl : TabControl
         if (value != null)
             return value;
         AdvancedTabControl? advancedTabControl = obj as AdvancedTabControl;
-        object? obj1 = advancedTabControl?.SelectedItem;
-        if (obj1 == null)
+        object? selectedItem = advancedTabControl?.SelectedItem;
+        if (selectedItem == null)
             return value;
         // The selected item may be the container itself or a data item that needs a container
         // lookup.
-        AdvancedTabItem? advancedTabItem = obj1 as AdvancedTabItem ?? advancedTabControl!.ContainerFromItem(obj1) as AdvancedTabItem;
+        AdvancedTabItem? advancedTabItem = selectedItem as AdvancedTabItem ?? advancedTabControl!.ContainerFromItem(selectedItem) as AdvancedTabItem;
         // With no explicit brush set, the highlight takes the end color of the selected tab's
         // effective border brush. It stays null when nothing is selected.
         return advancedTabItem == null ? value : BrushTinter.GetEndColorBrush(advancedTabItem.EffectiveBorderBrush);
@@ -1861,20 +1861,20 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
 
     internal void UpdateSquareCorners()
     {
-        bool flag1 = false;
-        bool flag2 = false;
+        bool requiresNearSquareCorner = false;
+        bool requiresFarSquareCorner = false;
         // Both flags stay false unless the strip is visible and the presenter and panel exist, so
         // the corners are then left rounded.
         if (this.IsTabStripVisible && this.tabHeaderPresenter != null && this.tabPanel != null)
         {
-            Matrix? nullable = ((Visual)this.tabPanel).TransformToVisual((Visual)this.tabHeaderPresenter);
-            if (nullable.HasValue)
+            Matrix? panelTransform = ((Visual)this.tabPanel).TransformToVisual((Visual)this.tabHeaderPresenter);
+            if (panelTransform.HasValue)
             {
-                Matrix matrix = nullable.GetValueOrDefault();
-                AdvancedTabItem? advancedTabItem1 = this.tabPanel.GetTabItemElements(null).FirstOrDefault<AdvancedTabItem>();
-                if (advancedTabItem1 != null)
+                Matrix matrix = panelTransform.GetValueOrDefault();
+                AdvancedTabItem? firstTab = this.tabPanel.GetTabItemElements(null).FirstOrDefault<AdvancedTabItem>();
+                if (firstTab != null)
                 {
-                    Point point = matrix.Transform(QuaneniaSoftware.UI.Avalonia.Controls.Primitives.AnimatedPanelBase.GetArrangeBounds((Control)advancedTabItem1).TopLeft);
+                    Point firstTabNearCorner = matrix.Transform(QuaneniaSoftware.UI.Avalonia.Controls.Primitives.AnimatedPanelBase.GetArrangeBounds((Control)firstTab).TopLeft);
                     switch (this.TabStripPlacement)
                     {
                         case Dock.Left:
@@ -1882,19 +1882,19 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
                             // the control's corner radius of the presenter edge, which happens
                             // when the strip is not scrolled away. Example: a tab at X=2 with a
                             // radius of 4 gives 2 - 4 <= 0, so the corner is square.
-                            flag1 = point.Y - this.CornerRadius.TopLeft <= 0.0;
+                            requiresNearSquareCorner = firstTabNearCorner.Y - this.CornerRadius.TopLeft <= 0.0;
                             break;
                         case Dock.Top:
-                            flag1 = point.X - this.CornerRadius.TopLeft <= 0.0;
+                            requiresNearSquareCorner = firstTabNearCorner.X - this.CornerRadius.TopLeft <= 0.0;
                             break;
                         case Dock.Right:
-                            flag1 = point.Y - this.CornerRadius.TopRight <= 0.0;
+                            requiresNearSquareCorner = firstTabNearCorner.Y - this.CornerRadius.TopRight <= 0.0;
                             break;
                         default:
-                            flag1 = point.X - this.CornerRadius.BottomLeft <= 0.0;
+                            requiresNearSquareCorner = firstTabNearCorner.X - this.CornerRadius.BottomLeft <= 0.0;
                             break;
                     }
-                    flag1 = flag1 && advancedTabItem1.CanSquareTabControlCorner();
+                    requiresNearSquareCorner = requiresNearSquareCorner && firstTab.CanSquareTabControlCorner();
                 }
                 // The far corner is checked only when there is no new-tab button and the overflow
                 // behavior is Menu or Shrink. Other settings put buttons or scrolling at the far
@@ -1905,31 +1905,31 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
                     {
                         case TabOverflowBehavior.Menu:
                         case TabOverflowBehavior.Shrink:
-                            AdvancedTabItem? advancedTabItem2 = this.tabPanel.GetTabItemElements(null).LastOrDefault<AdvancedTabItem>();
-                            if (advancedTabItem2 != null)
+                            AdvancedTabItem? lastTab = this.tabPanel.GetTabItemElements(null).LastOrDefault<AdvancedTabItem>();
+                            if (lastTab != null)
                             {
                                 // The panel's far corner in presenter coordinates is the limit the
                                 // last tab is compared against.
-                                Point point1 = matrix.Transform(new Point(((Visual)this.tabPanel).Bounds.Size.Width, ((Visual)this.tabPanel).Bounds.Size.Height));
-                                Point point2 = matrix.Transform(QuaneniaSoftware.UI.Avalonia.Controls.Primitives.AnimatedPanelBase.GetArrangeBounds((Control)advancedTabItem2).BottomRight);
+                                Point panelFarCorner = matrix.Transform(new Point(((Visual)this.tabPanel).Bounds.Size.Width, ((Visual)this.tabPanel).Bounds.Size.Height));
+                                Point lastTabFarCorner = matrix.Transform(QuaneniaSoftware.UI.Avalonia.Controls.Primitives.AnimatedPanelBase.GetArrangeBounds((Control)lastTab).BottomRight);
                                 switch (this.TabStripPlacement)
                                 {
                                     case Dock.Left:
                                         // The far corner turns square when the last tab reaches
                                         // within the corner radius of the panel's far edge.
-                                        flag2 = point2.Y + this.CornerRadius.BottomLeft >= point1.Y;
+                                        requiresFarSquareCorner = lastTabFarCorner.Y + this.CornerRadius.BottomLeft >= panelFarCorner.Y;
                                         break;
                                     case Dock.Top:
-                                        flag2 = point2.X + this.CornerRadius.TopRight >= point1.X;
+                                        requiresFarSquareCorner = lastTabFarCorner.X + this.CornerRadius.TopRight >= panelFarCorner.X;
                                         break;
                                     case Dock.Right:
-                                        flag2 = point2.Y + this.CornerRadius.BottomRight >= point1.Y;
+                                        requiresFarSquareCorner = lastTabFarCorner.Y + this.CornerRadius.BottomRight >= panelFarCorner.Y;
                                         break;
                                     default:
-                                        flag2 = point2.X + this.CornerRadius.BottomRight >= point1.X;
+                                        requiresFarSquareCorner = lastTabFarCorner.X + this.CornerRadius.BottomRight >= panelFarCorner.X;
                                         break;
                                 }
-                                flag2 = flag2 && advancedTabItem2.CanSquareTabControlCorner();
+                                requiresFarSquareCorner = requiresFarSquareCorner && lastTab.CanSquareTabControlCorner();
                             }
                             break;
                     }
@@ -1938,8 +1938,8 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
         }
         // Both values are written every time, so a flag cleared above also clears any earlier
         // square corner.
-        this.TemplateSettings.RequiresNearTabSquareCorner = flag1;
-        this.TemplateSettings.RequiresFarTabSquareCorner = flag2;
+        this.TemplateSettings.RequiresNearTabSquareCorner = requiresNearSquareCorner;
+        this.TemplateSettings.RequiresFarTabSquareCorner = requiresFarSquareCorner;
     }
 #endregion
 
