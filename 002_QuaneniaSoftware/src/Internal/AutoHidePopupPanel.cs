@@ -206,23 +206,23 @@ namespace QuaneniaSoftware.Internal
             if ((dockSite == null) || (toolWindowContainer?.SelectedWindow == null) || (GetDockHost().GetContentArea() == null))
                 return;
 
-            double num = GetSplitterSize();
-            double val = (double)this.GetSizeExtent(toolWindowContainer.SelectedWindow.ContainerMaxSizeResolved);
+            double splitterSize = GetSplitterSize();
+            double maxExtent = (double)this.GetSizeExtent(toolWindowContainer.SelectedWindow.ContainerMaxSizeResolved);
             // Caps the window's max size at ActualMaxSize, but the min size wins if it is larger,
             // e.g. max 400, actual max 300, min 350 gives 350.
-            double val2 = Math.Max((double)this.GetSizeExtent(toolWindowContainer.SelectedWindow.ContainerMinSizeResolved), Math.Min(val, (double)this.GetSizeExtent(toolWindowContainer.ActualMaxSize)));
+            double extent = Math.Max((double)this.GetSizeExtent(toolWindowContainer.SelectedWindow.ContainerMinSizeResolved), Math.Min(maxExtent, (double)this.GetSizeExtent(toolWindowContainer.ActualMaxSize)));
             if (Orientation == Orientation.Horizontal)
             {
                 // Extent plus splitter, held 15 below the content area width but never under the splitter
                 // size, e.g. 200 + 5 with a 180 wide content area gives 165. The cross size is NaN so the
                 // alignment below decides it.
-                Width = Math.Max(num, Math.Min(val2 + num, GetDockHost().GetContentArea().Bounds.Width - 15));
+                Width = Math.Max(splitterSize, Math.Min(extent + splitterSize, GetDockHost().GetContentArea().Bounds.Width - 15));
                 Height = double.NaN;
             }
             else
             {
                 Width = double.NaN;
-                Height = Math.Max(num, Math.Min(val2 + num, GetDockHost().GetContentArea().Bounds.Height - 15));
+                Height = Math.Max(splitterSize, Math.Min(extent + splitterSize, GetDockHost().GetContentArea().Bounds.Height - 15));
             }
 
             if (dockSite.IsModernTheme())
@@ -333,31 +333,31 @@ namespace QuaneniaSoftware.Internal
         /// </summary>
         protected override Size ArrangeOverride(Size availableSize)
         {
-            double value = GetSplitterSize();
+            double splitterSize = GetSplitterSize();
             ToolWindowContainer? toolWindowContainer = splitter.GetContainer();
             switch (splitter.GetDock())
             {
                 case Dock.Left:
-                    toolWindowContainer?.Arrange(new Rect(0, 0, Math.Max(0, availableSize.Width - value), availableSize.Height));
-                    splitter.Arrange(new Rect(availableSize.Width - value, 0, value, availableSize.Height));
-                    splitter.SetPositionInContentArea(Math.Max(0, availableSize.Width - value));
+                    toolWindowContainer?.Arrange(new Rect(0, 0, Math.Max(0, availableSize.Width - splitterSize), availableSize.Height));
+                    splitter.Arrange(new Rect(availableSize.Width - splitterSize, 0, splitterSize, availableSize.Height));
+                    splitter.SetPositionInContentArea(Math.Max(0, availableSize.Width - splitterSize));
                     break;
                 case Dock.Right:
-                    splitter.Arrange(new Rect(0, 0, value, availableSize.Height));
+                    splitter.Arrange(new Rect(0, 0, splitterSize, availableSize.Height));
                     // For Right and Bottom the value passed is the content area size minus this panel's
                     // size, or 0 without a content area.
                     splitter.SetPositionInContentArea(Math.Max(0, (GetDockHost().GetContentArea()?.Bounds.Width ?? 0) - availableSize.Width));
-                    toolWindowContainer?.Arrange(new Rect(value, 0, Math.Max(0, availableSize.Width - value), availableSize.Height));
+                    toolWindowContainer?.Arrange(new Rect(splitterSize, 0, Math.Max(0, availableSize.Width - splitterSize), availableSize.Height));
                     break;
                 case Dock.Top:
-                    toolWindowContainer?.Arrange(new Rect(0, 0, availableSize.Width, Math.Max(0, availableSize.Height - value)));
-                    splitter.Arrange(new Rect(0, availableSize.Height - value, availableSize.Width, value));
-                    splitter.SetPositionInContentArea(Math.Max(0, availableSize.Height - value));
+                    toolWindowContainer?.Arrange(new Rect(0, 0, availableSize.Width, Math.Max(0, availableSize.Height - splitterSize)));
+                    splitter.Arrange(new Rect(0, availableSize.Height - splitterSize, availableSize.Width, splitterSize));
+                    splitter.SetPositionInContentArea(Math.Max(0, availableSize.Height - splitterSize));
                     break;
                 default:
-                    splitter.Arrange(new Rect(0, 0, availableSize.Width, value));
+                    splitter.Arrange(new Rect(0, 0, availableSize.Width, splitterSize));
                     splitter.SetPositionInContentArea(Math.Max(0, (GetDockHost().GetContentArea()?.Bounds.Height ?? 0) - availableSize.Height));
-                    toolWindowContainer?.Arrange(new Rect(0, value, availableSize.Width, Math.Max(0, availableSize.Height - value)));
+                    toolWindowContainer?.Arrange(new Rect(0, splitterSize, availableSize.Width, Math.Max(0, availableSize.Height - splitterSize)));
                     break;
             }
 
@@ -365,31 +365,31 @@ namespace QuaneniaSoftware.Internal
         }
         protected override Size MeasureOverride(Size availableSize)
         {
-            double value = GetSplitterSize();
+            double splitterSize = GetSplitterSize();
             // Extents are floored so the container is measured with whole sizes.
-            double value3 = Math.Floor(this.GetSizeExtent(availableSize));
-            double value2 = Math.Floor(this.GetSizeAscent(availableSize));
+            double availableExtent = Math.Floor(this.GetSizeExtent(availableSize));
+            double availableAscent = Math.Floor(this.GetSizeAscent(availableSize));
 
-            double num = value;
-            double num2 = 0;
+            double desiredExtent = splitterSize;
+            double desiredAscent = 0;
             ToolWindowContainer? toolWindowContainer = splitter.GetContainer();
             if (toolWindowContainer != null)
             {
                 // With unbounded extent the container is measured unconstrained; otherwise the
                 // splitter size is taken out first.
                 if (!double.IsPositiveInfinity(this.GetSizeExtent(availableSize)))
-                    toolWindowContainer.Measure(this.CreateSize(Math.Max(0, value3 - value), value2));
+                    toolWindowContainer.Measure(this.CreateSize(Math.Max(0, availableExtent - splitterSize), availableAscent));
                 else
                     toolWindowContainer.Measure(availableSize);
 
-                num += this.GetSizeExtent(toolWindowContainer.DesiredSize);
-                num2 += this.GetSizeAscent(toolWindowContainer.DesiredSize);
+                desiredExtent += this.GetSizeExtent(toolWindowContainer.DesiredSize);
+                desiredAscent += this.GetSizeAscent(toolWindowContainer.DesiredSize);
             }
 
-            splitter.Measure(this.CreateSize(value, value2));
+            splitter.Measure(this.CreateSize(splitterSize, availableAscent));
 
             // The desired extent is the container's extent plus the splitter size.
-            return this.CreateSize(num, num2);
+            return this.CreateSize(desiredExtent, desiredAscent);
         }
 
         /// <summary>
