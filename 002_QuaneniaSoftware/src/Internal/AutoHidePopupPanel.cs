@@ -207,10 +207,10 @@ namespace QuaneniaSoftware.Internal
                 return;
 
             double splitterSize = GetSplitterSize();
-            double maxExtent = (double)this.GetSizeExtent(toolWindowContainer.SelectedWindow.ContainerMaxSizeResolved);
+            double maxExtent = this.GetSizeExtent(toolWindowContainer.SelectedWindow.ContainerMaxSizeResolved);
             // Caps the window's max size at ActualMaxSize, but the min size wins if it is larger,
             // e.g. max 400, actual max 300, min 350 gives 350.
-            double extent = Math.Max((double)this.GetSizeExtent(toolWindowContainer.SelectedWindow.ContainerMinSizeResolved), Math.Min(maxExtent, (double)this.GetSizeExtent(toolWindowContainer.ActualMaxSize)));
+            double extent = Math.Max(this.GetSizeExtent(toolWindowContainer.SelectedWindow.ContainerMinSizeResolved), Math.Min(maxExtent, this.GetSizeExtent(toolWindowContainer.ActualMaxSize)));
             if (Orientation == Orientation.Horizontal)
             {
                 // Extent plus splitter, held 15 below the content area width but never under the splitter

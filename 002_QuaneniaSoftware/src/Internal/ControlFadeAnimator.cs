@@ -41,7 +41,7 @@ internal abstract class ControlFadeAnimator
                 hashSet.Add(key);
                 continue;
             }
-            if ((object)control != target)
+            if (control != target)
             {
                 continue;
             }
@@ -116,14 +116,14 @@ internal abstract class ControlFadeAnimator
         // while the other one moves.
         GetRunner(control).AnimateSetters(control, new SetterCollection<Setter>(new Setter[3]
         {
-      new Setter((AvaloniaProperty) Visual.OpacityProperty, (object) (animateOpacity ? fromOpacity : control.Opacity)),
-      new Setter((AvaloniaProperty) ScaleTransform.ScaleXProperty, (object) (animateScale ? fromScale : control.GetValue<double>(ScaleTransform.ScaleXProperty))),
-      new Setter((AvaloniaProperty) ScaleTransform.ScaleYProperty, (object) (animateScale ? fromScale : control.GetValue<double>(ScaleTransform.ScaleYProperty)))
+      new Setter(Visual.OpacityProperty, animateOpacity ? fromOpacity : control.Opacity),
+      new Setter(ScaleTransform.ScaleXProperty, animateScale ? fromScale : control.GetValue<double>(ScaleTransform.ScaleXProperty)),
+      new Setter(ScaleTransform.ScaleYProperty, animateScale ? fromScale : control.GetValue<double>(ScaleTransform.ScaleYProperty))
         }), new SetterCollection<Setter>(new Setter[3]
         {
-      new Setter((AvaloniaProperty) Visual.OpacityProperty, (object) (animateOpacity ? toOpacity : control.Opacity)),
-      new Setter((AvaloniaProperty) ScaleTransform.ScaleXProperty, (object) (animateScale ? toScale : control.GetValue<double>(ScaleTransform.ScaleXProperty))),
-      new Setter((AvaloniaProperty) ScaleTransform.ScaleYProperty, (object) (animateScale ? toScale : control.GetValue<double>(ScaleTransform.ScaleYProperty)))
+      new Setter(Visual.OpacityProperty, animateOpacity ? toOpacity : control.Opacity),
+      new Setter(ScaleTransform.ScaleXProperty, animateScale ? toScale : control.GetValue<double>(ScaleTransform.ScaleXProperty)),
+      new Setter(ScaleTransform.ScaleYProperty, animateScale ? toScale : control.GetValue<double>(ScaleTransform.ScaleYProperty))
         }), new TimeSpan?(duration), flag ? QuaneniaSoftware.UI.Avalonia.Animation.AnimationSettings.Instance.StandardEnterEasing : QuaneniaSoftware.UI.Avalonia.Animation.AnimationSettings.Instance.StandardExitEasing, default(TimeSpan?));
     }
 }

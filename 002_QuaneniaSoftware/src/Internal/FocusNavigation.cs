@@ -79,11 +79,11 @@ namespace QuaneniaSoftware.Internal
 						// owned by the content rather than the container.
 						var owner = item?.Content ?? e;
 
-						if (Enumerable.Any<ControlAutomationPeer>(Enumerable.OfType<ControlAutomationPeer>(selection), x => (object)x.Owner == owner)
+						if (Enumerable.Any<ControlAutomationPeer>(Enumerable.OfType<ControlAutomationPeer>(selection), x => x.Owner == owner)
 							&& GetTabOnceActiveElement(itemsControl) is ContentControl contentControl
 							&& contentControl != item
 							&& ItemsControl.ItemsControlFromItemContainer(contentControl) == itemsControl
-							&& Enumerable.Any<ControlAutomationPeer>(Enumerable.OfType<ControlAutomationPeer>(selection), x => (object)x.Owner == contentControl.Content))
+							&& Enumerable.Any<ControlAutomationPeer>(Enumerable.OfType<ControlAutomationPeer>(selection), x => x.Owner == contentControl.Content))
 							e = contentControl;
 					}
 				}

@@ -135,6 +135,6 @@ internal class ToolWindowSplitter : SplitterDragBase
 
     public override Control GetHostControl()
     {
-        return (Control)(dockHost.GetContentArea() ?? dockHost);
+        return dockHost.GetContentArea() ?? dockHost;
     }
 }

@@ -139,15 +139,14 @@ public class AdvancedTabControl : TabControl
         EventHandler<PointerDragEventArgs>? tabDragRequested = this.TabDragRequested;
         if (tabDragRequested == null)
             return null;
-        PointerDragEventArgs e = new PointerDragEventArgs()
+        PointerDragEventArgs dragEventArgs = new PointerDragEventArgs()
         {
             DragOffset = offset,
             Anchor = startPosition,
             PointerPressed = sourcePointerPressedEventArgs,
             TabItem = tabItem,
         };
-        PointerDragEventArgs dragEventArgs = e;
-        tabDragRequested((object)this, dragEventArgs);
+        tabDragRequested(this, dragEventArgs);
         return dragEventArgs;
     }
 
@@ -165,7 +164,7 @@ public class AdvancedTabControl : TabControl
         EventHandler<AdvancedTabItemEventArgs>? eh = this.TabDragReordered;
         if (eh == null)
             return;
-        eh((object)this, new AdvancedTabItemEventArgs()
+        eh(this, new AdvancedTabItemEventArgs()
         {
             TabItem = tabItem,
         });
@@ -1334,7 +1333,7 @@ public class AdvancedTabControl : TabControl
         else
             tab = index != int.MaxValue && index >= 0 ? array[0] : array[array.Length - 1];
         // A hidden tab is never activated, and the method returns false in that case.
-        if (!((Visual)tab).IsVisible)
+        if (!tab.IsVisible)
             return false;
         tab.Activate();
         return true;
@@ -1374,7 +1373,7 @@ public class AdvancedTabControl : TabControl
     {
         if (tabItem == null)
             return;
-        ((Control)tabItem).BringIntoView();
+        tabItem.BringIntoView();
     }
 
     internal void FocusSelectedTab()
@@ -1577,19 +1576,19 @@ protected override void ClearContainerForItemOverride(Control element)
         // PrepareContainerForItemOverride.
         if (key.IsReordering())
             return;
-        ((AvaloniaObject)key).ClearValue<CornerRadius>(TemplatedControl.CornerRadiusProperty);
-        ((AvaloniaObject)key).ClearValue<object>(AdvancedTabItem.ContextContentProperty);
-        ((AvaloniaObject)key).ClearValue<bool>(AdvancedTabItem.IsContentHorizontalProperty);
-        ((AvaloniaObject)key).ClearValue<bool>(AdvancedTabItem.CanPromoteProperty);
-        ((AvaloniaObject)key).ClearValue<bool>(AdvancedTabItem.CanPinProperty);
-        ((AvaloniaObject)key).ClearValue<bool>(AdvancedTabItem.AreEmbeddedButtonsAlwaysVisibleProperty);
-        ((AvaloniaObject)key).ClearValue<ControlTheme>(AdvancedTabItem.EmbeddedButtonThemeProperty);
-        ((AvaloniaObject)key).ClearValue<bool>(AdvancedTabItem.CanHighlightOnPointerOverWhenInactiveProperty);
-        ((AvaloniaObject)key).ClearValue<double>(AdvancedTabItem.NearSlantExtentProperty);
-        ((AvaloniaObject)key).ClearValue<Thickness>(TemplatedControl.PaddingProperty);
-        ((AvaloniaObject)key).ClearValue<double>(AdvancedTabItem.FarSlantExtentProperty);
+        key.ClearValue<CornerRadius>(TemplatedControl.CornerRadiusProperty);
+        key.ClearValue<object>(AdvancedTabItem.ContextContentProperty);
+        key.ClearValue<bool>(AdvancedTabItem.IsContentHorizontalProperty);
+        key.ClearValue<bool>(AdvancedTabItem.CanPromoteProperty);
+        key.ClearValue<bool>(AdvancedTabItem.CanPinProperty);
+        key.ClearValue<bool>(AdvancedTabItem.AreEmbeddedButtonsAlwaysVisibleProperty);
+        key.ClearValue<ControlTheme>(AdvancedTabItem.EmbeddedButtonThemeProperty);
+        key.ClearValue<bool>(AdvancedTabItem.CanHighlightOnPointerOverWhenInactiveProperty);
+        key.ClearValue<double>(AdvancedTabItem.NearSlantExtentProperty);
+        key.ClearValue<Thickness>(TemplatedControl.PaddingProperty);
+        key.ClearValue<double>(AdvancedTabItem.FarSlantExtentProperty);
     }
-    ((StyledElement)element).DataContext = (object?)null;
+    element.DataContext = null;
     base.ClearContainerForItemOverride(element);
 }
 
@@ -1598,7 +1597,7 @@ protected override Control CreateContainerForItemOverride(
   int index,
   object? recycleKey)
 {
-    return (Control)new AdvancedTabItem();
+    return new AdvancedTabItem();
 }
 
 protected override bool NeedsContainerOverride(object? item, int index, out object? recycleKey)
@@ -1709,16 +1708,16 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
       // Recomputed on every selection change because the default highlight brush follows the
       // selected tab's border brush.
       this.RefreshHighlightBrush();
-      object? selectedItem = ((SelectingItemsControl)this).SelectedItem;
+      object? selectedItem = this.SelectedItem;
       if (selectedItem == null)
         return;
       // Bringing the tab into view waits until input-priority work has run, so the new container
       // has been arranged. It is skipped when the selection changed again in the meantime.
-      Dispatcher.UIThread.InvokeAsync((Action) (() =>
+      Dispatcher.UIThread.InvokeAsync(() =>
       {
         if (selectedItem == this.SelectedItem)
           this.ActivateItem(selectedItem);
-      }), DispatcherPriority.Input);
+      }, DispatcherPriority.Input);
     }
 
     protected override void OnSizeChanged(SizeChangedEventArgs e)
@@ -1746,7 +1745,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
     /// </summary>
     protected override bool RegisterContentPresenter(ContentPresenter presenter)
     {
-      if (((StyledElement) presenter).Name != "PART_SelectedContentPresenter")
+      if (presenter.Name != "PART_SelectedContentPresenter")
         return base.RegisterContentPresenter(presenter);
       return true;
     }
@@ -1782,7 +1781,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
         container.BindToProperty(AdvancedTabItem.NearSlantExtentProperty, this, AdvancedTabControl.TabNearSlantExtentProperty, BindingMode.OneWay);
         // Only a StyledElement item supplies its own DataContext as the tab's context content.
         if (item is StyledElement styledElement)
-            container.BindToProperty(AdvancedTabItem.ContextContentProperty, (object)styledElement, StyledElement.DataContextProperty, BindingMode.OneWay, new NonVisualConverter(), null);
+            container.BindToProperty(AdvancedTabItem.ContextContentProperty, styledElement, StyledElement.DataContextProperty, BindingMode.OneWay, new NonVisualConverter(), null);
         // The selection marks the container once it is prepared: an IsSelected set here would be
         // taken as a click on the selected tab, which deselects it.
     }
@@ -1804,7 +1803,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
         // The panel's orientation follows the strip placement through a converter, so Top and
         // Bottom give a horizontal panel.
         DockOrientationConverter converter = new DockOrientationConverter() { IsFlipped = true };
-        this.tabPanel.BindToProperty(AdvancedTabPanel.OrientationProperty, (object)this, TabControl.TabStripPlacementProperty, BindingMode.OneWay, converter, null);
+        this.tabPanel.BindToProperty(AdvancedTabPanel.OrientationProperty, this, TabControl.TabStripPlacementProperty, BindingMode.OneWay, converter, null);
       }
     }
 
@@ -1853,10 +1852,10 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
         // The converter holds the placement at bind time, so UpdateForTabStripPlacement binds
         // again when the placement changes.
         TabStripPlacementThicknessConverter converter = new TabStripPlacementThicknessConverter() { TabStripPlacement = this.TabStripPlacement };
-        this.TemplateSettings.BindToProperty(AdvancedTabControl.AdvancedTabControlTemplateSettings.RotatedBorderThicknessProperty, (object)this, TemplatedControl.BorderThicknessProperty, BindingMode.OneWay, converter, null);
+        this.TemplateSettings.BindToProperty(AdvancedTabControl.AdvancedTabControlTemplateSettings.RotatedBorderThicknessProperty, this, TemplatedControl.BorderThicknessProperty, BindingMode.OneWay, converter, null);
         this.TemplateSettings.BindToProperty(AdvancedTabControl.AdvancedTabControlTemplateSettings.RotatedCornerRadiusProperty, this, TemplatedControl.CornerRadiusProperty, BindingMode.OneWay);
-        this.TemplateSettings.BindToProperty(AdvancedTabControl.AdvancedTabControlTemplateSettings.RotatedHighlightThicknessProperty, (object)this, AdvancedTabControl.HighlightThicknessProperty, BindingMode.OneWay, converter, null);
-        this.TemplateSettings.BindToProperty(AdvancedTabControl.AdvancedTabControlTemplateSettings.RotatedPaddingProperty, (object)this, TemplatedControl.PaddingProperty, BindingMode.OneWay, converter, null);
+        this.TemplateSettings.BindToProperty(AdvancedTabControl.AdvancedTabControlTemplateSettings.RotatedHighlightThicknessProperty, this, AdvancedTabControl.HighlightThicknessProperty, BindingMode.OneWay, converter, null);
+        this.TemplateSettings.BindToProperty(AdvancedTabControl.AdvancedTabControlTemplateSettings.RotatedPaddingProperty, this, TemplatedControl.PaddingProperty, BindingMode.OneWay, converter, null);
     }
 
     internal void UpdateSquareCorners()
@@ -1867,14 +1866,14 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
         // the corners are then left rounded.
         if (this.IsTabStripVisible && this.tabHeaderPresenter != null && this.tabPanel != null)
         {
-            Matrix? panelTransform = ((Visual)this.tabPanel).TransformToVisual((Visual)this.tabHeaderPresenter);
+            Matrix? panelTransform = this.tabPanel.TransformToVisual(this.tabHeaderPresenter);
             if (panelTransform.HasValue)
             {
                 Matrix matrix = panelTransform.GetValueOrDefault();
                 AdvancedTabItem? firstTab = this.tabPanel.GetTabItemElements(null).FirstOrDefault<AdvancedTabItem>();
                 if (firstTab != null)
                 {
-                    Point firstTabNearCorner = matrix.Transform(QuaneniaSoftware.UI.Avalonia.Controls.Primitives.AnimatedPanelBase.GetArrangeBounds((Control)firstTab).TopLeft);
+                    Point firstTabNearCorner = matrix.Transform(QuaneniaSoftware.UI.Avalonia.Controls.Primitives.AnimatedPanelBase.GetArrangeBounds(firstTab).TopLeft);
                     switch (this.TabStripPlacement)
                     {
                         case Dock.Left:
@@ -1910,8 +1909,8 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
                             {
                                 // The panel's far corner in presenter coordinates is the limit the
                                 // last tab is compared against.
-                                Point panelFarCorner = matrix.Transform(new Point(((Visual)this.tabPanel).Bounds.Size.Width, ((Visual)this.tabPanel).Bounds.Size.Height));
-                                Point lastTabFarCorner = matrix.Transform(QuaneniaSoftware.UI.Avalonia.Controls.Primitives.AnimatedPanelBase.GetArrangeBounds((Control)lastTab).BottomRight);
+                                Point panelFarCorner = matrix.Transform(new Point(this.tabPanel.Bounds.Size.Width, this.tabPanel.Bounds.Size.Height));
+                                Point lastTabFarCorner = matrix.Transform(QuaneniaSoftware.UI.Avalonia.Controls.Primitives.AnimatedPanelBase.GetArrangeBounds(lastTab).BottomRight);
                                 switch (this.TabStripPlacement)
                                 {
                                     case Dock.Left:
@@ -2169,7 +2168,7 @@ protected override bool NeedsContainerOverride(object? item, int index, out obje
                 if (tabItem == draggedTab)
                     continue;
 
-                Rect tabBounds = QuaneniaSoftware.UI.Avalonia.Controls.Primitives.AnimatedPanelBase.GetArrangeBounds((Control)tabItem);
+                Rect tabBounds = QuaneniaSoftware.UI.Avalonia.Controls.Primitives.AnimatedPanelBase.GetArrangeBounds(tabItem);
                 bool isOverTab;
                 bool isInNearPart;
                 if (orientation == Orientation.Horizontal)
