@@ -56,8 +56,8 @@ namespace QuaneniaSoftware.Internal
 			{
 				// Focusing an unselected container would move focus away from the selection, so
 				// the whole items control is focused instead.
-				if (e is Control item2
-					&& !SelectingItemsControl.GetIsSelected(item2))
+				if (e is Control container
+					&& !SelectingItemsControl.GetIsSelected(container))
 					e = itemsControl;
 
 				return e;
@@ -246,9 +246,6 @@ namespace QuaneniaSoftware.Internal
 			if (targetElement == null)
 				throw new ArgumentNullException(nameof(targetElement));
 
-			var targetElement2 = targetElement;
-			var fallbackElement2 = fallbackElement;
-
 			// The counter wraps to zero after passing MaxStackCount, so it never overflows; only
 			// equality with a captured value matters, not its size.
 			if (stackCount++ > MaxStackCount)
@@ -271,20 +268,20 @@ namespace QuaneniaSoftware.Internal
 				if (generation == stackCount)
 				{
 					// Update layout so IsVisible is reliable
-					targetElement2.UpdateLayout();
+					targetElement.UpdateLayout();
 
 					// The item is remapped again here because selection and layout may have
 					// changed between queuing and running.
-					InputElement? nextElement = EnsureCanReceiveFocus(targetElement2);
+					InputElement? nextElement = EnsureCanReceiveFocus(targetElement);
 
 					// Try the target element and, if that fails, the fallback element
 					if (nextElement != null
 						&& !IsFocusWithinCore(nextElement)
-						&& fallbackElement2 != null)
+						&& fallbackElement != null)
 					{
 						// The fallback is tried only when the remapped target is non-null and
 						// could not take focus; its result is ignored.
-						IsFocusWithinCore(fallbackElement2);
+						IsFocusWithinCore(fallbackElement);
 					}
 				}
 			};
