@@ -105,13 +105,13 @@ internal abstract class ControlFadeAnimator
             return;
         // Selects enter easing when the control is growing more visible. Opacity rising decides
         // first. Otherwise scale rising decides, but only if scale is animated.
-        bool flag;
+        bool isEntering;
         if (animateOpacity && toOpacity > fromOpacity)
-            flag = true;
+            isEntering = true;
         else if (animateScale)
-            flag = toScale > fromScale;
+            isEntering = toScale > fromScale;
         else
-            flag = false;
+            isEntering = false;
         // A property that is not animated gets its current value at both ends, so it holds steady
         // while the other one moves.
         GetRunner(control).AnimateSetters(control, new SetterCollection<Setter>(new Setter[3]
@@ -124,6 +124,6 @@ internal abstract class ControlFadeAnimator
       new Setter(Visual.OpacityProperty, animateOpacity ? toOpacity : control.Opacity),
       new Setter(ScaleTransform.ScaleXProperty, animateScale ? toScale : control.GetValue<double>(ScaleTransform.ScaleXProperty)),
       new Setter(ScaleTransform.ScaleYProperty, animateScale ? toScale : control.GetValue<double>(ScaleTransform.ScaleYProperty))
-        }), new TimeSpan?(duration), flag ? QuaneniaSoftware.UI.Avalonia.Animation.AnimationSettings.Instance.StandardEnterEasing : QuaneniaSoftware.UI.Avalonia.Animation.AnimationSettings.Instance.StandardExitEasing, default(TimeSpan?));
+        }), new TimeSpan?(duration), isEntering ? QuaneniaSoftware.UI.Avalonia.Animation.AnimationSettings.Instance.StandardEnterEasing : QuaneniaSoftware.UI.Avalonia.Animation.AnimationSettings.Instance.StandardExitEasing, default(TimeSpan?));
     }
 }

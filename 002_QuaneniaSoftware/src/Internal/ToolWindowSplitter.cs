@@ -97,7 +97,7 @@ internal class ToolWindowSplitter : SplitterDragBase
                 deltaLength *= -1.0;
                 break;
         }
-        double num = GetSplitterInfo().GetSizeExtent(GetSplitterInfo().GetSplitterRect());
+        double splitterExtent = GetSplitterInfo().GetSizeExtent(GetSplitterInfo().GetSplitterRect());
         // The new extent adds the delta to the extent captured at drag start, never to the current
         // size, and is floored at 0.
         double extent = Math.Max(0.0, GetContainerExtent() + deltaLength);
@@ -108,11 +108,11 @@ internal class ToolWindowSplitter : SplitterDragBase
             {
                 // The parent is sized to the splitter thickness plus the container extent, so the
                 // splitter stays visible beside it.
-                parent.Width = num + extent;
+                parent.Width = splitterExtent + extent;
             }
             else
             {
-                parent.Height = num + extent;
+                parent.Height = splitterExtent + extent;
             }
         }
         if (!UseHostedPopups)

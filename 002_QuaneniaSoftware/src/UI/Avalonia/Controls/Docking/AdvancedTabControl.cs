@@ -1307,11 +1307,11 @@ public class AdvancedTabControl : TabControl
     {
         AdvancedTabItem? advancedTab = this.SelectedTab;
         // The index counts the tabs as they show (pinned first), the order ActivateTabAt picks from.
-        int num = advancedTab != null ? this.tabPanel?.GetTabItemElements(null).ToList().IndexOf(advancedTab) ?? -1 : -1;
+        int selectedIndex = advancedTab != null ? this.tabPanel?.GetTabItemElements(null).ToList().IndexOf(advancedTab) ?? -1 : -1;
         // Returns false when there is no selection or the selected container is not found.
-        if (num == -1)
+        if (selectedIndex == -1)
             return false;
-        int index = num + (isNext ? 1 : -1);
+        int index = selectedIndex + (isNext ? 1 : -1);
         // Wraps around at both ends. Example: with 5 items, next from index 4 goes to 0 and
         // previous from 0 goes to 4.
         if (index >= this.Items.Count)
@@ -1570,23 +1570,23 @@ protected override Size ArrangeOverride(Size finalSize)
 
 protected override void ClearContainerForItemOverride(Control element)
 {
-    if (element is AdvancedTabItem key)
+    if (element is AdvancedTabItem tabItem)
     {
         // When IsReordering reports true the values are kept, matching the early return in
         // PrepareContainerForItemOverride.
-        if (key.IsReordering())
+        if (tabItem.IsReordering())
             return;
-        key.ClearValue<CornerRadius>(TemplatedControl.CornerRadiusProperty);
-        key.ClearValue<object>(AdvancedTabItem.ContextContentProperty);
-        key.ClearValue<bool>(AdvancedTabItem.IsContentHorizontalProperty);
-        key.ClearValue<bool>(AdvancedTabItem.CanPromoteProperty);
-        key.ClearValue<bool>(AdvancedTabItem.CanPinProperty);
-        key.ClearValue<bool>(AdvancedTabItem.AreEmbeddedButtonsAlwaysVisibleProperty);
-        key.ClearValue<ControlTheme>(AdvancedTabItem.EmbeddedButtonThemeProperty);
-        key.ClearValue<bool>(AdvancedTabItem.CanHighlightOnPointerOverWhenInactiveProperty);
-        key.ClearValue<double>(AdvancedTabItem.NearSlantExtentProperty);
-        key.ClearValue<Thickness>(TemplatedControl.PaddingProperty);
-        key.ClearValue<double>(AdvancedTabItem.FarSlantExtentProperty);
+        tabItem.ClearValue<CornerRadius>(TemplatedControl.CornerRadiusProperty);
+        tabItem.ClearValue<object>(AdvancedTabItem.ContextContentProperty);
+        tabItem.ClearValue<bool>(AdvancedTabItem.IsContentHorizontalProperty);
+        tabItem.ClearValue<bool>(AdvancedTabItem.CanPromoteProperty);
+        tabItem.ClearValue<bool>(AdvancedTabItem.CanPinProperty);
+        tabItem.ClearValue<bool>(AdvancedTabItem.AreEmbeddedButtonsAlwaysVisibleProperty);
+        tabItem.ClearValue<ControlTheme>(AdvancedTabItem.EmbeddedButtonThemeProperty);
+        tabItem.ClearValue<bool>(AdvancedTabItem.CanHighlightOnPointerOverWhenInactiveProperty);
+        tabItem.ClearValue<double>(AdvancedTabItem.NearSlantExtentProperty);
+        tabItem.ClearValue<Thickness>(TemplatedControl.PaddingProperty);
+        tabItem.ClearValue<double>(AdvancedTabItem.FarSlantExtentProperty);
     }
     element.DataContext = null;
     base.ClearContainerForItemOverride(element);
