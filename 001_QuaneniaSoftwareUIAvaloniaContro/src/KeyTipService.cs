@@ -1033,25 +1033,25 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 						GetUIElementChildrenRecursive(item, keyTipElements);
 
 					if (keyTipElements.Any()) {
-						foreach (KeyTipItem key in KeyTipItem.BuildKeyTips(keyTipElements).Values) {
-							if (key.KeyTipObject is not IHasNestedKeyTipElements hasNestedKeyTipElements) continue;
+						foreach (KeyTipItem keyTipItem in KeyTipItem.BuildKeyTips(keyTipElements).Values) {
+							if (keyTipItem.KeyTipObject is not IHasNestedKeyTipElements hasNestedKeyTipElements) continue;
 
 							InputElement? secondaryScope = hasNestedKeyTipElements.GetNestedKeyTipScope();
 
 							if (secondaryScope is not null) {
-								List<InputElement> keyTipElements1 = new List<InputElement>();
-								GetUIElementChildrenRecursive(secondaryScope, keyTipElements1);
+								List<InputElement> nestedKeyTipElements = new List<InputElement>();
+								GetUIElementChildrenRecursive(secondaryScope, nestedKeyTipElements);
 
-								if (keyTipElements1.Any()) {
-									foreach (KeyTipItem item1 in KeyTipItem.BuildKeyTips(keyTipElements1).Values) {
+								if (nestedKeyTipElements.Any()) {
+									foreach (KeyTipItem nestedKeyTipItem in KeyTipItem.BuildKeyTips(nestedKeyTipElements).Values) {
 										// The first nested item that matches wins. A prefix match
 										// returns null, so the caller neither invokes nor alerts.
-										if (item1.IsMatch(newTypedText)) {
+										if (nestedKeyTipItem.IsMatch(newTypedText)) {
 											// Set to return values via out params
-											parentKeyTipItem = key;
-											matchingKeyTipItem = item1;
+											parentKeyTipItem = keyTipItem;
+											matchingKeyTipItem = nestedKeyTipItem;
 
-											return item1.KeyTipKey == newTypedText
+											return nestedKeyTipItem.KeyTipKey == newTypedText
 												? true
 												: null;
 										}
