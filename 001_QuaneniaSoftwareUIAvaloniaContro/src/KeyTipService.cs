@@ -631,7 +631,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 						if (key >= Key.D0 && key <= Key.Z) {
 							string text = (key <= Key.D9) ? ((char)('0' + (key - Key.D0))).ToString() : key.ToString();
 							KeyTipModeShortcuts shortcut = this.currentKeyTipModeShortcut;
-							this.TextInput(sender, new TextInputEventArgs { Text = text });
+							this.Control_TextInput(sender, new TextInputEventArgs { Text = text });
 
 							// Ignore the key up of the shortcut key that is still held down
 							if (this.KeyTipModeState == KeyTipModeState.Active)
@@ -713,7 +713,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 				this.previousKeyTipModeShortcut = KeyTipModeShortcuts.None;
 		}
 
-		private void TopLevel_PointerButtonDown(object? sender, PointerPressedEventArgs e) {
+		private void Control_PointerPressed(object? sender, PointerPressedEventArgs e) {
 			if (this.KeyTipModeState != KeyTipModeState.Stopped) {
 				this.ReleaseKeyTipMode(false);
 			}
@@ -723,7 +723,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// Before the badges appear, scrolling cancels the pending Alt. While they are shown,
 		/// scrolling is swallowed so the badges stay aligned.
 		/// </summary>
-		private void UIElement_MouseWheel(object? sender, PointerWheelEventArgs e) {
+		private void Control_PointerWheelChanged(object? sender, PointerWheelEventArgs e) {
 			switch (this.KeyTipModeState) {
 				case KeyTipModeState.Pending:
 					this.ReleaseKeyTipMode(true);
@@ -734,7 +734,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			}
 		}
 
-		private void TextInput(object? sender, TextInputEventArgs e) {
+		private void Control_TextInput(object? sender, TextInputEventArgs e) {
 			string? str = e.Text;
 
 			using IDisposable logScope = logger?.BeginScope() ?? null!;
@@ -1076,16 +1076,16 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 				control.AddHandler(InputElement.KeyDownEvent, this.Control_KeyDown, RoutingStrategies.Bubble, false);
 				control.AddHandler(InputElement.KeyDownEvent, this.Control_KeyDownPreview, RoutingStrategies.Tunnel, false);
 				control.AddHandler(InputElement.KeyUpEvent, this.Control_KeyUp, RoutingStrategies.Tunnel, false);
-				control.AddHandler(InputElement.PointerPressedEvent, this.TopLevel_PointerButtonDown, RoutingStrategies.Tunnel, false);
-				control.AddHandler(InputElement.PointerWheelChangedEvent, this.UIElement_MouseWheel, RoutingStrategies.Tunnel, false);
-				control.AddHandler(InputElement.TextInputEvent, this.TextInput, RoutingStrategies.Tunnel, false);
+				control.AddHandler(InputElement.PointerPressedEvent, this.Control_PointerPressed, RoutingStrategies.Tunnel, false);
+				control.AddHandler(InputElement.PointerWheelChangedEvent, this.Control_PointerWheelChanged, RoutingStrategies.Tunnel, false);
+				control.AddHandler(InputElement.TextInputEvent, this.Control_TextInput, RoutingStrategies.Tunnel, false);
 			} else {
 				control.RemoveHandler(InputElement.KeyDownEvent, this.Control_KeyDown);
 				control.RemoveHandler(InputElement.KeyDownEvent, this.Control_KeyDownPreview);
 				control.RemoveHandler(InputElement.KeyUpEvent, this.Control_KeyUp);
-				control.RemoveHandler(InputElement.PointerPressedEvent, this.TopLevel_PointerButtonDown);
-				control.RemoveHandler(InputElement.PointerWheelChangedEvent, this.UIElement_MouseWheel);
-				control.RemoveHandler(InputElement.TextInputEvent, this.TextInput);
+				control.RemoveHandler(InputElement.PointerPressedEvent, this.Control_PointerPressed);
+				control.RemoveHandler(InputElement.PointerWheelChangedEvent, this.Control_PointerWheelChanged);
+				control.RemoveHandler(InputElement.TextInputEvent, this.Control_TextInput);
 			}
 		}
 
