@@ -105,14 +105,14 @@ namespace FenlaVan.Main
                     }
                     else
                     {
-                        var window = new WindowsMainConfig();
-                        window.Show();
+                        var configWindow = new WindowsMainConfig();
+                        configWindow.Show();
                     }
                 }
                 else
                 {
-                    var window1 = new WindowsMain();
-                    window1.Show();
+                    var mainWindow = new WindowsMain();
+                    mainWindow.Show();
                 }
             }
             else
@@ -157,19 +157,19 @@ namespace FenlaVan.Main
                             Big2WinEnvironment.Init(url.Host, url.Port.ToString(), url.AbsolutePath);
                             Big2WinEnvironment.MCI.Init();
 
-                            var window1 = new WindowsMain();
-                            window1.Show();
+                            var mainWindow = new WindowsMain();
+                            mainWindow.Show();
                         }
                         else
                         {
-                            var window = new WindowsMainConfig();
-                            window.Show();
+                            var configWindow = new WindowsMainConfig();
+                            configWindow.Show();
                         }
                     }
                     else
                     {
-                        var window = new WindowsMainConfig();
-                        window.Show();
+                        var configWindow = new WindowsMainConfig();
+                        configWindow.Show();
                     }
                 }
             }
