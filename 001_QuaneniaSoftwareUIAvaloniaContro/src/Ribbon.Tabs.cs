@@ -318,11 +318,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			if (oldValue != null) {
 				oldValue.CollectionChanged -= this.OnItemsSource_CollectionChanged;
 			}
-			var list = change.OldValue as IList;
+			var oldList = change.OldValue as IList;
 			// A non-empty old or new list can change which contextual groups exist. Both requests
 			// may fire, but RequestUpdateContextualTabGroups coalesces them into one queued
 			// update.
-			if (list?.Count > 0) {
+			if (oldList?.Count > 0) {
 				this.RequestUpdateContextualTabGroups();
 			}
 
@@ -330,8 +330,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			if (newValue != null) {
 				newValue.CollectionChanged += this.OnItemsSource_CollectionChanged;
 			}
-			var list2 = change.NewValue as IList;
-			if (list2?.Count > 0) {
+			var newList = change.NewValue as IList;
+			if (newList?.Count > 0) {
 				this.RequestUpdateContextualTabGroups();
 			}
 		}
