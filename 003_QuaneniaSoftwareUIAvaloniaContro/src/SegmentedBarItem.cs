@@ -121,12 +121,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         // the fallback.
         Size hitTestBorderThickness = TopLevel.GetTopLevel(e.Source as Visual)?
           .PlatformSettings?.GetTapSize(currentPoint.Pointer.Type) ?? new Size(4.0, 4.0);
-        Rect rect1 = new Rect(pressedPoint.Value, new Size()).Inflate(new Thickness(hitTestBorderThickness.Width, hitTestBorderThickness.Height));
-        Rect rect2 = new Rect(this.Bounds.Size);
+        Rect tapRect = new Rect(pressedPoint.Value, new Size()).Inflate(new Thickness(hitTestBorderThickness.Width, hitTestBorderThickness.Height));
+        Rect itemRect = new Rect(this.Bounds.Size);
         // The release selects only if it lands inside this item and within the tap-size box around
         // the press point. For example, a 4x4 tap size inflates the press point into an 8x8 box,
         // so a drag of more than 4 units in either direction cancels the selection.
-        if (rect2.ContainsExclusive(currentPoint.Position) && rect1.ContainsExclusive(currentPoint.Position)) {
+        if (itemRect.ContainsExclusive(currentPoint.Position) && tapRect.ContainsExclusive(currentPoint.Position)) {
           if (
             ItemsControl.ItemsControlFromItemContainer(this) is SegmentedBar parent &&
             parent.UpdateSelectionFromPointerEvent(this, e)
