@@ -341,25 +341,25 @@ public class BarGalleryItem : ContentControl
 	/// Invoked when the value of <see cref='BarGalleryItem.IsHighlighted'/> has changed.
 	/// </summary>
 	/// <param name="e">The event data.</param>
-	private void OnIsHighlightedChanged(AvaloniaPropertyChangedEventArgs e) => OnPseudoClass();
+	private void OnIsHighlightedChanged(AvaloniaPropertyChangedEventArgs e) => UpdatePseudoClasses();
 
 	/// <summary>
 	/// Invoked when the value of <see cref='BarGalleryItem.IsPressed'/> has changed.
 	/// </summary>
 	/// <param name="e">The event data.</param>
-	private void OnIsPressedChanged(AvaloniaPropertyChangedEventArgs e) => OnPseudoClass();
+	private void OnIsPressedChanged(AvaloniaPropertyChangedEventArgs e) => UpdatePseudoClasses();
 
 	/// <summary>
 	/// Invoked when the value of <see cref='BarGalleryItem.IsSelected'/> has changed.
 	/// </summary>
 	/// <param name="e">The event data.</param>
-	private void OnIsSelectedChanged(AvaloniaPropertyChangedEventArgs e) => OnPseudoClass();
+	private void OnIsSelectedChanged(AvaloniaPropertyChangedEventArgs e) => UpdatePseudoClasses();
 
 	/// <summary>
 	/// Invoked when the value of <see cref='BarControlService.IsLabelVisibleProperty'/> has changed.
 	/// </summary>
 	/// <param name="e">The event data.</param>
-	private void OnIsLabelVisibleChanged(AvaloniaPropertyChangedEventArgs e) => OnPseudoClass();
+	private void OnIsLabelVisibleChanged(AvaloniaPropertyChangedEventArgs e) => UpdatePseudoClasses();
 
 	/// <summary>
 	/// Invoked when the value of <see cref='BarGalleryItem.LayoutBehaviorProperty'/> has changed.
@@ -377,7 +377,7 @@ public class BarGalleryItem : ContentControl
 	/// Invoked when the value of <see cref='BarGalleryItem.UseMenuItemAppearanceProperty'/> has changed.
 	/// </summary>
 	/// <param name="e">The event data.</param>
-	private void OnUseMenuItemAppearanceChanged(AvaloniaPropertyChangedEventArgs e) => OnPseudoClass();
+	private void OnUseMenuItemAppearanceChanged(AvaloniaPropertyChangedEventArgs e) => UpdatePseudoClasses();
 
 	/// <summary>
 	/// Gets the parent gallery.
@@ -400,7 +400,7 @@ public class BarGalleryItem : ContentControl
 	/// <summary>
 	/// Process the pseudo-classes state for the item.
 	/// </summary>
-	private void OnPseudoClass() {
+	private void UpdatePseudoClasses() {
 		PseudoClassesExtensionsWorkaround.SetWorkaround(PseudoClasses, ":highlighted", IsHighlighted);
 		PseudoClassesExtensionsWorkaround.SetWorkaround(PseudoClasses, ":pressed", IsPressed);
 		PseudoClassesExtensionsWorkaround.SetWorkaround(PseudoClasses, ":selected", IsSelected);
