@@ -277,7 +277,7 @@ public class RibbonMultiRowControlGroupPanel : AnimatedPanelBase, IRenderingCont
 
     // Runs after row balancing so that the star children are measured against the final row
     // widths.
-    this.MeasureSStarSizedRows(availableSize, children, cellSizes);
+    this.MeasureStarSizedRows(availableSize, children, cellSizes);
 
     return new(
       Math.Ceiling(Math.Max(cellSizes[0].Width, Math.Max(cellSizes[1].Width, cellSizes[2].Width))),
@@ -336,7 +336,7 @@ public class RibbonMultiRowControlGroupPanel : AnimatedPanelBase, IRenderingCont
     var children = this.GetOrderedVisibleChildren(isThreeRow: false);
     ArrangeRowAssignments(availableSize, children, 1);
     var cellSizes = MeasureMultirowChildren(children, false);
-    this.MeasureSStarSizedRows(availableSize, children, cellSizes);
+    this.MeasureStarSizedRows(availableSize, children, cellSizes);
 
     return new(
       Math.Ceiling(Math.Max(cellSizes[0].Width, cellSizes[1].Width)),
@@ -587,7 +587,7 @@ public class RibbonMultiRowControlGroupPanel : AnimatedPanelBase, IRenderingCont
   /// <param name="children">The children being arranged.</param>
   /// <param name="rowWidths">The widths of each calculated row.</param>
   [SuppressMessage("Style", "IDE0060:Remove unused parameter", Justification = "<Pending>")]
-  private void MeasureSStarSizedRows(Size availableSize, IList<Control> children, Size[] rowWidths) {
+  private void MeasureStarSizedRows(Size availableSize, IList<Control> children, Size[] rowWidths) {
     var rowStretchLet = new ISupportsStarSizing?[rowWidths.Length];
 
     for (var j = 0; j < children.Count; j++) {
