@@ -41,7 +41,7 @@ public class UserPromptOverlayHost : WindowControlOverlayHost {
     static UserPromptOverlayHost() {
 		HasTitleBarProperty = AvaloniaProperty.Register<UserPromptOverlayHost, bool?>(
 			nameof(HasTitleBar),
-			coerce: IsHasTitleBarOver
+			coerce: CoerceHasTitleBar
 		);
 
         TitleProperty = AvaloniaProperty.Register<UserPromptOverlayHost, string?>(
@@ -85,12 +85,12 @@ public class UserPromptOverlayHost : WindowControlOverlayHost {
 	/// <summary>
 	/// Coerces the <see cref="HasTitleBarProperty"/> property.
 	/// </summary>
-	private static bool? IsHasTitleBarOver(AvaloniaObject c, bool? e) {
+	private static bool? CoerceHasTitleBar(AvaloniaObject obj, bool? value) {
 		// An explicit true or false is kept. Null becomes "has a title": for example, Title
 		// "Save?" gives true, and null or "" gives false.
-		return c is UserPromptOverlayHost overlayHost && e == null
+		return obj is UserPromptOverlayHost overlayHost && value == null
 			? (bool?)!string.IsNullOrEmpty(overlayHost.Title)
-			: e;
+			: value;
 	}
 
 	/// <summary>
