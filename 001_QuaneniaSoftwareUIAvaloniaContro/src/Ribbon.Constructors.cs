@@ -100,7 +100,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			QuickAccessToolBarModeProperty = AvaloniaProperty.Register<Ribbon, RibbonQuickAccessToolBarMode>(
 				"QuickAccessToolBarMode",
 				RibbonQuickAccessToolBarMode.Visible,
-				coerce: CoerceAndOnQuickAccessToolBarModeChanged);
+				coerce: CoerceQuickAccessToolBarMode);
 			QuickAccessToolBarModeChangedEvent = RoutedEvent.Register<Ribbon, RoutedEventArgs>("QuickAccessToolBarModeChanged", RoutingStrategies.Bubble);
 			QuickAccessToolBarThemeProperty = AvaloniaProperty.Register<Ribbon, ControlTheme>("QuickAccessToolBarTheme");
 			TabRowToolBarContentProperty = AvaloniaProperty.Register<Ribbon, object>("TabRowToolBarContent");

@@ -474,7 +474,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// Forces the mode to None whenever no toolbar exists, so menus that hide the toolbar item
 		/// on None stay consistent.
 		/// </summary>
-		private static RibbonQuickAccessToolBarMode CoerceAndOnQuickAccessToolBarModeChanged(AvaloniaObject d, RibbonQuickAccessToolBarMode value) => ((Ribbon)d).QuickAccessToolBar != null ? value : RibbonQuickAccessToolBarMode.None;
+		private static RibbonQuickAccessToolBarMode CoerceQuickAccessToolBarMode(AvaloniaObject d, RibbonQuickAccessToolBarMode value) => ((Ribbon)d).QuickAccessToolBar != null ? value : RibbonQuickAccessToolBarMode.None;
 
 		private bool ContainsQuickAccessToolBarItem(AvaloniaObject item) {
 			if (item != null) {
