@@ -264,7 +264,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			return false;
 		}
 
-		private static void OnStaticPropertiesChanged() {
+		private static void RegisterMinimizedStateClassHandlers() {
 			// Register one time for IsMinimized property changes
 			IsMinimizedProperty.Changed.AddClassHandler<Ribbon>((ribbon, e) => ribbon.OnIsMinimizedPropertyChanged());
 

@@ -23,7 +23,7 @@ public partial class Ribbon {
 	/// Registers the class handlers of the properties whose changes the other pieces do not handle.
 	/// </summary>
 	private static void InitializeStaticMembers() {
-		OnStaticPropertiesChanged();
+		RegisterMinimizedStateClassHandlers();
 
 		ApplicationButtonContentProperty.Changed.AddClassHandler<Ribbon>((x, _) => x.UpdateApplicationButton());
 		AreTabsVisibleProperty.Changed.AddClassHandler<Ribbon>((x, _) => x.UpdateElementVisibility());
