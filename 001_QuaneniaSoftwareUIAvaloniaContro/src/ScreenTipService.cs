@@ -21,11 +21,11 @@ public class ScreenTipService
   /// <summary>
   /// Identifies the <c>ScreenTipFooter</c> attached property.
   /// </summary>
-    public static readonly AttachedProperty<object> ScreenTipFooterProperty = AvaloniaProperty.RegisterAttached<Visual, object>("ScreenTipFooter", typeof(ScreenTipService), (object) null);
+    public static readonly AttachedProperty<object> ScreenTipFooterProperty = AvaloniaProperty.RegisterAttached<Visual, object>("ScreenTipFooter", typeof(ScreenTipService), null);
   /// <summary>
   /// Identifies the <c>ScreenTipHeader</c> attached property.
   /// </summary>
-    public static readonly AttachedProperty<object> ScreenTipHeaderProperty = AvaloniaProperty.RegisterAttached<Visual, object>("ScreenTipHeader", typeof(ScreenTipService), (object) null);
+    public static readonly AttachedProperty<object> ScreenTipHeaderProperty = AvaloniaProperty.RegisterAttached<Visual, object>("ScreenTipHeader", typeof(ScreenTipService), null);
     /// <summary>
     /// One service per UI thread; each thread builds its own instance lazily through Current.
     /// </summary>
@@ -88,7 +88,7 @@ public class ScreenTipService
       ToolTip.PlacementProperty.OverrideDefaultValue<T>(PlacementMode.Custom);
       // Coercion is run again once the template is applied, because the provider may depend on
       // template parts that didn't exist when Tip was first set.
-      TemplatedControl.TemplateAppliedEvent.AddClassHandler<T>((Action<T, TemplateAppliedEventArgs>) ((s, e) => RequestCoerceToolTipPropertyValue(s)));
+      TemplatedControl.TemplateAppliedEvent.AddClassHandler<T>((s, e) => RequestCoerceToolTipPropertyValue(s));
     }
 
     internal static object CoerceToolTipPropertyValue(AvaloniaObject obj, object value)
@@ -98,26 +98,26 @@ public class ScreenTipService
       // provider can still veto the result, which coerces Tip to null and suppresses the tip
       // entirely.
       if (!(value is ToolTip) && Current.ScreenTipProvider.CreateScreenTipUsingContent(obj, value) is ScreenTip screenTip)
-        value = (object) screenTip;
-      return Current.ScreenTipProvider.IsToolTipEnabled(obj, value) ? value : (object) (ToolTip) null;
+        value = screenTip;
+      return Current.ScreenTipProvider.IsToolTipEnabled(obj, value) ? value : null;
     }
 
     private static Visual GetTargetControl(Visual control)
     {
       // A null result means "no group", so placement falls back to the command's own rectangle.
       if (BarControlService.GetIsInRibbonQuickAccessToolBar(control))
-        return (Visual) null;
+        return null;
       IRootBarControl rootBarControl = BarsHelper.GetRootBarControlVisualAncestor(control);
       if (rootBarControl == null)
       {
         if (control is BarGalleryItem || BarControlService.GetRootBarControl(control) == null)
-          return (Visual) null;
+          return null;
         // Outside a root bar control, for a control that still belongs to one (for example inside
         // a popup), the popup's ShadowChrome serves as the group.
-        return (Visual) control.FindAncestorOfType<ShadowChrome>();
+        return control.FindAncestorOfType<ShadowChrome>();
       }
       if (rootBarControl is Ribbon && control.FindAncestorOfType<RibbonTabItem>() == null)
-        return (Visual) null;
+        return null;
       return rootBarControl as Visual;
     }
 
@@ -139,7 +139,7 @@ public class ScreenTipService
       // between check and invoke.
       if (screenTipOpening == null)
         return;
-      screenTipOpening((object) source, e);
+      screenTipOpening(source, e);
     }
 
     private void OnTopLevelKeyDown(object sender, KeyEventArgs e)
@@ -151,7 +151,7 @@ public class ScreenTipService
 
     internal static void RequestCoerceToolTipPropertyValue(AvaloniaObject obj)
     {
-      obj.CoerceValue((AvaloniaProperty) ToolTip.TipProperty);
+      obj.CoerceValue(ToolTip.TipProperty);
     }
 
     internal ScreenTipProvider ScreenTipProvider
@@ -164,7 +164,7 @@ public class ScreenTipService
     {
       // A null target gives a null top level, which unhooks the key handler and leaves no top
       // level hooked.
-      TopLevel topLevel = TopLevel.GetTopLevel((Visual) targetControl);
+      TopLevel topLevel = TopLevel.GetTopLevel(targetControl);
       this.HookIntoRootWindow(topLevel);
       this.CurrentScreenTip = screenTip;
     }
@@ -208,7 +208,7 @@ public class ScreenTipService
       // When no target group is found (quick access toolbar, gallery items, ribbon content outside
       // a tab), the anchor stays the command's own rectangle and only the default bottom placement
       // applies.
-      if (topLevel != null && targetControl.TransformToVisual((Visual) topLevel) is Matrix matrix)
+      if (topLevel != null && targetControl.TransformToVisual(topLevel) is Matrix matrix)
       {
         // The group's bounds are mapped into top-level coordinates so they can be unioned with the
         // anchor rectangle, which is already in that space.
