@@ -175,7 +175,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			// result falls back to the default container.
 			var itemContainerTemplateSelector = BarControlService.GetItemContainerTemplateSelector(this);
 			if (itemContainerTemplateSelector != null) {
-				var container = BarsHelper.CreateItemsControlContainer(itemContainerTemplateSelector, this, (object)item);
+				var container = BarsHelper.CreateItemsControlContainer(itemContainerTemplateSelector, this, item);
 				if (container != null)
 					return container;
 			}

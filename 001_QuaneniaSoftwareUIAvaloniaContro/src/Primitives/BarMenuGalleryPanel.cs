@@ -116,7 +116,7 @@ public class BarMenuGalleryPanel : Panel, IRenderingControl {
 		var padding = this.GetLayoutSlotPadding(itemSpacing);
 		this.itemSeparatorPositions = null;
 
-		var y = (double)padding.Top;
+		var y = padding.Top;
 		var groupCount = 0;
 		var itemCount = 0;
 		foreach (var item in this.Children.Where(static c => c.IsVisible)) {
