@@ -91,7 +91,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		public static readonly AttachedProperty<Control> AlternateRootKeyTipScopeContainerProperty = AvaloniaProperty.RegisterAttached<Visual, Control>(
 			"AlternateRootKeyTipScopeContainer",
 			typeof(KeyTipService),
-			(Control)null
+			null
 		);
 
 		/// <summary>

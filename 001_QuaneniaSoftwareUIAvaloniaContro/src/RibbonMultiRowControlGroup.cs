@@ -222,7 +222,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			// The panel's own drawing is added after the group's base rendering.
 			if (ItemsHostPanel is IRenderingControl renderingControl) {
 				// Switch the drawing context to be relative to the ItemsHostPanel
-				var itemsHostPanelTransformation = this.ItemsHostPanel.TransformToVisual((Visual)this);
+				var itemsHostPanelTransformation = this.ItemsHostPanel.TransformToVisual(this);
 				if (itemsHostPanelTransformation.HasValue) {
 					// Moves the context into panel coordinates. When no transform can be computed,
 					// the panel draws in this group's coordinates.
