@@ -277,7 +277,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 					// The active visible window other than the dialog itself is preferred, with
 					// the main window as the fallback. Only a classic desktop lifetime is
 					// searched, so other lifetimes yield null and the caller must supply an owner.
-					owner = classicLifetime.Windows.FirstOrDefault(w => w.IsActive && (w != target) && ((Visual)w).IsEffectivelyVisible)
+					owner = classicLifetime.Windows.FirstOrDefault(w => w.IsActive && (w != target) && w.IsEffectivelyVisible)
 						?? classicLifetime.MainWindow;
 				}
 			}

@@ -89,7 +89,7 @@ public class UserPromptOverlayHost : WindowControlOverlayHost {
 		// An explicit true or false is kept. Null becomes "has a title": for example, Title
 		// "Save?" gives true, and null or "" gives false.
 		return obj is UserPromptOverlayHost overlayHost && value == null
-			? (bool?)!string.IsNullOrEmpty(overlayHost.Title)
+			? !string.IsNullOrEmpty(overlayHost.Title)
 			: value;
 	}
 
