@@ -271,7 +271,7 @@ public class BarGalleryItem : ContentControl
 	protected override void OnPointerPressed(PointerPressedEventArgs e) {
 		// Presses are only taken when the item is hosted in a gallery, because a click is reported
 		// only through that gallery.
-		if (!e.Handled && INTERNAL_ParentGallery != null) {
+		if (!e.Handled && ParentGallery != null) {
 			IsPressed = true;
 			e.Handled = true;
 		}
@@ -331,7 +331,7 @@ public class BarGalleryItem : ContentControl
 		// whenever HasHighlight changes.
 		this.CoerceValue(IsHighlightedProperty);
 
-		BarGalleryBase? parentGallery = INTERNAL_ParentGallery;
+		BarGalleryBase? parentGallery = ParentGallery;
 		// The gallery is told about both gaining and losing highlight, which keeps its
 		// highlighted-item tracking in step with this item.
 		parentGallery?.UpdateHighlightedItem(this, true.Equals(e.NewValue));
@@ -383,7 +383,7 @@ public class BarGalleryItem : ContentControl
 	/// Gets the parent gallery.
 	/// </summary>
 	/// <value>The parent gallery.</value>
-	internal BarGalleryBase? INTERNAL_ParentGallery => ItemsControl.ItemsControlFromItemContainer(this) as BarGalleryBase;
+	internal BarGalleryBase? ParentGallery => ItemsControl.ItemsControlFromItemContainer(this) as BarGalleryBase;
 
 	/// <summary>
 	/// Performs click behavior on the item.
@@ -393,7 +393,7 @@ public class BarGalleryItem : ContentControl
 		// runs with focus already restored.
 		BarsFocusManager.RestoreFocusToMainFocusScope(this);
 
-		BarGalleryBase? parentGallery = INTERNAL_ParentGallery;
+		BarGalleryBase? parentGallery = ParentGallery;
 		parentGallery?.NotifyItemClick(this);
 	}
 

@@ -430,7 +430,7 @@ public class RibbonQuickAccessToolBar : ItemsControl, IOverflowingBarItemsContro
 			return true;
 		}
 		else if (sourceElement is BarGalleryItem galleryItem) {
-			if (galleryItem.INTERNAL_ParentGallery is not { } parent)
+			if (galleryItem.ParentGallery is not { } parent)
 				return false;
 			if (!BarControlService.GetCanCloneToRibbonQuickAccessToolBar(parent))
 				return false;
