@@ -155,7 +155,7 @@ public class RibbonMultiRowControlGroupPanel : AnimatedPanelBase, IRenderingCont
     double[] currentStlletRowWidths = new double[rowOffsets.Length];
 
     // Arrange main elements
-    var rowStretchLet = new ISupportsStarSizing?[rowOffsets.Length];
+    var starSizedChildPerRow = new ISupportsStarSizing?[rowOffsets.Length];
     // The row band is one third of the height after a 4-pixel allowance. For a height of 70 that
     // gives 22 per band. Children are centered inside their band.
     var rowExtent = (availableSize.Height - 4) / 3;
@@ -168,8 +168,8 @@ public class RibbonMultiRowControlGroupPanel : AnimatedPanelBase, IRenderingCont
       currentStlletRowWidths[rowIndex] += leadingExtent + child.DesiredSize.Width;
 
       // Only the first star-sizable child in each row receives that row's stretch.
-      if (child is ISupportsStarSizing t && t.IsStarSizingAllowed && rowStretchLet[rowIndex] == null)
-        rowStretchLet[rowIndex] = t;
+      if (child is ISupportsStarSizing t && t.IsStarSizingAllowed && starSizedChildPerRow[rowIndex] == null)
+        starSizedChildPerRow[rowIndex] = t;
     }
 
     var maxWidth = Math.Ceiling(currentStlletRowWidths.Max());
@@ -195,7 +195,7 @@ public class RibbonMultiRowControlGroupPanel : AnimatedPanelBase, IRenderingCont
         child.DesiredSize.Height);
       currentRowWidths[rowIndex] += child.DesiredSize.Width;
 
-      if (rowStretchLet[rowIndex] == child) {
+      if (starSizedChildPerRow[rowIndex] == child) {
         // The debt is the gap between this row's natural width and the widest row. For example,
         // with rows of 120 and 95, the star child in the 95 row is widened by 25 and later
         // children shift right by the same amount.
@@ -588,19 +588,19 @@ public class RibbonMultiRowControlGroupPanel : AnimatedPanelBase, IRenderingCont
   /// <param name="rowWidths">The widths of each calculated row.</param>
   [SuppressMessage("Style", "IDE0060:Remove unused parameter", Justification = "<Pending>")]
   private void MeasureStarSizedRows(Size availableSize, IList<Control> children, Size[] rowWidths) {
-    var rowStretchLet = new ISupportsStarSizing?[rowWidths.Length];
+    var starSizedChildPerRow = new ISupportsStarSizing?[rowWidths.Length];
 
     for (var j = 0; j < children.Count; j++) {
       var child = children[j];
-      if (child is ISupportsStarSizing t && t.IsStarSizingAllowed && rowStretchLet[GetRowIndex(child)] == null)
-        rowStretchLet[GetRowIndex(child)] = t;
+      if (child is ISupportsStarSizing t && t.IsStarSizingAllowed && starSizedChildPerRow[GetRowIndex(child)] == null)
+        starSizedChildPerRow[GetRowIndex(child)] = t;
     }
 
     // A star child is re-measured with its own width plus the debt, so its DesiredSize already
     // includes the stretch that the arrange pass applies.
     var maxWidth = Math.Ceiling(rowWidths.Select((s) => s.Width).Max());
     for (var i = 0; i < rowWidths.Length; ++i) {
-      if (rowStretchLet[i] is Control c) {
+      if (starSizedChildPerRow[i] is Control c) {
         var debt = Math.Max(0, maxWidth - rowWidths[i].Width);
         if (debt > 0)
           c.Measure(new(c.DesiredSize.Width + debt, availableSize.Height));
