@@ -252,11 +252,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 
 		/// <doc path="/QuaneniaSoftware/Classes/Bars/BarControl/*[@name='OpenContextMenuForElement']/*"/>
 		public bool OpenContextMenuForElement(Control sourceObj) {
-			Control targetOb = MenuHelper.FindContextMenuTarget(sourceObj);
-			if (targetOb != null) {
-				var menu = this.QATContextMenuFactory(targetOb);
+			Control target = MenuHelper.FindContextMenuTarget(sourceObj);
+			if (target != null) {
+				var menu = this.QATContextMenuFactory(target);
 				if (menu != null) {
-					menu.ShowAt(targetOb, true);
+					menu.ShowAt(target, true);
 					return true;
 				}
 			}
