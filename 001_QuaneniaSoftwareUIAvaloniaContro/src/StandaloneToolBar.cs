@@ -452,7 +452,7 @@ public class StandaloneToolBar : ItemsControl, IOrientedElement, IOverflowingBar
 	bool IRootBarControl.NotifyMenuOpening(BarPopupButtonBase popupButton) =>
 		NotifyMenuOpening(BarMenuKind.PopupButtonMenu, popupButton);
 
-	private MenuFlyout? OpenContextMenuForControl(Control target) {
+	private MenuFlyout? CreateContextMenuForControl(Control target) {
 		var menu = MenuHelper.CreateBarMenuFlyout(this);
 
 		// Handlers may replace or empty the menu, so the validated menu is returned rather than
@@ -509,7 +509,7 @@ public class StandaloneToolBar : ItemsControl, IOrientedElement, IOverflowingBar
 		if (target is null)
 			return false;
 
-		if (this.OpenContextMenuForControl(target) is { } menu) {
+		if (this.CreateContextMenuForControl(target) is { } menu) {
 			// Shown at the resolved target, not at the original source.
 			menu.ShowAt(target);
 			return true;
