@@ -32,8 +32,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 
 			// Need to support key bindings for contained controls in a menu
 			if (source is KeyBinding keyBinding) {
-				var result = GetKeyGestureDisplayString(keyBinding.Gesture);
-				return result;
+				return GetKeyGestureDisplayString(keyBinding.Gesture);
 			}
 
 			// Reached for a MenuItem only when it has no attached gesture.

@@ -476,8 +476,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 
 				// The text is read before the writer is disposed. Flush has already pushed every
 				// buffered character into the StringBuilder.
-				var xml = sb.ToString();
-				return xml;
+				return sb.ToString();
 			}
 		}
 

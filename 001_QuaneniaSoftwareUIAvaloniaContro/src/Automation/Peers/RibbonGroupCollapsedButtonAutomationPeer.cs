@@ -78,8 +78,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers
             {
                 // The lazy walk is materialized so the returned list is fixed at the moment it is
                 // read.
-                var returnChildren = GetPopupFlyoutChildren(collapsedButton.Flyout).ToList();
-                return returnChildren;
+                return GetPopupFlyoutChildren(collapsedButton.Flyout).ToList();
             } 
 
             // A closed popup or missing flyout exposes no children.
