@@ -1720,8 +1720,7 @@ public sealed class UserPromptBuilder {
       ChromedDecorations = this.DialogChromedDecorations
     };
 
-    var result = await UserPromptWindow.ShowDialog(c, options);
-    return result;
+    return await UserPromptWindow.ShowDialog(c, options);
   }
 
   /// <summary>
