@@ -228,7 +228,7 @@ public class ScreenTipService
       }
       // Shifting left by the shadow's left thickness lines the visible tip body up with the anchor
       // edge rather than its drop shadow.
-      Thickness shadowThickness = ShadowChrome.GetShadowThickness(270.0, 4);
+      Thickness shadowThickness = ShadowChrome.GetShadowThickness(ShadowChrome.ShadowAngle, 4);
       placement.Offset = new Point(-shadowThickness.Left, LayoutSettings.Instance.ScaleDouble(0.5));
     }
 
