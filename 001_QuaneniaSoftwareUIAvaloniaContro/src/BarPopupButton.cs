@@ -146,8 +146,8 @@ public class BarPopupButton : BarPopupButtonBase, IVariantSizeItem, ISupportsCoe
 	/// A button is visible only when the requested value is true and VariantSize is not None, so
 	/// collapsing to None hides it.
 	/// </summary>
-	private static bool CoerceIsVisible(AvaloniaObject b, bool c) {
-		return ((c) && (((BarPopupButton)b).VariantSize != VariantSize.None));
+	private static bool CoerceIsVisible(AvaloniaObject obj, bool value) {
+		return ((value) && (((BarPopupButton)obj).VariantSize != VariantSize.None));
 	}
 
 	/// <summary>
