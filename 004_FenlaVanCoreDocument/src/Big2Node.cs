@@ -18,7 +18,7 @@ namespace FenlaVan.Core.Document
     /// </remarks>
     public abstract class Big2Node
     {
-        internal const string JSON_DOUBLE_QUIT = "\"";
+        internal const string JSON_DOUBLE_QUOTE = "\"";
 
         #region fields
 
