@@ -125,9 +125,9 @@ public abstract class BarPopupButtonBase : MenuBase, ICommandSource
     }
   }
 
-  private IDisposable? buttondClickCommandSubscription;
+  private IDisposable? popupTogglePointerOverSubscription;
   private bool isPressed;
-  private IInputElement? isPressed_popupToggle;
+  private IInputElement? popupToggle;
   private DateTime? lastClosedAt;
   private Popup? popup;
   internal bool WasPopupOpenedWithKeyboard { get; set; } = false;
@@ -445,31 +445,31 @@ public abstract class BarPopupButtonBase : MenuBase, ICommandSource
   /// </summary>
   /// <value>The element that features the handlers the popup should toggle.</value>
   [SuppressMessage("CodeQuality", "IDE0052:Remove unread private members")]
-  private IInputElement? popupToggle {
-    get => this.isPressed_popupToggle;
+  private IInputElement? PopupToggle {
+    get => this.popupToggle;
     set {
-      if (this.isPressed_popupToggle == value)
+      if (this.popupToggle == value)
         return;
 
       // The old pointer-over binding and press handler are dropped before the new element is
       // attached, so only one template part ever drives the toggle state.
-      this.buttondClickCommandSubscription?.Dispose();
-      this.buttondClickCommandSubscription = null;
-      if (this.isPressed_popupToggle != null) {
-        this.isPressed_popupToggle.PointerPressed -= this.PopupPressed;
+      this.popupTogglePointerOverSubscription?.Dispose();
+      this.popupTogglePointerOverSubscription = null;
+      if (this.popupToggle != null) {
+        this.popupToggle.PointerPressed -= this.PopupPressed;
       }
 
-      this.isPressed_popupToggle = value;
+      this.popupToggle = value;
 
-      if (this.isPressed_popupToggle != null) {
-        this.isPressed_popupToggle.PointerPressed += this.PopupPressed;
+      if (this.popupToggle != null) {
+        this.popupToggle.PointerPressed += this.PopupPressed;
 
         // IsPointerOverPopupToggle mirrors the toggle part's IsPointerOver one way; the pointer
         // handlers read it to leave presses on the toggle to PopupPressed.
-        this.buttondClickCommandSubscription
+        this.popupTogglePointerOverSubscription
           = this.BindToProperty(
             BarPopupButtonBase.IsPointerOverPopupToggleProperty,
-            this.isPressed_popupToggle,
+            this.popupToggle,
             InputElement.IsPointerOverProperty,
             BindingMode.OneWay);
       }
@@ -675,7 +675,7 @@ public abstract class BarPopupButtonBase : MenuBase, ICommandSource
     base.OnApplyTemplate(e);
 
     this.Popup = e.NameScope.Get<Popup>("PART_Popup");
-    this.popupToggle = e.NameScope.Get<IInputElement>("PART_PopupToggle");
+    this.PopupToggle = e.NameScope.Get<IInputElement>("PART_PopupToggle");
   }
 
   /// <inheritdoc />
