@@ -44,7 +44,7 @@ public class BarSizeSelectionMenuGallery : BarMenuGallery
     /// </summary>
     public static readonly StyledProperty<Int32> RowCountProperty;
 
-    private Control? _pART_CellHost;
+    private Control? _cellHost;
 
     /// <summary>
     /// Occurs during the static constructor initialization.
@@ -90,23 +90,23 @@ public class BarSizeSelectionMenuGallery : BarMenuGallery
 
     private Control? PART_CellHost
     {
-        get { return _pART_CellHost; }
+        get { return _cellHost; }
         set
         {
             // Returning on the same instance avoids subscribing the handler twice when the
             // template is applied again.
-            if (_pART_CellHost == value)
+            if (_cellHost == value)
                 return;
 
             // Detaching from the previous host stops an old template from still resetting the
             // heading after it is replaced.
-            if (_pART_CellHost != null)
-                _pART_CellHost.PointerExited -= this.OnCellHost_PointerExited;
+            if (_cellHost != null)
+                _cellHost.PointerExited -= this.OnCellHost_PointerExited;
 
-            _pART_CellHost = value;
+            _cellHost = value;
 
-            if (_pART_CellHost != null)
-                _pART_CellHost.PointerExited += this.OnCellHost_PointerExited;
+            if (_cellHost != null)
+                _cellHost.PointerExited += this.OnCellHost_PointerExited;
         }
     }
 

@@ -18,7 +18,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 public class BarSplitMenuItem : BarMenuItem
 {
     private Boolean _isPressed;
-    private Visual? _pART_PopupToggle;
+    private Visual? _popupToggle;
 
     private Boolean IsPressed
     {
@@ -35,13 +35,13 @@ public class BarSplitMenuItem : BarMenuItem
 
     private Visual? PART_PopupToggle
     {
-        get => _pART_PopupToggle;
+        get => _popupToggle;
         set
         {
-            if (_pART_PopupToggle == value)
+            if (_popupToggle == value)
                 return;
 
-            _pART_PopupToggle = value;
+            _popupToggle = value;
         }
     }
 
