@@ -457,7 +457,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// <summary>
 		/// Gets the command to set the <see cref="QuaneniaSoftware.UI.Avalonia.Controls.Bars.Ribbon.IsMinimized"/> property.
 		/// </summary>
-		public ICommand SetIsMinimizedCommand => this.toggleMinimizationCommand ??= new DelegateCommand<bool>(value => {
+		public ICommand SetIsMinimizedCommand => this.setIsMinimizedCommand ??= new DelegateCommand<bool>(value => {
 			// The value is ignored when the ribbon is not minimizable, matching ToggleMinimized.
 			if (this.IsMinimizable)
 				this.IsMinimized = value;

@@ -178,7 +178,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
         public static readonly RoutedEvent QuickAccessToolBarLocationChangedEvent;
         
         public static readonly RoutedEvent QuickAccessToolBarModeChangedEvent;
-        private DelegateCommand<bool> toggleMinimizationCommand;
+        private DelegateCommand<bool> setIsMinimizedCommand;
         
         /// <summary>
         /// Identifies the <see cref="IsMinimizable"/> dependency property.
