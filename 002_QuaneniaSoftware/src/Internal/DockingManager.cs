@@ -159,7 +159,7 @@ namespace QuaneniaSoftware.Internal
 			if (OperatingSystem.IsWindows())
 				Dispatcher.UIThread.Post(() => (TopLevel.GetTopLevel(window) as WindowBase)?.Activate());
 
-			FocusNavigation.IsFocusTarget(window);
+			FocusNavigation.FocusInto(window);
 		}
 
 		/// <summary>
@@ -1897,7 +1897,7 @@ namespace QuaneniaSoftware.Internal
 					{
 						var primaryDockHost = this.dockSite.PrimaryDockHost;
 						if (primaryDockHost != null)
-							FocusNavigation.IsFocusTarget(primaryDockHost);
+							FocusNavigation.FocusInto(primaryDockHost);
 					}
 				}
 
@@ -2563,7 +2563,7 @@ namespace QuaneniaSoftware.Internal
 			else
 			{
 				moveWindow(this, floatingDockHost, false);
-				FocusNavigation.IsFocusTarget(dockingWindow);
+				FocusNavigation.FocusInto(dockingWindow);
 			}
 
 			this.CompleteOperation();
@@ -2604,7 +2604,7 @@ namespace QuaneniaSoftware.Internal
 			}
 			windowHost.SetDockState(false, true, false);
 
-			FocusNavigation.IsFocusTarget(floatingDockHost);
+			FocusNavigation.FocusInto(floatingDockHost);
 			this.CompleteOperation();
 			return true;
 		}

@@ -146,7 +146,7 @@ namespace QuaneniaSoftware.Internal
 
 			var dockHost = DockHost;
 			if (dockHost is not null)
-				FocusNavigation.IsFocusTarget(dockHost);
+				FocusNavigation.FocusInto(dockHost);
 		}
 
 		/// <inheritdoc />

@@ -127,22 +127,22 @@ namespace QuaneniaSoftware.Internal
 		}
 
 		/// <summary>
-		/// Determines whether the specified element can successfully get keyboard focus.
+		/// Moves keyboard focus into the specified element.
 		/// </summary>
-		/// <param name="targetElement">The <see cref="InputElement"/> to evaluate.</param>
-		/// <returns><c>true</c> if the element can get keyboard focus; otherwise, <c>false</c>.</returns>
-		public static bool IsFocusTarget(InputElement? targetElement)
+		/// <param name="targetElement">The <see cref="InputElement"/> to focus.</param>
+		/// <returns><c>true</c> if the element got keyboard focus; otherwise, <c>false</c>.</returns>
+		public static bool FocusInto(InputElement? targetElement)
 		{
-			return CanReceiveFocus(targetElement, null);
+			return FocusInto(targetElement, null);
 		}
 
 		/// <summary>
-		/// Determines whether the specified element can successfully get keyboard focus.
+		/// Moves keyboard focus into the specified element.
 		/// </summary>
 		/// <param name="targetElement">The <see cref="InputElement"/> to evaluate.</param>
 		/// <param name="fallbackElement">A fallback element to focus when <paramref name="targetElement"/> cannot get focus.</param>
-		/// <returns><c>true</c> if the element can get keyboard focus; otherwise, <c>false</c>.</returns>
-		private static bool CanReceiveFocus(InputElement? targetElement, InputElement? fallbackElement)
+		/// <returns><c>true</c> if the element got keyboard focus; otherwise, <c>false</c>.</returns>
+		private static bool FocusInto(InputElement? targetElement, InputElement? fallbackElement)
 		{
 			if (targetElement == null)
 				throw new ArgumentNullException(nameof(targetElement));
@@ -150,38 +150,38 @@ namespace QuaneniaSoftware.Internal
 			// A window control or content presenter is replaced by its content, so the checks
 			// below look at what is actually shown.
 			var element = GetFocusableSelf(targetElement);
-			bool CanReceiveFocus_Result;
+			bool isFocused;
 
 			if (element is DockingWindow dockingWindow)
 			{
-				CanReceiveFocus_Result = CanDockingWindowReceiveFocus(dockingWindow);
+				isFocused = FocusIntoDockingWindow(dockingWindow);
 			}
 			else if (element is DockHost dockHost)
 			{
-				CanReceiveFocus_Result = CanDockHostReceiveFocus(dockHost);
+				isFocused = FocusIntoDockHost(dockHost);
 			}
 			else
 			{
-				CanReceiveFocus_Result = CanReceiveFocusInternal(element, fallbackElement);
+				isFocused = FocusIntoOrRetryLater(element, fallbackElement);
 			}
 
 			// When the unwrapped content could not take focus, the wrapper itself is tried as long
 			// as it is focusable, so a window or presenter with unfocusable content can still end
 			// up focused.
-			if (!CanReceiveFocus_Result
+			if (!isFocused
 				&& element != targetElement
 				&& targetElement.Focusable)
-				CanReceiveFocus_Result = TryFocus(targetElement);
+				isFocused = TryFocus(targetElement);
 
-			return CanReceiveFocus_Result;
+			return isFocused;
 		}
 
 		/// <summary>
-		/// Determines whether the specified <see cref="DockHost"/> can successfully get keyboard focus.
+		/// Moves keyboard focus into the specified <see cref="DockHost"/>.
 		/// </summary>
 		/// <param name="dockHost">The <see cref="DockHost"/> to evaluate.</param>
-		/// <returns><c>true</c> if the dock host can get keyboard focus; otherwise, <c>false</c>.</returns>
-		private static bool CanDockHostReceiveFocus(DockHost dockHost)
+		/// <returns><c>true</c> if the dock host got keyboard focus; otherwise, <c>false</c>.</returns>
+		private static bool FocusIntoDockHost(DockHost dockHost)
 		{
 			if (dockHost == null)
 				throw new ArgumentNullException(nameof(dockHost));
@@ -199,15 +199,15 @@ namespace QuaneniaSoftware.Internal
 			// chosen, so focus returns to the most recently active pane.
 			var dockingWindow = Enumerable.OrderByDescending(Enumerable.Select(matches, x => x.GetNode()), x => x.LastActiveDateTime).FirstOrDefault();
 
-			return dockingWindow != null && CanDockingWindowReceiveFocus(dockingWindow);
+			return dockingWindow != null && FocusIntoDockingWindow(dockingWindow);
 		}
 
 		/// <summary>
-		/// Determines whether the specified <see cref="DockingWindow"/> can successfully get keyboard focus.
+		/// Moves keyboard focus into the specified <see cref="DockingWindow"/>.
 		/// </summary>
 		/// <param name="window">The <see cref="DockingWindow"/> to evaluate.</param>
-		/// <returns><c>true</c> if the window can get keyboard focus; otherwise, <c>false</c>.</returns>
-		private static bool CanDockingWindowReceiveFocus(DockingWindow window)
+		/// <returns><c>true</c> if the window got keyboard focus; otherwise, <c>false</c>.</returns>
+		private static bool FocusIntoDockingWindow(DockingWindow window)
 		{
 			if (window == null)
 				throw new ArgumentNullException(nameof(window));
@@ -224,24 +224,24 @@ namespace QuaneniaSoftware.Internal
 				// instead.
 				if (element != null
 					&& element.IsVisible)
-					return CanReceiveFocus(element, window);
+					return FocusInto(element, window);
 			}
 
 			// The window is passed as fallback, so a failed attempt on the content can still focus
 			// the window.
 			if (window.Content is InputElement content)
-				return CanReceiveFocus(content, window);
+				return FocusInto(content, window);
 
-			return CanReceiveFocusInternal(window, null);
+			return FocusIntoOrRetryLater(window, null);
 		}
 
 		/// <summary>
-		/// Internal logic for determining whether the specified element can successfully get keyboard focus.
+		/// Moves keyboard focus into the specified element, or queues a later attempt.
 		/// </summary>
 		/// <param name="targetElement">The <see cref="InputElement"/> to evaluate.</param>
 		/// <param name="fallbackElement">A fallback element to focus when <paramref name="targetElement"/> cannot get focus.</param>
 		/// <returns><c>true</c> if the element has keyboard focus; otherwise, <c>false</c>.</returns>
-		private static bool CanReceiveFocusInternal(InputElement? targetElement, InputElement? fallbackElement)
+		private static bool FocusIntoOrRetryLater(InputElement? targetElement, InputElement? fallbackElement)
 		{
 			if (targetElement == null)
 				throw new ArgumentNullException(nameof(targetElement));
@@ -253,7 +253,7 @@ namespace QuaneniaSoftware.Internal
 
 			// When focus cannot be placed now, a retry is queued and false is returned, so a false
 			// result can still be followed by focus arriving later.
-			if (targetElement.IsFocusWithin() || IsFocusWithinCore(targetElement))
+			if (targetElement.IsFocusWithin() || TryFocusWithin(targetElement))
 				return true;
 
 			// Captured after the increment so the deferred attempt can tell whether any later call
@@ -262,7 +262,7 @@ namespace QuaneniaSoftware.Internal
 
 			// Runs at Render priority, after pending layout, so elements just made visible or
 			// attached can take focus; a newer request makes this one do nothing.
-			Action updateLayoutAndTryCanReceiveFocus = () =>
+			Action updateLayoutAndTryFocus = () =>
 			{
 				// Do not proceed if this is no longer the most recent call
 				if (generation == stackCount)
@@ -276,18 +276,18 @@ namespace QuaneniaSoftware.Internal
 
 					// Try the target element and, if that fails, the fallback element
 					if (nextElement != null
-						&& !IsFocusWithinCore(nextElement)
+						&& !TryFocusWithin(nextElement)
 						&& fallbackElement != null)
 					{
 						// The fallback is tried only when the remapped target is non-null and
 						// could not take focus; its result is ignored.
-						IsFocusWithinCore(fallbackElement);
+						TryFocusWithin(fallbackElement);
 					}
 				}
 			};
 
 			// The operation is not awaited, so callers get their answer before the retry runs.
-			Dispatcher.UIThread.InvokeAsync(updateLayoutAndTryCanReceiveFocus, DispatcherPriority.Render);
+			Dispatcher.UIThread.InvokeAsync(updateLayoutAndTryFocus, DispatcherPriority.Render);
 			return false;
 		}
 
@@ -296,7 +296,7 @@ namespace QuaneniaSoftware.Internal
 		/// </summary>
 		/// <param name="targetElement">The <see cref="InputElement"/> to evaluate.</param>
 		/// <returns><c>true</c> if focus was set; otherwise, <c>false</c>.</returns>
-		private static bool IsFocusWithinCore(InputElement? targetElement)
+		private static bool TryFocusWithin(InputElement? targetElement)
 		{
 			if (targetElement == null)
 				throw new ArgumentNullException(nameof(targetElement));

@@ -1385,7 +1385,7 @@ public class AdvancedTabControl : TabControl
         // Focus falls back to the content presenter when the tab has no focusable element inside
         // the presenter or focusing it fails.
         if (focusElement == null || !contentPresenter.IsVisualAncestorOf(focusElement) || !focusElement.Focus(NavigationMethod.Unspecified, KeyModifiers.None))
-            FocusNavigation.IsFocusTarget(contentPresenter);
+            FocusNavigation.FocusInto(contentPresenter);
     }
 
     internal AdvancedTabItem? GetTabItemAt(int index)

@@ -39,11 +39,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives {
 		/// <returns><c>true</c> if the control was activated; otherwise <c>false</c>.</returns>
 		public override bool Activate() {
 			// Existing focus inside the control counts as success without moving it; otherwise
-			// FocusNavigation.IsFocusTarget decides the result.
+			// FocusNavigation.FocusInto moves focus into it and gives the result.
 			if (this.IsFocusWithin()) {
 				return true;
 			}
-			return FocusNavigation.IsFocusTarget(this);
+			return FocusNavigation.FocusInto(this);
 		}
 
 		/// <summary>
