@@ -40,7 +40,9 @@ internal static class BarTestHelper {
 	/// Renders the window (saved as a PNG in the folder BARS_TEST_PNG names, if set) and tells whether the target drew more than one colour.
 	/// </summary>
 	public static bool Renders(this Window window, Visual target, string? name = null) {
+		// The compositor takes no new changes while a frame is in flight: a first tick finishes that frame, so the capture renders the latest.
 		Dispatcher.UIThread.RunJobs();
+		AvaloniaHeadlessPlatform.ForceRenderTimerTick();
 		var frame = window.CaptureRenderedFrame()!;
 		if ((name is not null) && (Environment.GetEnvironmentVariable("BARS_TEST_PNG") is { } folder))
 			frame.Save(Path.Combine(folder, name + ".png"));
