@@ -1179,6 +1179,12 @@ namespace FenlaVan.Core.Document
                                 else
                                     row[colName] = GetJsonStringValue(reader);
                             }
+                            else
+                            {
+                                // As in the XML reader, a value whose name matches no column is
+                                // read past and ignored.
+                                GetJsonStringValue(reader);
+                            }
                         }
                         break;
                     case JsonToken.EndObject:

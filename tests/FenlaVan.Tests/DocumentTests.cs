@@ -84,6 +84,13 @@ namespace FenlaVan.Tests
             Big2Document fromJson = new Big2Document();
             fromJson.ParseFromJson(new JsonTextReader(new StringReader(json.ToString())));
             AssertTxDocument(fromJson);
+
+            // A row value whose name matches no column is passed over, as in XML
+            string withNote = json.ToString().Replace("\"ID\":\"A1\"", "\"NOTE\":\"x\",\"ID\":\"A1\"");
+            Assert.NotEqual(json.ToString(), withNote);
+            Big2Document fromNoted = new Big2Document();
+            fromNoted.ParseFromJson(new JsonTextReader(new StringReader(withNote)));
+            AssertTxDocument(fromNoted);
         }
 
         [Fact]
