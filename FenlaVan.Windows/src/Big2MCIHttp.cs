@@ -31,6 +31,7 @@ namespace FenlaVan.Windows
         private CookieContainer CookieContainer { get; set; }
         private DataTable TableSYSENVMEDIACOMPONENT { get; set; }
         private static bool _IsRetryLogin = false;
+        private Thread TouchThread { get; set; }
 
 
         public override void Init()
@@ -94,17 +95,22 @@ namespace FenlaVan.Windows
                 Big2WinEnvironment.Login(resDoc);
             }
 
-            Thread tch = new Thread(new ThreadStart(Touch));
-            tch.IsBackground = true;
+            // One keep-alive thread per transport, however often it logs in again.
+            if (TouchThread == null)
+            {
+                TouchThread = new Thread(new ThreadStart(Touch));
+                TouchThread.IsBackground = true;
 
-            tch.Start();
+                TouchThread.Start();
+            }
        
             return resDoc;
         }
 
         private void Touch()
         {
-            while(true)
+            // Ends once a re-initialization has put a new transport in this one's place.
+            while (Big2WinEnvironment.MCI == this)
             {
                 if (Big2WinEnvironment.IsSessionAutoDelay
                     && Big2WinEnvironment.LastRequestDateTime.AddSeconds(180) < Big2WinEnvironment.ClientTime)
