@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using Avalonia;
 using Avalonia.Data;
@@ -12,11 +13,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls;
 /// </summary>
 public class BadgeService {
 	/// <summary>
-	/// Keys are weak references so the lookup does not keep a visual alive. Two weak references to
-	/// the same visual are separate keys, so every lookup scans entries and compares targets rather
-	/// than indexing by key.
+	/// Keys are held weakly and an adorner lives only as long as its visual, so the lookup keeps
+	/// neither alive although each adorner refers to its visual.
 	/// </summary>
-	private static readonly Dictionary<WeakReference<Visual>, BadgeAdorner> adornerLookup = [];
+	private static readonly ConditionalWeakTable<Visual, BadgeAdorner> adornerLookup = new();
 	private static readonly object lookupSyncLock = new();
 
 	/// <summary>
@@ -67,13 +67,11 @@ public class BadgeService {
 				lock (lookupSyncLock) {
 					// If there is an old badge, discard its adorner
 					if (oldBadge is not null) {
-						// Entries whose visual was collected fail TryGetTarget and are passed
-						// over.
+						// Entries whose visual was collected are gone from the lookup.
 						foreach (var keyValuePair in adornerLookup) {
-							if (keyValuePair.Key.TryGetTarget(out var visualTarget) && visualTarget.Equals(visual)) {
-								// Removing an entry invalidates the enumerator, so the loop must
-								// break right after; continuing would throw. Only the first match
-								// is removed, which assumes one entry per visual.
+							if (keyValuePair.Key.Equals(visual)) {
+								// A visual has one entry at most, so the loop ends at the first
+								// match.
 								adornerLookup.Remove(keyValuePair.Key);
 								// The adorner is disposed only after its entry leaves the lookup,
 								// so TryGetAdorner cannot return an adorner that is already
@@ -87,10 +85,9 @@ public class BadgeService {
 					// If there is a new badge, create a new adorner
 					if (newBadge is not null) {
 						var adorner = new BadgeAdorner(newBadge, visual);
-						// A fresh weak reference becomes the key each time. This keeps one entry
-						// per visual only because any earlier entry was removed above when an old
-						// badge existed.
-						adornerLookup[new(visual)] = adorner;
+						// Any earlier entry for the visual was removed above when an old badge
+						// existed.
+						adornerLookup.AddOrUpdate(visual, adorner);
 					}
 				}
 			}
@@ -131,14 +128,13 @@ public class BadgeService {
 	/// <see langword="true"/> if an adorner was found; otherwise, <see langword="false"/>.
 	/// </returns>
 	private static bool TryGetAdorner(Visual visual, [NotNullWhen(true)] out BadgeAdorner? adorner) {
-		// Collected visuals are skipped. Lookup time grows linearly with the number of entries.
+		// Collected visuals are gone from the lookup. Lookup time grows linearly with the number of
+		// entries.
 		lock (lookupSyncLock)
 			foreach (var keyValuePair in adornerLookup)
-				if (keyValuePair.Key.TryGetTarget(out var visualTarget)) {
-					if (visualTarget.Equals(visual)) {
-						adorner = keyValuePair.Value;
-						return true;
-					}
+				if (keyValuePair.Key.Equals(visual)) {
+					adorner = keyValuePair.Value;
+					return true;
 				}
 
 		// The out value is null whenever the method returns false, matching NotNullWhen(true).

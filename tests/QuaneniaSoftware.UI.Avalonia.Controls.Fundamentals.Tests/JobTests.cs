@@ -14,6 +14,7 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
@@ -119,6 +120,20 @@ public class JobTests {
 		Assert.Equal(-badge.Bounds.Height, Canvas.GetTop(badge));
 		// The badge lies outside its element, so it must not be clipped to it
 		Assert.Equal(Color.Parse("#C42B1C"), window.PixelAt(target.TranslatePoint(new Point(103, -badge.Bounds.Height / 2), window)!.Value));
+
+		// An element dropped with its badge still set is freed
+		var dropped = DropBadgedElement();
+		GC.Collect();
+		GC.WaitForPendingFinalizers();
+		GC.Collect();
+		Assert.False(dropped.TryGetTarget(out _));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private static WeakReference<Border> DropBadgedElement() {
+		var element = new Border();
+		BadgeService.SetBadge(element, new NumericBadge { Count = 1 });
+		return new(element);
 	}
 
 	[AvaloniaFact]
