@@ -776,8 +776,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			// When nothing in the current scope matches, the text is tried against the badges of
 			// nested groups, so a command inside a group can be reached directly.
 			bool? result = this.FindNestedKeyTip(newTypedText, out KeyTipItem? parentKeyTipItem, out KeyTipItem? nestedKeyTipItem);
-			if (!result.HasValue)
+			if (!result.HasValue) {
+				// A nested key tip starts with the text, which is kept for the next keystroke.
+				this.typedKeyTipText = newTypedText;
 				return;
+			}
 
 			if (!result.Value) {
 				this.ShowAlertFeedback();

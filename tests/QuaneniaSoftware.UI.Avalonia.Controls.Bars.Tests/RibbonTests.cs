@@ -258,6 +258,40 @@ public class RibbonTests {
 		window.KeyPress(Key.Escape, RawInputModifiers.None);
 		Layout(window);
 		Assert.Empty(KeyTips(window));
+
+		// A key tip of two letters in a nested scope is reached by typing both letters
+		var strikeClicks = 0;
+		var strike = new BarButton { Label = "Strike", KeyTipText = "WB" };
+		strike.Click += (_, _) => strikeClicks++;
+		var nested = new StackPanel { Children = { strike } };
+		var more = new NestingButton(nested) { Content = "More" };
+		KeyTipService.SetKeyTipText(more, "N");
+		((RibbonGroup)((RibbonTabItem)ribbon.Items[0]!).Items[1]!).Items.Add(more);
+		((DockPanel)window.Content!).Children.Insert(1, nested);
+		Layout(window);
+		strike.Focus();
+		window.KeyPress(Key.LeftAlt, RawInputModifiers.Alt);
+		window.KeyRelease(Key.LeftAlt, RawInputModifiers.None);
+		window.KeyTextInput("H");
+		Layout(window);
+		window.KeyTextInput("W");
+		window.KeyTextInput("B");
+		Layout(window);
+		Assert.Equal(1, strikeClicks);
+	}
+
+	/// <summary>
+	/// A button whose key tip opens the scope of the key tips it holds.
+	/// </summary>
+	private sealed class NestingButton : Button, IHasNestedKeyTipElements {
+		private readonly InputElement nested;
+
+		public NestingButton(InputElement nested) {
+			this.nested = nested;
+			this.AddHandler(KeyTipService.KeyTipInvokedEvent, (_, e) => e.TargetScope = nested);
+		}
+
+		public InputElement GetNestedKeyTipScope() => this.nested;
 	}
 
 	[AvaloniaFact]
