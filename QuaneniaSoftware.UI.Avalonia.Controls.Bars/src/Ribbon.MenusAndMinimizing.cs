@@ -157,24 +157,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 				bool hasOverflowedItems = false;
 				bool hasOverflowedItemsInSubContainer = false;
 
-				// Emits the heading and separator for the sub-container just finished, but only
-				// when that sub-container actually overflowed items into the menu and can supply a
-				// label.
-				Action addSubContainerItem = () => {
-					// If there is a sub-container and we've overflowed items in it, then show the heading and items
-					if ((subContainer != null) && hasOverflowedItemsInSubContainer && (subContainer is AvaloniaObject)) {
-						menu.Items.Add(MenuHelper.CreateBarMenuHeading(BarControlService.GetLabel((AvaloniaObject)subContainer)));
-						menu.Items.Add(MenuHelper.CreateBarMenuSeparator());
-					}
-				};
-
 				foreach (var variantSizeItem in parentContainer.Items) {
-					// A new sub-container starts a new section: the previous one is flushed first,
-					// then the tracking flags are reset so overflow state never carries across
-					// sub-containers.
+					// A new sub-container starts a new section: the tracking flags are reset so
+					// overflow state never carries across sub-containers.
 					if (variantSizeItem is ISubContainerVariantSizeItem subContainerItem && subContainerItem.IsSubContainer) {
-						addSubContainerItem();
-
 						subContainer = subContainerItem;
 						hasOverflowedItems = false;
 						hasOverflowedItemsInSubContainer = false;
@@ -211,10 +197,6 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 						}
 					}
 				}
-
-				// Flushes the last sub-container, since the loop only flushes when the next
-				// sub-container begins.
-				addSubContainerItem();
 			}
 
 			return disposables;

@@ -655,15 +655,15 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			var visibleItemCount = 0;
 			var ribbonItemCount = this.Items.Count;
 			for (var i = 0; i < ribbonItemCount; i++) {
-				// The list is overwritten in place by index so existing entries are reused instead
-				// of being rebuilt.
+				// The list is overwritten in place by its own index so existing entries are reused
+				// instead of being rebuilt.
 				var tabItem = (this.ContainerFromIndex(i)) as RibbonTabItem;
 				if (tabItem is not null) {
-					visibleItemCount++;
-					if (i < this.visibleTabItems.Count)
-						this.visibleTabItems[i] = tabItem;
+					if (visibleItemCount < this.visibleTabItems.Count)
+						this.visibleTabItems[visibleItemCount] = tabItem;
 					else
 						this.visibleTabItems.Add(tabItem);
+					visibleItemCount++;
 				}
 			}
 

@@ -1,12 +1,14 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Templates;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
+using QuaneniaSoftware.UI.Avalonia.Controls.Templates;
 using Xunit;
 using static QuaneniaSoftware.UI.Avalonia.Controls.Bars.Tests.RibbonTests;
 
@@ -171,6 +173,17 @@ public class RibbonRulesTests {
 		Layout(window);
 		Assert.False(layout.IsVisible);
 		Assert.Equal(0, ribbon.SelectedIndex);
+
+		// An item whose container is no tab gets no header, and the headers after it keep their order
+		ribbon.ItemContainerTemplateSelector = new NoteSelector();
+		ribbon.Items.Insert(0, "note");
+		Layout(window);
+		Assert.Equal(["Home", "Insert"], HeaderLabels(window));
+	}
+
+	private sealed class NoteSelector : IItemContainerTemplateSelector {
+		public IDataTemplate? SelectTemplate(object? item, ItemsControl parentItemsControl)
+			=> (item is string) ? new FuncDataTemplate<string>((_, _) => new Border()) : null;
 	}
 
 	[AvaloniaFact]
@@ -182,6 +195,9 @@ public class RibbonRulesTests {
 		Assert.Equal(VariantSize.Collapsed, Find<BarButton>(window, x => x.Label == "Italic").VariantSize);
 		tabOverflow.Open();
 		Assert.Contains(tabOverflow.Items.OfType<BarMenuItem>(), x => x.Label == "Italic");
+		// Each group's overflowed controls stand once under its heading, with no separator after them
+		Assert.Equal(["Font"], tabOverflow.Items.OfType<BarMenuHeading>().Select(x => x.Label));
+		Assert.IsNotType<BarMenuSeparator>(tabOverflow.Items[^1]);
 		tabOverflow.Close();
 
 		// A group that overflows to itself shows its collapsed controls in its own menu
