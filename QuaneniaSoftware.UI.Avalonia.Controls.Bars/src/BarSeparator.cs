@@ -2,6 +2,7 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 using Avalonia.Automation.Peers;
 using Avalonia.Controls;
 using Avalonia.Controls.Metadata;
+using Avalonia.Layout;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
@@ -16,6 +17,7 @@ public class BarSeparator : Separator {
 	static BarSeparator() {
 		BarControlService.IsVerticalLayoutOrientationSupportedProperty.OverrideDefaultValue<BarSeparator>(true);
 		BarControlService.IsVerticalLayoutOrientationSupportedProperty.Changed.AddClassHandler<BarSeparator>((x, e) => x.OnAssociatedItemMetricsChanged());
+		BarControlService.ItemLayoutOrientationProperty.Changed.AddClassHandler<BarSeparator>((x, e) => x.OnAssociatedItemMetricsChanged());
 	}
 
 	/// <summary>
@@ -28,8 +30,8 @@ public class BarSeparator : Separator {
 	}
 
 	private void OnAssociatedItemMetricsChanged() {
-		// Pseudoclasses
-		var isHorizontal = true;
+		// Pseudoclasses: vertical only where the item is laid out vertically and supports it
+		var isHorizontal = !BarControlService.GetIsVerticalLayoutOrientationSupported(this) || (BarControlService.GetItemLayoutOrientation(this) == Orientation.Horizontal);
 		this.PseudoClasses.SetWorkaround(":horizontal", isHorizontal);
 		this.PseudoClasses.SetWorkaround(":vertical", !isHorizontal);
 	}

@@ -48,7 +48,8 @@ public class StandaloneToolBarTests {
 		var combo = new BarComboBox { ItemsSource = new[] { "Arial" } };
 		var separator = new BarSeparator();
 		var button = new BarButton { Label = "Bold" };
-		var toolBar = new StandaloneToolBar { Orientation = Orientation.Vertical, Items = { new BarButton { Label = "Italic" }, combo, separator, button } };
+		var standing = new BarSeparator();
+		var toolBar = new StandaloneToolBar { Orientation = Orientation.Vertical, Items = { new BarButton { Label = "Italic" }, combo, separator, button, standing, new BarButton { Label = "Underline" } } };
 		BarTestHelper.Show(toolBar);
 		Assert.True(toolBar.IsOverflowed);
 		Assert.IsType<StandaloneToolBarOverflowPanel>(combo.GetVisualParent());
@@ -56,5 +57,9 @@ public class StandaloneToolBarTests {
 		Assert.IsType<StandaloneToolBarPanel>(button.GetVisualParent());
 		Assert.Equal(Orientation.Horizontal, BarControlService.GetItemLayoutOrientation(combo));
 		Assert.Equal(Orientation.Vertical, BarControlService.GetItemLayoutOrientation(button));
+		// A separator takes the orientation it is laid out in
+		Assert.True(standing.Classes.Contains(":vertical"));
+		Assert.True(separator.Classes.Contains(":horizontal"));
+		Assert.False(separator.Classes.Contains(":vertical"));
 	}
 }
