@@ -66,20 +66,11 @@ public class BadgeService {
 				// lookup halfway through a badge swap.
 				lock (lookupSyncLock) {
 					// If there is an old badge, discard its adorner
-					if (oldBadge is not null) {
-						// Entries whose visual was collected are gone from the lookup.
-						foreach (var keyValuePair in adornerLookup) {
-							if (keyValuePair.Key.Equals(visual)) {
-								// A visual has one entry at most, so the loop ends at the first
-								// match.
-								adornerLookup.Remove(keyValuePair.Key);
-								// The adorner is disposed only after its entry leaves the lookup,
-								// so TryGetAdorner cannot return an adorner that is already
-								// disposed.
-								keyValuePair.Value.Dispose();
-								break;
-							}
-						}
+					if ((oldBadge is not null) && adornerLookup.TryGetValue(visual, out var oldAdorner)) {
+						adornerLookup.Remove(visual);
+						// The adorner is disposed only after its entry leaves the lookup, so
+						// TryGetAdorner cannot return an adorner that is already disposed.
+						oldAdorner.Dispose();
 					}
 
 					// If there is a new badge, create a new adorner
@@ -128,18 +119,9 @@ public class BadgeService {
 	/// <see langword="true"/> if an adorner was found; otherwise, <see langword="false"/>.
 	/// </returns>
 	private static bool TryGetAdorner(Visual visual, [NotNullWhen(true)] out BadgeAdorner? adorner) {
-		// Collected visuals are gone from the lookup. Lookup time grows linearly with the number of
-		// entries.
-		lock (lookupSyncLock)
-			foreach (var keyValuePair in adornerLookup)
-				if (keyValuePair.Key.Equals(visual)) {
-					adorner = keyValuePair.Value;
-					return true;
-				}
-
 		// The out value is null whenever the method returns false, matching NotNullWhen(true).
-		adorner = null;
-		return false;
+		lock (lookupSyncLock)
+			return adornerLookup.TryGetValue(visual, out adorner);
 	}
 
 	#region BadgeProperty
